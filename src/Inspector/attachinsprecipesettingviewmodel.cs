@@ -1,0 +1,72 @@
+using Aurora.Api;
+using Aurora.View;
+using System;
+using System.Collections.Generic;
+using VisionCommon;
+
+namespace VisionUI.Inspector
+{
+    public class AttachInspRecipeSettingViewModel : NotifyPropertyChangedBase, IUpdateRecipe
+    {
+        private AttachInspRecipe _AttachInspRecipe;
+        public AttachInspRecipe AttachInspRecipe
+        {
+            get => _AttachInspRecipe;
+            set
+            {
+                this.SetProperty(ref _AttachInspRecipe, value);
+            }
+        }
+        private SubSysInfo _SubSysInfo;
+        private SubSysRecipe _SubSysRecipe;
+
+        public AttachInspRecipeSettingViewModel(SubSysInfo subSysInfo)
+        {
+            _SubSysInfo = subSysInfo;
+            _SubSysRecipe = VisionRecipeManager.GetSubSysRecipe(subSysInfo);
+            // The editor first binds to the shared recipe object; UpdateRecipeFromFile later swaps
+            // in a clone.
+            AttachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+        }
+
+        public void RefreshVisionRecipes()
+        {
+            AttachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+            _SubSysRecipe = VisionRecipeManager.GetSubSysRecipe(_SubSysInfo);
+        }
+
+        public void UpdateRecipeFromFile()
+        {
+            AttachInspRecipe attachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+            // Editing a clone keeps the shared recipe untouched until Save copies the values back.
+            AttachInspRecipe = attachInspRecipe.Clone();
+        }
+
+        /// <summary>
+        /// Editor values are in microns when the setting is millimetres. They are converted on a
+        /// clone, e.g. a SpecW of 500 is stored as 0.5, so the bound copy keeps showing microns.
+        /// </summary>
+        public void UpdateRecipeFromUI()
+        {
+            AttachInspRecipe attachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+            AttachInspRecipe attachInspRecipeNM = this.AttachInspRecipe.Clone();
+
+            if (VisionSettingManager.VisionSetting.CoordUnit == eCoordUnit.Milli)
+            {
+                foreach (AttachInspParam attachInspParam in attachInspRecipeNM.AttachInspParams)
+                {
+                    attachInspParam.SpecW = MathUtil.ConvertUnitMicroToMilli(attachInspParam.SpecW);
+                    attachInspParam.ErrRangeW = MathUtil.ConvertUnitMicroToMilli(attachInspParam.ErrRangeW);
+                    attachInspParam.SpecH = MathUtil.ConvertUnitMicroToMilli(attachInspParam.SpecH);
+                    attachInspParam.ErrRangeH = MathUtil.ConvertUnitMicroToMilli(attachInspParam.ErrRangeH);
+                }
+
+                attachInspRecipeNM.CopyTo(attachInspRecipe);
+            }
+            else
+            {
+                AttachInspRecipe.CopyTo(attachInspRecipe);
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using Aurora.Api;
+using RecipeEditorUI.VisionServices;
+using System;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace VisionUI.Pattern
+{
+    /// <summary>
+    /// SubMenuBcrLogView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class SubMenuBcrLogView : UserControl
+    {
+        private static readonly Logger _Logger = new Logger(nameof(SubMenuBcrLogView));
+
+        IDisposable _EventDisposable;
+
+        private bool _IsViewInitialized = false;
+
+        public SubMenuBcrLogView()
+        {
+            this.InitializeComponent();
+            this.InitializeView();
+            this.SetObservable();
+        }
+
+        private void SetObservable()
+        {
+            // The guard keeps this to one recipe-update subscription per instance.
+            if (this._EventDisposable == null)
+            {
+                IObservable<EventMessage> observable = VisionEventId.GetRecipeUpdateObservable();
+                this._EventDisposable = observable.Subscribe(_ => this.ClearView());
+            }
+        }
+
+        /// <summary>
+        /// A recipe update resets the flag only while the view is hidden. The view is then rebuilt
+        /// on its next show. If it is visible, the flag stays set.
+        /// </summary>
+        private void ClearView()
+        {
+            if (this.IsVisible) return;
+
+            // The flag is written on the UI thread, where IsVisibleChanged reads it.
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                _IsViewInitialized = false;
+            }));
+        }
+
+        private void InitializeView()
+        {
+            _IsViewInitialized = true;
+        }
+
+        private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            bool isVisible = (bool)e.NewValue;
+            if (isVisible)
+            {
+                // Rebuilds only when a recipe update cleared the flag while the view was hidden.
+                if (!_IsViewInitialized)
+                {
+                    this.InitializeView();
+                }
+            }
+        }
+    }
+}

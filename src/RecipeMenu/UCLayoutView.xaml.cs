@@ -1,0 +1,19 @@
+using Aurora.Core.UI.Views;
+using System.Windows.Controls;
+
+namespace VisionUI.RecipeMenu
+{
+    /// <summary>
+    /// UCLayoutView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class UCLayoutView : UserControl
+    {
+        /// <summary>
+        /// Placeholder view whose XAML holds only an empty Grid.
+        /// </summary>
+        public UCLayoutView()
+        {
+            InitializeComponent();
+        }
+    }
+}
