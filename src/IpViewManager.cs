@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting.Metadata.W3cXsd2001;
 
 using VisionCommon;
 using VisionInspector;

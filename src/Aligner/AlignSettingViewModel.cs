@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Threading.Tasks;
 using DevExpress.Xpf.Charts;
 using System.Collections.Generic;
-using DevExpress.Xpf.Editors;
 using Position = Aurora.Api.Devices.Position;
 
 namespace VisionUI.Aligner

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using DevExpress.Xpf.Bars;
 using System;
 using System.Text;
 using System.Windows;

@@ -2,16 +2,13 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using Aurora.Api;
-using DevExpress.Xpf.Core;
 using System.Linq;
 using VisionCommon;
-using System.Runtime.Remoting.Channels;
 using System.Reactive.Linq;
 using VisionCommon.MachineDataStorages;
 using System.Windows.Forms;
 using System.Drawing;
 using VisionCommon.Database;
-using DevExpress.Data.Extensions;
 using Application = System.Windows.Application;
 
 namespace VisionUI.Camera

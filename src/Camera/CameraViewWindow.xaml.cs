@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using VisionUI.Camera;
-using VisionUI.Input;
 using VisionCommon;
 using VisionCommon.Database;
 

@@ -5,13 +5,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using VisionCommon;
-using VisionUI.MainMenu;
-using Aurora.Extension;
 using Aurora.View;
 using Aurora.Api;
-using VisionController;
-using VisionCommon.Resources.Command;
-using VisionCommon.BaseUserControl;
 using System.Windows.Media;
 using VisionCommonUI.Resources;
 

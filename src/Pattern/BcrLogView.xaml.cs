@@ -1,7 +1,5 @@
 using Aurora.Api;
-using Category;
 using Microsoft.Win32;
-using RecipeEditorUI;
 using System;
 using System.IO.Compression;
 using System.Reactive.Linq;
@@ -12,10 +10,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using VisionCommon;
 using VisionCommonUI;
-using VisionUI.CameraMng;
-using VisionUI.RecipeManagement;
-using static VisionUI.GrabLogViewModel;
-using static VisionUI.GrabLogViewModel.EventLogModel;
 
 namespace VisionUI.Pattern
 {

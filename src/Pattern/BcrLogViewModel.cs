@@ -1,6 +1,5 @@
 using Aurora.Api;
 using Aurora.View;
-using Category;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -10,8 +9,6 @@ using VisionCommon;
 using VisionCommonUI;
 using VisionSequence;
 using VisionSequence.Grab;
-using VisionUI.DeviceMng;
-using VisionUI.Vision;
 
 namespace VisionUI.Pattern
 {

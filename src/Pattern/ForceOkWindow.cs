@@ -1,12 +1,10 @@
 using Aurora.Api;
-using RecipeEditorUI.PatternMng;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using VisionCommon;
 using VisionSequence;
-using VisionUI.Vision;
 using static VisionUI.IpViewManager;
 
 namespace VisionUI.Pattern

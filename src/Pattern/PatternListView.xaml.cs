@@ -1,6 +1,4 @@
 using Aurora.Api;
-using Category;
-using RecipeEditorUI;
 using System;
 using System.Collections.Generic;
 using System.Windows;

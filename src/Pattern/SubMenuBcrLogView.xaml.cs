@@ -1,5 +1,4 @@
 using Aurora.Api;
-using RecipeEditorUI.VisionServices;
 using System;
 using System.Reactive.Linq;
 using System.Windows;

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Core;
 using System;
 using System.Collections.Generic;
 using System.Windows;

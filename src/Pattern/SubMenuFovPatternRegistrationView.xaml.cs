@@ -1,6 +1,5 @@
 using Aurora.Api;
 
-using DevExpress.Mvvm.Native;
 
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Aurora.Core.UI.Views;
 using System.Windows.Controls;
 
 namespace VisionUI.RecipeMenu

@@ -1,8 +1,5 @@
 using Aurora;
 using Aurora.Api;
-using Aurora.Core.UI.Helpers;
-using Aurora.Core.UI.Views;
-using Aurora.Core.UI.Views.Element;
 using Aurora.ViewModel;
 using System;
 using System.Collections.Concurrent;
