@@ -42,7 +42,7 @@ namespace VisionCommon
             VisionSettingManager.Load(Path.Combine(env.RecipeFolder, VisionSettingManager.FileName));
             VisionRecipeManager.RecipeName = recipeName;
             VisionRecipeManager.VisionDef = env.ModelManager.ModelItem(recipeName, VisionKeys.VisionRecipeKey) as VisionDef ?? new VisionDef();
-            foreach (eCamId camId in VisionRecipeManager.GetCamIds())
+            foreach (eCamId camId in VisionRecipeManager.GetCamIds(VisionRecipeManager.GetFovRecipes(VisionRecipeManager.GetFovInfos())))
             {
                 if (env.DeviceManager[camId.ToString()] == null)
                 {
@@ -77,29 +77,6 @@ namespace VisionCommon
                 using var stream = File.OpenRead(path);
                 VisionSetting = (VisionSetting)new XmlSerializer(typeof(VisionSetting)).Deserialize(stream);
             }
-        }
-    }
-
-    public static partial class VisionRecipeManager
-    {
-        public static string RecipeName { get; set; }
-        public static VisionDef VisionDef { get; set; } = new VisionDef();
-
-        /// <summary>The cameras that the FOVs of the current recipe use.</summary>
-        public static eCamId[] GetCamIds()
-        {
-            var ids = new System.Collections.Generic.SortedSet<eCamId>();
-            foreach (var unit in VisionDef.UnitRecipes)
-            {
-                foreach (var subSys in unit.SubSysRecipes)
-                {
-                    foreach (var fov in subSys.FovRecipes)
-                    {
-                        ids.Add(fov.CamId);
-                    }
-                }
-            }
-            return new System.Collections.Generic.List<eCamId>(ids).ToArray();
         }
     }
 

@@ -70,11 +70,17 @@ namespace VisionCommon
     {
         public eFovId FovId { get; set; }
         public string FovName { get; set; }
-        public eCamId CamId { get; set; }
+        public CamRecipe CamRecipe { get; set; } = new CamRecipe();
         public eFovUiPos FovUiPos { get; set; }
         public eDisplayType DisplayType { get; set; } = eDisplayType.Default;
         public CalFovRecipe CalFovRecipe { get; set; } = new CalFovRecipe();
         public override string ToString() => FovName;
+    }
+
+    /// <summary>The camera a FOV looks through.</summary>
+    public partial class CamRecipe : RecipeBase<CamRecipe>
+    {
+        public eCamId CamId { get; set; }
     }
 
     public partial class AlignRecipe : RecipeBase<AlignRecipe>
