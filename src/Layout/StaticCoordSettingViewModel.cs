@@ -462,8 +462,9 @@ namespace VisionUI.Layout
             }
             // Moving between the two centre types shifts every stored centre by half the spacing:
             // minus when switching to Left_Top, plus when switching away. Spacing 10 × 6 moves
-            // (10, 0) to (5, -3).
-            if (calRecipe.StaticCenterType != StaticCenterType)
+            // (10, 0) to (5, -3). Centres pushed above already suit the new type, so they are not
+            // shifted again.
+            else if (calRecipe.StaticCenterType != StaticCenterType)
             {
                 foreach (var fovRecipe in fovRecipes)
                 {

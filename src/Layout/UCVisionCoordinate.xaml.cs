@@ -58,8 +58,8 @@ namespace VisionUI.Layout
 
         /// <summary>
         /// Swaps the axis colours when IsReverse flips. XColor and YColor are plain properties
-        /// without change notification, so a swap after load does not repaint the bound polygons
-        /// and lines.
+        /// without change notification, so the DataContext is set again to repaint the bound
+        /// polygons and lines.
         /// </summary>
         private static void OnReverseChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -76,6 +76,8 @@ namespace VisionUI.Layout
                 Coord.XColor = new SolidColorBrush(Color.FromRgb(187, 38, 73));
                 Coord.YColor = new SolidColorBrush(Color.FromRgb(255, 190, 152));
             }
+            Coord.DataContext = null;
+            Coord.DataContext = Coord;
         }
 
         /// <summary>

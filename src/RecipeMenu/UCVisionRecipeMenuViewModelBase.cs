@@ -529,7 +529,10 @@ namespace VisionUI.RecipeMenu
                     NotifyPropertyChanged(nameof(MoveObjectTypeX));
                     NotifyPropertyChanged(nameof(MoveObjectTypeY));
 
-                    MotorDirectionT = SelectedSubsysItem.LayoutRecipe.MotorDirection.DirectionT;
+                    // Loaded from the recipe without running the setters, so selecting changes nothing in it.
+                    _useAlignMotor = SelectedSubsysItem.LayoutRecipe.IsAlignMotor;
+                    NotifyPropertyChanged(nameof(UseAlignMotor));
+                    NotifyPropertyChanged(nameof(MotorDirectionT));
 
                     FovDistX = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).X;
                     FovDistY = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).Y;

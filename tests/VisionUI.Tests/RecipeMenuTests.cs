@@ -1,33 +1,124 @@
+using System;
 using System.Linq;
+using Aurora.View;
 using VisionCommon;
+using VisionUI.Layout;
 using VisionUI.RecipeMenu;
 using Xunit;
 
 namespace VisionUI.Tests
 {
-    public class RecipeMenuTests
+    // Selecting a subsystem builds its property page (a WPF control), so under Mono these tests set
+    // SelectedVisionDef and the page name directly and pass the items the view would pass.
+    public class RecipeMenuTests : IDisposable
     {
-        static VisionDef OneUnit()
+        readonly TestEnvironment _env = new TestEnvironment();
+        readonly UCVisionRecipeMenuModel _vm;
+
+        public RecipeMenuTests()
         {
-            var def = new VisionDef();
-            var unit = new UnitRecipe { UnitId = eUnitId.unit_1, UnitName = "unit_1" };
-            unit.SubSysRecipes.Add(new SubSysRecipe { SubSysId = eSubSysId.subsys_1, SubSysName = "subsys_1" });
-            unit.SubSysRecipes[0].FovRecipes.Add(new FovRecipe { FovId = eFovId.fov_1, FovName = "fov_1" });
-            def.UnitRecipes.Add(unit);
-            return def;
+            _vm = new UCVisionRecipeMenuModel(_env.Env) { SelectedVisionDef = new VisionDef() };
+        }
+
+        public void Dispose() => _env.Dispose();
+
+        [Fact]
+        public void AddUnit_takes_the_lowest_free_id_with_subsystem_fov_and_align_zero_and_stops_at_ten()
+        {
+            for (int i = 0; i < 3; i++) _vm.CMD_AddUnit.Execute(null);
+            _vm.CMD_DeleteUnit.Execute(_vm.SelectedVisionDef.UnitRecipes[1]);
+            _vm.CMD_AddUnit.Execute(null);
+
+            var added = _vm.SelectedVisionDef.UnitRecipes.Last();
+            Assert.Equal(eUnitId.unit_2, added.UnitId);
+            Assert.Equal("unit_2", added.UnitName);
+            var subSys = added.SubSysRecipes.Single();
+            Assert.Equal(eSubSysId.subsys_1, subSys.SubSysId);
+            Assert.Equal(eSubSysType.FOV, subSys.SubSysType);
+            Assert.Equal((eFovId)0, subSys.FovRecipes.Single().FovId);
+            Assert.Equal((eAlignId)0, subSys.AlignRecipes.Single().AlignId);
+
+            for (int i = 0; i < 8; i++) _vm.CMD_AddUnit.Execute(null);
+            Assert.Equal(10, _vm.SelectedVisionDef.UnitRecipes.Count);
+            Assert.Equal("Exceed Maximum UnitRecipe Count : 10", MessageUtil.LastErrorToast);
         }
 
         [Fact]
-        public void OnChanged_loads_the_saved_recipe_and_selects_unit_and_subsystem_zero()
+        public void Subsystems_are_added_up_to_twenty_and_deleted_from_their_unit()
         {
-            using var env = new TestEnvironment(OneUnit());
-            var vm = new UCVisionRecipeMenuModel(env.Env);
+            _vm.CMD_AddUnit.Execute(null);
+            var unit = _vm.SelectedVisionDef.UnitRecipes[0];
+            for (int i = 0; i < 20; i++) _vm.CMD_AddSubSysRecipe.Execute(unit);
+            Assert.Equal(20, unit.SubSysRecipes.Count);
 
-            vm.OnChanged("Test");
+            _vm.CMD_DeleteSubSysRecipe.Execute(unit.SubSysRecipes[4]);
+            _vm.CMD_AddSubSysRecipe.Execute(unit);
+            Assert.Equal(eSubSysId.subsys_5, unit.SubSysRecipes.Last().SubSysId);
+        }
 
-            Assert.Equal("unit_1", vm.SelectedUnitItem.UnitName);
-            Assert.Equal("subsys_1", vm.SelectedSubsysItem.SubSysName);
-            Assert.Equal(eFovId.fov_1, vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[0].FovRecipes.Single().FovId);
+        [Fact]
+        public void AddRecipe_adds_to_the_list_of_the_selected_page_up_to_its_limit()
+        {
+            _vm.CMD_AddUnit.Execute(null);
+            var subSys = _vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[0];
+
+            _vm.SelectedSubsystemPropertyName = "FovRecipes";
+            for (int i = 0; i < 4; i++) _vm.CMD_AddRecipe.Execute(subSys);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, subSys.FovRecipes.Select(f => (int)f.FovId));
+            Assert.Equal("Exceed Maximum FovRecipe Count : 4", MessageUtil.LastErrorToast);
+
+            _vm.SelectedSubsystemPropertyName = "AlignRecipes";
+            for (int i = 0; i < 5; i++) _vm.CMD_AddRecipe.Execute(subSys);
+            Assert.Equal(5, subSys.AlignRecipes.Count);
+
+            _vm.SelectedSubsystemPropertyName = "InspRecipe";
+            _vm.CMD_AddRecipe.Execute(subSys);
+            Assert.Equal(4, subSys.FovRecipes.Count);
+            Assert.Equal(5, subSys.AlignRecipes.Count);
+        }
+
+        [Fact]
+        public void Presave_computes_the_coordinate_systems_that_the_motor_direction_and_move_objects_give()
+        {
+            _vm.CMD_AddUnit.Execute(null);
+            _vm.CMD_AddSubSysRecipe.Execute(_vm.SelectedVisionDef.UnitRecipes[0]);
+            var (stage, image) = (_vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[0], _vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[1]);
+            stage.LayoutRecipe.MotorDirection = CoordSystem.ToCoordSystem(eCoordSysType.cst1, eDirection.Positive, eDirection.Negative);
+            image.LayoutRecipe.MotorDirection = CoordSystem.ToCoordSystem(eCoordSysType.cst0, eDirection.Positive, eDirection.Negative);
+            image.LayoutRecipe.MoveObjectTypeX = eMoveObject.Image;
+            image.LayoutRecipe.IsAlignMotor = true;
+            image.LayoutRecipe.AlignMotorDirection = CoordSystem.ToCoordSystem(eCoordSysType.cst2, eDirection.Positive, eDirection.Negative);
+
+            // PreSaved runs this for every subsystem; its static layout step holds a WPF point list.
+            foreach (var subSysRecipe in _vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes) _vm.CalculateCoordSystem(subSysRecipe);
+
+            // Stage on both axes: teaching keeps the motor direction, the image system flips X and Y.
+            Assert.Equal(eCoordSysType.cst1, CoordSystem.ToCoordSysType(stage.TeachingDirectorRecipe.CoordSystem));
+            Assert.Equal(eCoordSysType.cst3, CoordSystem.ToCoordSysType(stage.CoordConvRecipe.CoordSystem));
+            Assert.Equal(eCoordSysType.cst1, CoordSystem.ToCoordSysType(stage.AlignDirectorRecipe.CoordSystem));
+            // Image on X: teaching flips X; Y (stage) flips the image system's Y.
+            Assert.Equal(eCoordSysType.cst6, CoordSystem.ToCoordSysType(image.TeachingDirectorRecipe.CoordSystem));
+            Assert.Equal(eCoordSysType.cst4, CoordSystem.ToCoordSysType(image.CoordConvRecipe.CoordSystem));
+            Assert.Equal(eCoordSysType.cst2, CoordSystem.ToCoordSysType(image.AlignDirectorRecipe.CoordSystem));
+        }
+
+        [Fact]
+        public void CamLayoutSetting_turns_rotation_and_flip_into_a_coordinate_type_and_saves_them_back()
+        {
+            var camera = new CameraBase("cam_9");
+            _env.Env.DeviceManager.Add(camera, new CamConfig { SetupDirection = new SetupDirection { RotationX = 90, FlipY = eFlipY.Flip } });
+            var vm = new CamLayoutSettingViewModel("cam_9");
+            Assert.Equal(eCoordSysType.cst5, vm.CamCoordSysType);
+
+            vm.CamCoordSysType = eCoordSysType.cst2;
+            // The save ends with a message box, which needs WPF; the config is written before it.
+            Assert.ThrowsAny<Exception>(() => vm.CMD_Save.Execute(null));
+            var reloaded = new Aurora.Api.DeviceManager(System.IO.Path.Combine(_env.Env.RecipeFolder, "Device"));
+            reloaded.Add(new CameraBase("cam_9"), new CamConfig());
+            var cfg = (CamConfig)reloaded.GetDeviceConfig("cam_9");
+            Assert.Equal(180, cfg.SetupDirection.RotationX);
+            Assert.Equal(eFlipY.Normal, cfg.SetupDirection.FlipY);
+            Assert.True(camera.IsActivated);
         }
     }
 }

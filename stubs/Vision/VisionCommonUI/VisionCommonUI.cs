@@ -8,9 +8,9 @@ namespace VisionCommonUI
 {
     public static class MessageBoxUtil
     {
-        public static MessageBoxResult ShowMessageBoxOk(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Information);
-        public static MessageBoxResult ShowMessageBoxError(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Error);
-        public static MessageBoxResult ShowMessageBoxWarning(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Warning);
+        public static void ShowMessageBoxOk(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Information);
+        public static void ShowMessageBoxError(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Error);
+        public static void ShowMessageBoxWarning(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Warning);
         public static MessageBoxResult ShowMessageBoxQuestion(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.YesNo, MessageBoxImage.Question);
     }
 
