@@ -338,7 +338,7 @@ namespace VisionUI.ProcTest
             set => SetProperty(ref _f4, value);
         }
 
-        private Aligner _Aligner;
+        private VisionAligner.Aligner _Aligner;
         private Calibrator _Calibrator;
 
         public ICommand ApplyCommand { get; }

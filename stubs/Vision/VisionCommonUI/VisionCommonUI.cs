@@ -23,6 +23,11 @@ namespace VisionCommonUI
             HorizontalAlignment = HorizontalAlignment.Center;
             VerticalAlignment = VerticalAlignment.Center;
         }
+
+        public UCRecipeErrorTextBlock(string message) : this()
+        {
+            Text = message;
+        }
     }
 }
 
