@@ -622,8 +622,12 @@ namespace VisionUI.ProcTest
 
                 _align_res = (result.Delta.X, result.Delta.Y, result.Delta.T.Degree);
                 // The ICP angle is in radians and is turned into degrees here, so both results
-                // share the degree unit that ApplyAlignment expects.
-                _align_res_icp = (icp.T[0], icp.T[1], icp.Theta * (180.0 / Math.PI));
+                // share the degree unit that ApplyAlignment expects. Its translation belongs to a
+                // rotation about (0,0); ApplyAlignment rotates about the theta origin O, so the
+                // shift becomes T - O + R(O).
+                double c = Math.Cos(icp.Theta), s = Math.Sin(icp.Theta);
+                _align_res_icp = (icp.T[0] - thetaOrigin.X + thetaOrigin.X * c - thetaOrigin.Y * s,
+                                  icp.T[1] - thetaOrigin.Y + thetaOrigin.X * s + thetaOrigin.Y * c, icp.Theta * (180.0 / Math.PI));
             }
 
             // Compose transformed points clouds
@@ -688,18 +692,17 @@ namespace VisionUI.ProcTest
             CirclePoint("mea4").FillColor = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Pink);
 
 
-            // Tooltips show values to two decimals. Some labels put a literal '+' in front, even
-            // when the value is negative.
-            CirclePoint("mea1").Tooltip = $" x1 : +{MeasureX1:F2}\n" +
-                    $"y1 : +{MeasureY1:F2}";
+            // Tooltips show values to two decimals, each with its own sign.
+            CirclePoint("mea1").Tooltip = $" x1 : {MeasureX1:F2}\n" +
+                    $"y1 : {MeasureY1:F2}";
 
             CirclePoint("mea2").Tooltip = $" x2 : {MeasureX2:F2}\n" +
-                    $"y2 : +{MeasureY2:F2}";
+                    $"y2 : {MeasureY2:F2}";
 
             CirclePoint("mea3").Tooltip = $" x3 : {MeasureX3:F2}\n" +
                     $"y3 : {MeasureY3:F2}";
 
-            CirclePoint("mea4").Tooltip = $" x4 : +{MeasureX4:F2}\n" +
+            CirclePoint("mea4").Tooltip = $" x4 : {MeasureX4:F2}\n" +
                     $"y4 : {MeasureY4:F2}";
 
             // SetTopLeft is called with the Y coordinate first and the X coordinate second.
