@@ -172,7 +172,7 @@ namespace VisionUI.Setup
             }
             catch (Exception err)
             {
-                _Logger.FuncE("{0}", err.Message);
+                _Logger.FuncE(err.Message, nameof(AddSharpnessROI));
             }
         }
 

@@ -132,7 +132,7 @@ namespace VisionUI.Setup
                 ISequence seq = VisionEnv.AuroraEnv.SequenceEntry[VisionKeys.CenterTuningSeqKey];
                 // The sequence is emergency-stopped before the views are disposed, so the run does
                 // not keep reporting into views that are being torn down.
-                if (seq != null) { if (seq.RunState != ESequenceState.IDLE) { seq.EmergencyStop(); } }
+                if (seq != null) { if (seq.RunState != SequenceRunState.Idle) { seq.EmergencyStop(); } }
                 Dispose();
             }
         }

@@ -118,10 +118,9 @@ namespace VisionUI.Setup
 
         private void SetObservable()
         {
-            // The save event is filtered to this field of view by name, so views with the same
-            // FovName would all react to it.
+            // The save event is filtered to this field of view by its key.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.VISION_REPEAT_SAVE_PARAMS)
-                       .Where(x => x.From == _FovRecipe.FovName)
+                       .Where(x => x.From == _FovInfo.GetKey())
                        .Subscribe(msg =>
                        {
                            UpdatePatternId(msg);
@@ -337,7 +336,7 @@ namespace VisionUI.Setup
                 var visionRepeatManualRun = VisionEnv.AuroraEnv.SequenceEntry[VisionKeys.VisionRepeatSeqKey];
                 if (visionRepeatManualRun != null)
                 {
-                    if (visionRepeatManualRun.RunState != SEQUENCE_RUN_STATE.SEQUENCE_STOPPED)
+                    if (visionRepeatManualRun.RunState != SequenceRunState.Idle)
                     {
                         visionRepeatManualRun.EmergencyStop();
                     }
@@ -347,7 +346,7 @@ namespace VisionUI.Setup
                 var visionRepeatDynamicManualRun = VisionEnv.AuroraEnv.SequenceEntry[VisionKeys.VisionRepeatDynamicSeqKey];
                 if (visionRepeatDynamicManualRun != null)
                 {
-                    if (visionRepeatDynamicManualRun.RunState != SEQUENCE_RUN_STATE.SEQUENCE_STOPPED)
+                    if (visionRepeatDynamicManualRun.RunState != SequenceRunState.Idle)
                     {
                         visionRepeatDynamicManualRun.EmergencyStop();
                     }

@@ -295,7 +295,7 @@ namespace VisionUI.Setup
                     _FovRecipe = VisionRecipeManager.GetFovRecipe(_FovInfo);
                     // Kept in _Seq so that DoCancel stops the run started last.
                     _Seq = Application.Current.AuroraEnv().SequenceEntry[VisionKeys.VisionRepeatSeqKey];
-                    _Seq?.Start(new SetupSeqParams_VisionRepeat(_FovInfo, SelectedPatternInfo, RepeatCount, eDisplayType.Fail), OnCompleted, check: true);
+                    _Seq?.Start(new SetupSeqParams_VisionRepeat(_FovInfo, SelectedPatternInfo, RepeatCount, eDisplayType.Fail), OnCompleted, isRethrow: true);
                 }
             }
             else
@@ -317,7 +317,7 @@ namespace VisionUI.Setup
                     VisionRepeatLogItems.Clear();
                     _FovRecipe = VisionRecipeManager.GetFovRecipe(_FovInfo);
                     _Seq = Application.Current.AuroraEnv().SequenceEntry[VisionKeys.VisionRepeatDynamicSeqKey];
-                    _Seq?.Start(new SetupSeqParams_DynamicRepeat(_FovInfo, SelectedPatternInfo, RepeatCount, 1, eDisplayType.Fail), OnCompletedDynamic, check: true);
+                    _Seq?.Start(new SetupSeqParams_DynamicRepeat(_FovInfo, SelectedPatternInfo, RepeatCount, 1, eDisplayType.Fail), OnCompletedDynamic, isRethrow: true);
                 }
             }
             else
@@ -344,7 +344,7 @@ namespace VisionUI.Setup
             UpdateRecipeFromUI();
 
             RecipeFileManager.SaveVisionRecipe();
-            VisionEnv.AuroraEnv.EventPublisher.Publish(new EventMessage(_FovRecipe.FovName, VisionEventId.VISION_REPEAT_SAVE_PARAMS, VisionRepeatRecipe));
+            VisionEnv.AuroraEnv.EventPublisher.Publish(new EventMessage(_FovInfo.GetKey(), VisionEventId.VISION_REPEAT_SAVE_PARAMS, VisionRepeatRecipe));
         }
 
         /// <summary>

@@ -17,7 +17,8 @@ namespace VisionCommon
         public double X { get; set; }
         public double Y { get; set; }
 
-        public object Clone() => MemberwiseClone();
+        public DoublePoint Clone() => (DoublePoint)MemberwiseClone();
+        object ICloneable.Clone() => Clone();
 
         /// <summary>The result has the type of the left operand.</summary>
         public static DoublePoint operator +(DoublePoint a, DoublePoint b) => a.With(a.X + b.X, a.Y + b.Y);
