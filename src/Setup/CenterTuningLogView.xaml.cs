@@ -6,7 +6,6 @@ using VisionCommon;
 using VisionCommonUI;
 using Aurora.Api;
 using System.Reactive.Linq;
-using Aurora.View.ViewModel;
 using Aurora.Api.Devices;
 using VisionSequence.Setup;
 

@@ -6,8 +6,6 @@ using Aurora.View;
 using VisionCommon;
 using VisionCommonUI;
 using System.Collections.ObjectModel;
-using Aurora.View.ViewModel;
-using Aurora.API;
 
 
 namespace VisionUI.Setup

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using VisionCommon;
-using Aurora.View.ViewModel;
+using Aurora.View;
 using VisionSequence.Setup;
 using VisionSequence;
 using Aurora;
 using Aurora.Api;
 using VisionCommonUI.Resources;
-using Aurora.API;
 using VisionCommonUI;
 using Aurora.Api.Devices;
 

@@ -6,9 +6,6 @@ using VisionCommonUI;
 using VisionSequence.Setup;
 using Aurora.Api;
 using Aurora.View;
-using Aurora.View.ViewModel;
-using Aurora.API;
-using VisionAligner.Setup;
 using Aurora.Api.Devices;
 
 namespace VisionUI.Setup

@@ -6,7 +6,6 @@ using VisionCommon;
 using System.Reactive.Linq;
 using Aurora.Api;
 using VisionCommonUI;
-using Aurora.System;
 
 namespace VisionUI.Setup
 {

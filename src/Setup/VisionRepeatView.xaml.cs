@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using VisionCommon;
-using AuroraUIComponent;
 using System.Reactive.Linq;
 using Aurora.Api;
 using VisionInspector;
