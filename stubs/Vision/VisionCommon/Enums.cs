@@ -1,5 +1,8 @@
 // Stand-in for the program's common enums (VisionCommon). Where callers spell one value two ways,
-// both names carry the same value.
+// both names carry the same value; the second spelling is left out of XML so that each value
+// has one name there.
+using System.Xml.Serialization;
+
 namespace VisionCommon
 {
     public enum eUnitId { unit_1, unit_2, unit_3, unit_4, unit_5, unit_6, unit_7, unit_8, unit_9, unit_10 }
@@ -10,15 +13,15 @@ namespace VisionCommon
         subsys_11, subsys_12, subsys_13, subsys_14, subsys_15, subsys_16, subsys_17, subsys_18, subsys_19, subsys_20
     }
 
-    public enum eSubSysType { FOV, ALIGN, Align = ALIGN, Saligner, HW, Light, CALIBRATION }
+    public enum eSubSysType { FOV, ALIGN, [XmlIgnore] Align = ALIGN, Saligner, HW, Light, CALIBRATION }
 
     public enum eFovId
     {
         None = -1,
-        Undefined = None,
+        [XmlIgnore] Undefined = None,
         fov_1 = 0, fov_2, fov_3, fov_4, Align_5, Align_6,
-        ZERO = fov_1, ONE = fov_2, TWO = fov_3, THREE = fov_4,
-        LEFTUP = fov_1, RIGHTUP = fov_2, LEFTDOWN = fov_3, RIGHTDOWN = fov_4,
+        [XmlIgnore] ZERO = fov_1, [XmlIgnore] ONE = fov_2, [XmlIgnore] TWO = fov_3, [XmlIgnore] THREE = fov_4,
+        [XmlIgnore] LEFTUP = fov_1, [XmlIgnore] RIGHTUP = fov_2, [XmlIgnore] LEFTDOWN = fov_3, [XmlIgnore] RIGHTDOWN = fov_4,
         CENTER = 10,
         ALL_FOV = 99
     }
@@ -48,9 +51,9 @@ namespace VisionCommon
 
     public enum eMoveObject { Stage, Image }
 
-    public enum eCoordUnit { Micro, Um = Micro, um = Micro, Milli }
+    public enum eCoordUnit { Micro, [XmlIgnore] Um = Micro, [XmlIgnore] um = Micro, Milli }
 
-    public enum eColor { RED, Red = RED, BLUE, Magenta, White, Green, Yellow }
+    public enum eColor { RED, [XmlIgnore] Red = RED, BLUE, Magenta, White, Green, Yellow }
 
     public enum eCALIBRATOR { OK = 0, CFOV_SELECTFOV_NOT_INITIALIZED = -1001 }
 }
