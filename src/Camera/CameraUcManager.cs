@@ -5,7 +5,6 @@ using Aurora.Api;
 using System.Linq;
 using VisionCommon;
 using System.Reactive.Linq;
-using VisionCommon.MachineDataStorages;
 using System.Windows.Forms;
 using System.Drawing;
 using VisionCommon.Database;

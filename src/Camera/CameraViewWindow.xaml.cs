@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using VisionUI.Camera;
 using VisionCommon;
 using VisionCommon.Database;
+using MilUI;
 
 namespace VisionUI.Camera
 {

@@ -3,6 +3,7 @@ using System;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using VisionCommon;
 
 namespace VisionUI.Pattern
 {
@@ -49,8 +50,25 @@ namespace VisionUI.Pattern
             }));
         }
 
+        /// <summary>
+        /// Builds a BcrLogView with its BcrLogViewModel for each subsystem that has a FOV, side by
+        /// side in gridBcrLogView_Flex.
+        /// </summary>
         private void InitializeView()
         {
+            gridBcrLogView_Flex.Children.Clear();
+            gridBcrLogView_Flex.ColumnDefinitions.Clear();
+            foreach (UnitInfo unitInfo in VisionRecipeManager.GetUnitInfos())
+            {
+                foreach (SubSysInfo subSysInfo in VisionRecipeManager.GetSubSysInfos(unitInfo))
+                {
+                    if (VisionRecipeManager.GetFovCnt(subSysInfo) == 0) continue;
+                    BcrLogView view = new BcrLogView(subSysInfo) { DataContext = new BcrLogViewModel(subSysInfo) };
+                    Grid.SetColumn(view, gridBcrLogView_Flex.ColumnDefinitions.Count);
+                    gridBcrLogView_Flex.ColumnDefinitions.Add(new ColumnDefinition());
+                    gridBcrLogView_Flex.Children.Add(view);
+                }
+            }
             _IsViewInitialized = true;
         }
 

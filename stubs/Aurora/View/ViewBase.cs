@@ -9,7 +9,7 @@ using Aurora.Api;
 
 namespace Aurora.View
 {
-    public class NotifyPropertyChangedBase : INotifyPropertyChanged
+    public partial class NotifyPropertyChangedBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -15,11 +15,15 @@ namespace VisionCommonUI
     }
 
     /// <summary>Shows the recipe error text where a screen has nothing to show.</summary>
-    public class UCRecipeErrorTextBlock : TextBlock
+    public class UCRecipeErrorTextBlock : Label
     {
-        public UCRecipeErrorTextBlock()
+        public UCRecipeErrorTextBlock() : this(VisionCommonUI.Resources.StrTokens.RecipeErrorMessage)
         {
-            Text = VisionCommonUI.Resources.StrTokens.RecipeErrorMessage;
+        }
+
+        public UCRecipeErrorTextBlock(string message)
+        {
+            Content = message;
             HorizontalAlignment = HorizontalAlignment.Center;
             VerticalAlignment = VerticalAlignment.Center;
         }
