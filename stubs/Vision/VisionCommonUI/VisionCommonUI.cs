@@ -15,18 +15,17 @@ namespace VisionCommonUI
     }
 
     /// <summary>Shows the recipe error text where a screen has nothing to show.</summary>
-    public class UCRecipeErrorTextBlock : TextBlock
+    public class UCRecipeErrorTextBlock : Label
     {
-        public UCRecipeErrorTextBlock()
+        public UCRecipeErrorTextBlock() : this(VisionCommonUI.Resources.StrTokens.RecipeErrorMessage)
         {
-            Text = VisionCommonUI.Resources.StrTokens.RecipeErrorMessage;
-            HorizontalAlignment = HorizontalAlignment.Center;
-            VerticalAlignment = VerticalAlignment.Center;
         }
 
-        public UCRecipeErrorTextBlock(string message) : this()
+        public UCRecipeErrorTextBlock(string message)
         {
-            Text = message;
+            Content = message;
+            HorizontalAlignment = HorizontalAlignment.Center;
+            VerticalAlignment = VerticalAlignment.Center;
         }
     }
 }
