@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Windows;
 
 using Aurora.Api;
-using Aurora.VisionInterface;
 using Aurora.View;
 
 using VisionCommon;
@@ -91,7 +90,7 @@ namespace VisionUI.Setup
             try
             {
                 PlanListItems?.Clear();
-                var calResults = _CsvManager.LoadCsv<CalResultItem>(_SubSysInfo, date, eSaveDataType.Calibration);
+                var calResults = _CsvManager.LoadCsv<CalResultItem>(_SubSysInfo, date, eSaveDataType.CalLog);
                 if (calResults != null)
                 {
                     foreach (var calResult in calResults)

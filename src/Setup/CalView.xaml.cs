@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using Aurora.Api;
 using VisionCommon;
 using MilUI;
 using VisionCommonUI;
@@ -132,8 +133,8 @@ namespace VisionUI.Setup
                 var tabItem = new TabItem();
                 var fovRecipe = VisionRecipeManager.GetFovRecipe(fovInfo);
                 tabItem.Header = fovRecipe.FovName;
-                // Each tab registers its own view model, and SetCalParamViewModel keeps only the
-                // last one. So with several FOVs, calibration results go to the last tab only.
+                // Each tab registers its own view model with the CalViewModel, which reloads them
+                // all after calibration results are applied.
                 tabItem.Content = GetCalParamView(fovInfo);
                 tabItem.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
                 tabControl.Items.Add(tabItem);
@@ -205,7 +206,7 @@ namespace VisionUI.Setup
                 var cal_seq = VisionEnv.AuroraEnv.SequenceEntry[VisionKeys.CalSeqKey];
                 if (cal_seq != null)
                 {
-                    if (cal_seq.RunState != eSequenceRunState.Idle)
+                    if (cal_seq.RunState != SequenceRunState.Idle)
                     {
                         cal_seq.EmergencyStop();
                     }
@@ -318,6 +319,7 @@ namespace VisionUI.Setup
                     }
                 }
             }
+            (this.DataContext as CalViewModel).ClearCalParamViewModels();
 
             gridCalParamView.Children.Clear();
         }

@@ -33,6 +33,7 @@ namespace VisionUI.Setup
         public CalSettingViewModel _CalSettingViewModel;
         public CalLogViewModel _CalLogViewModel;
         public CalParamViewModel _CalParamViewModel;
+        public List<CalParamViewModel> _CalParamViewModels = new List<CalParamViewModel>();
 
         private Logger Log = new Logger("CalViewModel");
 
@@ -64,6 +65,12 @@ namespace VisionUI.Setup
         public void SetCalParamViewModel(CalParamViewModel calParamViewModel)
         {
             _CalParamViewModel = calParamViewModel;
+            _CalParamViewModels.Add(calParamViewModel);
+        }
+
+        public void ClearCalParamViewModels()
+        {
+            _CalParamViewModels.Clear();
         }
 
         //-----------------------------------------------------------------------
@@ -127,6 +134,9 @@ namespace VisionUI.Setup
             if (result.Results.Count > 0)
             {
                 _CalParamViewModel.SetCalResult(result.Results, _CalSettingViewModel.CalSetupRecipe);
+                // SetCalResult writes every FOV but reloads only its own copies; every FOV's tab
+                // reloads, so that its Save does not write the old values back.
+                _CalParamViewModels.ForEach(vm => vm.UpdateRecipeFromFile());
                 SaveCsvLog();
             }
             else

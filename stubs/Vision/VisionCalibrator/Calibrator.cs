@@ -5,7 +5,7 @@ using VisionCommon;
 
 namespace VisionCalibrator
 {
-    public class Calibrator
+    public partial class Calibrator
     {
         public Calibrator(FovInfo fovInfo)
         {

@@ -6,7 +6,7 @@ using Aurora.View;
 
 namespace VisionCommonUI
 {
-    public static class MessageBoxUtil
+    public static partial class MessageBoxUtil
     {
         public static void ShowMessageBoxOk(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Information);
         public static void ShowMessageBoxError(string message) => MessageBox.Show(message, "Vision", MessageBoxButton.OK, MessageBoxImage.Error);
