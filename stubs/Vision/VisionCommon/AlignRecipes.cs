@@ -5,11 +5,6 @@ namespace VisionCommon
     /// <summary>The one mode the stand-in aligner computes: a least-squares rigid fit.</summary>
     public enum eAlignMode { Normal }
 
-    public partial class AlignRecipe
-    {
-        public ProcParams ProcParams { get; set; } = new ProcParams();
-    }
-
     public partial class ProcParams
     {
         public eAlignMode AlignMode { get; set; }

@@ -16,12 +16,7 @@ namespace VisionCommon
         public VisionRepeatRecipe VisionRepeatRecipe { get; set; } = new VisionRepeatRecipe();
     }
 
-    public partial class SubSysRecipe
-    {
-        public SubSysSetupRecipe SubSysSetupRecipe { get; set; } = new SubSysSetupRecipe();
-    }
-
-    public partial class SubSysSetupRecipe : RecipeBase<SubSysSetupRecipe>
+    public partial class SubSysSetupRecipe
     {
         public CenterTuningRecipe CenterTuningRecipe { get; set; } = new CenterTuningRecipe();
     }

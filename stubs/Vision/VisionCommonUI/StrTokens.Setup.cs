@@ -8,6 +8,5 @@ namespace VisionCommonUI.Resources
         public const string MSG_W_NumberUnderMinFormat = "{0} must be at least {1}.";
         public const string MSG_W_NumberOverMaxFormat = "{0} must be at most {1}.";
         public const string MSG_Q_ConfirmRunVisionRepeat = "Run the vision repeat test now?";
-        public const string MSG_E_NumberInvalid = "{0} must lie between {1} and {2}.";
     }
 }
