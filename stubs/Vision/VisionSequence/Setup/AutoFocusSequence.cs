@@ -56,6 +56,9 @@ namespace VisionSequence.Setup
         /// <summary>The simulated lens's depth of field (µm): the sharpness halves this far from focus.</summary>
         public double DepthOfField { get; set; } = 50;
 
+        /// <summary>How long (ms) one step (Z move and grab) of the simulated machine takes.</summary>
+        public int StepTimeMs { get; set; } = 50;
+
         protected override object Run(object param, CancellationToken token)
         {
             var p = (SetupSeqParams_AutoFocus)param;
@@ -82,6 +85,7 @@ namespace VisionSequence.Setup
             }
             for (int i = 0; start + i * pitch <= end + 1e-9; i++)
             {
+                token.WaitHandle.WaitOne(StepTimeMs);
                 token.ThrowIfCancellationRequested();
                 double z = start + i * pitch;
                 var log = new AutoFocusLog

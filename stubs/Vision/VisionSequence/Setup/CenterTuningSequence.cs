@@ -36,6 +36,9 @@ namespace VisionSequence.Setup
         /// <summary>The share of each commanded correction the simulated stage carries out.</summary>
         public double CorrectionRatio { get; set; } = 0.5;
 
+        /// <summary>How long (ms) one step (grab, align and stage move) of the simulated machine takes.</summary>
+        public int StepTimeMs { get; set; } = 50;
+
         protected override object Run(object param, CancellationToken token)
         {
             var p = (SetupSeqParams_CenterTuning)param;
@@ -43,6 +46,7 @@ namespace VisionSequence.Setup
             int count = 0;
             while (count < p.CenterTuningRecipe.MaxCnt)
             {
+                token.WaitHandle.WaitOne(StepTimeMs);
                 token.ThrowIfCancellationRequested();
                 p.CallBackAlignDelta?.Invoke(new Position(offset.X, offset.Y, offset.T));
                 count++;

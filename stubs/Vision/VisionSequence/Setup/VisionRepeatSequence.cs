@@ -71,6 +71,9 @@ namespace VisionSequence.Setup
         /// <summary>The simulated camera's pixel size (µm per pixel).</summary>
         public double PixelSize { get; set; } = 5;
 
+        /// <summary>How long (ms) one step (grab and find) of the simulated machine takes.</summary>
+        public int StepTimeMs { get; set; } = 50;
+
         protected override object Run(object param, CancellationToken token)
         {
             var p = (SetupSeqParams_VisionRepeat)param;
@@ -85,6 +88,7 @@ namespace VisionSequence.Setup
 
             for (int i = 1; i <= p.RepeatCount; i++)
             {
+                token.WaitHandle.WaitOne(StepTimeMs);
                 token.ThrowIfCancellationRequested();
                 // The ideal stage comes back exactly, so a dynamic find sees what a static one sees.
                 var found = (ImagePoint)p.PatternInfo.TrainParam.TrainOrigin.Origin.Clone();
