@@ -34,6 +34,7 @@ namespace VisionUI.Example
 
             AddTab("Recipe", new UCVisionRecipeMenuView { DataContext = recipeMenu });
             AddTab("Process test", new VisionUI.ProcTest.SubMenuProcTestView());
+            AddTab("Calibration", new VisionUI.Setup.SubMenuCalView());
             foreach (var camId in VisionRecipeManager.GetCamIds(VisionRecipeManager.GetFovRecipes(VisionRecipeManager.GetFovInfos())))
             {
                 AddTab("Layout " + camId, new CamLayoutSettingView { DataContext = new CamLayoutSettingViewModel(camId.ToString()) });
