@@ -35,6 +35,9 @@ namespace VisionUI.Example
             AddTab("Recipe", new UCVisionRecipeMenuView { DataContext = recipeMenu });
             AddTab("Process test", new VisionUI.ProcTest.SubMenuProcTestView());
             AddTab("Calibration", new VisionUI.Setup.SubMenuCalView());
+            AddTab("Autofocus", new VisionUI.Setup.SubMenuAutoFocusView());
+            AddTab("Center tuning", new VisionUI.Setup.SubMenuCenterTuningView());
+            AddTab("Vision repeat", new VisionUI.Setup.SubMenuVisionRepeatView());
             foreach (var camId in VisionRecipeManager.GetCamIds(VisionRecipeManager.GetFovRecipes(VisionRecipeManager.GetFovInfos())))
             {
                 AddTab("Layout " + camId, new CamLayoutSettingView { DataContext = new CamLayoutSettingViewModel(camId.ToString()) });

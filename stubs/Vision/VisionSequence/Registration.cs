@@ -9,6 +9,7 @@ namespace VisionCommon
         static partial void SetupSequences(AuroraEnvironment env)
         {
             VisionSequence.Setup.CalSequence.Register(env);
+            VisionSequence.Setup.SetupSequences.Register(env);
         }
     }
 }
