@@ -26,24 +26,28 @@ namespace VisionUI.Pattern
     }
 
     /// <summary>
-    /// The patterns of a FOV or camera in pattern-number order, one line per number, so a line's
-    /// position in the list is its pattern number (PatternListView copies by that position).
-    /// Register saves the selected number's main pattern, taught on the find ROI drawn on the
-    /// camera display when there is one.
+    /// The patterns of a FOV, or of its camera, in pattern-number order, one line per number, so a
+    /// line's position in the list is its pattern number (PatternListView copies by that
+    /// position). Register saves the selected number's main pattern, taught on the find ROI drawn
+    /// on the camera display when there is one (else it is kept as not registered).
     /// </summary>
-    public abstract class PatternListViewModelBase : NotifyPropertyChangedBase
+    public class PatternListViewModel : NotifyPropertyChangedBase
     {
+        private readonly bool _IsCamPattern;
         private PatternListItem _SelectedPattern;
 
-        protected PatternListViewModelBase(FovInfo fovInfo, ICameraDisplay display)
+        public PatternListViewModel(FovInfo fovInfo, ICameraDisplay display, bool isCamPattern)
         {
             FovInfo = fovInfo;
             Display = display;
+            _IsCamPattern = isCamPattern;
+            CamId = VisionRecipeManager.GetCamRecipe(fovInfo).CamId;
             CMD_RegisterPattern = new DelegateCommand(_ => RegisterPattern());
             LoadPatterns();
         }
 
         public FovInfo FovInfo { get; }
+        public eCamId CamId { get; }
         public ICameraDisplay Display { get; }
         public ObservableCollection<PatternListItem> Patterns { get; } = new ObservableCollection<PatternListItem>();
         public ICommand CMD_RegisterPattern { get; }
@@ -62,9 +66,6 @@ namespace VisionUI.Pattern
             }
         }
 
-        protected abstract PatternAgentBase GetAgent();
-        protected abstract PatternInfo CreatePatternInfo(int patternId);
-
         public void LoadPatterns()
         {
             var mainPatterns = GetAgent().GetMainPatterns(FovInfo);
@@ -74,6 +75,20 @@ namespace VisionUI.Pattern
             {
                 Patterns.Add(new PatternListItem(i, mainPatterns.FirstOrDefault(p => p.GetPatternId() == i)));
             }
+        }
+
+        private PatternAgentBase GetAgent()
+        {
+            return _IsCamPattern ? CamPatternAgentManager.GetAgent(CamId) : FovPatternAgentManager.GetAgent(FovInfo.ToSubSysInfo());
+        }
+
+        private PatternInfo CreatePatternInfo(int patternId)
+        {
+            if (_IsCamPattern)
+            {
+                return new CamPatternInfo { PatternName = $"{CamId} pattern {patternId}", PatternIndex = new CamPatternIndex(CamId, patternId, 0) };
+            }
+            return new FovPatternInfo { PatternName = $"{FovInfo.FovName} pattern {patternId}", PatternIndex = new FovPatternIndex(FovInfo.ToSubSysInfo(), FovInfo.FovId, patternId, 0) };
         }
 
         private void RegisterPattern()
@@ -97,44 +112,19 @@ namespace VisionUI.Pattern
         }
     }
 
-    public class FovPatternListViewModel : PatternListViewModelBase
+    /// <summary>The FOV's own patterns, for the pattern list beside the FOV's camera view.</summary>
+    public class FovPatternListViewModel : PatternListViewModel
     {
-        public FovPatternListViewModel(FovInfo fovInfo, CameraView cameraView) : this(fovInfo, cameraView?.Display)
+        public FovPatternListViewModel(FovInfo fovInfo, CameraView cameraView) : base(fovInfo, cameraView?.Display, false)
         {
         }
-
-        internal FovPatternListViewModel(FovInfo fovInfo, ICameraDisplay display) : base(fovInfo, display)
-        {
-        }
-
-        protected override PatternAgentBase GetAgent() => FovPatternAgentManager.GetAgent(FovInfo.ToSubSysInfo());
-
-        protected override PatternInfo CreatePatternInfo(int patternId) => new FovPatternInfo
-        {
-            PatternName = $"{FovInfo.FovName} pattern {patternId}",
-            PatternIndex = new FovPatternIndex(FovInfo.ToSubSysInfo(), FovInfo.FovId, patternId, 0)
-        };
     }
 
-    public class CamPatternListViewModel : PatternListViewModelBase
+    /// <summary>The patterns of the FOV's camera, shared by every FOV on that camera.</summary>
+    public class CamPatternListViewModel : PatternListViewModel
     {
-        public CamPatternListViewModel(FovInfo fovInfo, CameraView cameraView) : this(fovInfo, cameraView?.Display)
+        public CamPatternListViewModel(FovInfo fovInfo, CameraView cameraView) : base(fovInfo, cameraView?.Display, true)
         {
         }
-
-        internal CamPatternListViewModel(FovInfo fovInfo, ICameraDisplay display) : base(fovInfo, display)
-        {
-            CamId = VisionRecipeManager.GetCamRecipe(fovInfo).CamId;
-        }
-
-        public eCamId CamId { get; }
-
-        protected override PatternAgentBase GetAgent() => CamPatternAgentManager.GetAgent(VisionRecipeManager.GetCamRecipe(FovInfo).CamId);
-
-        protected override PatternInfo CreatePatternInfo(int patternId) => new CamPatternInfo
-        {
-            PatternName = $"{CamId} pattern {patternId}",
-            PatternIndex = new CamPatternIndex(CamId, patternId, 0)
-        };
     }
 }

@@ -214,8 +214,17 @@ namespace VisionCommon
 
     public partial class CameraBase
     {
+        /// <summary>The host announces an activated device under this id, From the device id.</summary>
+        public const string DEVICE_ACTIVATED_EVENT = "AURORA_SYS_DEVICE_ACTIVATED";
+
         /// <summary>The display the live image goes to while live.</summary>
         public ICameraDisplay LiveDisplay { get; set; }
+
+        public override void Activate()
+        {
+            base.Activate();
+            VisionEnv.AuroraEnv?.EventPublisher.Publish(new EventMessage(Id, DEVICE_ACTIVATED_EVENT, this));
+        }
     }
 
     public static class CameraAgentManager

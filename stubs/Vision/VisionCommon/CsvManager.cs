@@ -19,12 +19,20 @@ namespace VisionCommon
         public string GetCsvPath(SubSysInfo subSysInfo, DateTime date, eSaveDataType dataType) =>
             Path.Combine(VisionEnv.AuroraEnv.LogFolder, date.ToString("yyyyMMdd"), $"{subSysInfo.GetKey()}_{dataType}.csv");
 
-        public void SaveCsv<T>(SubSysInfo subSysInfo, T item, eSaveDataType dataType) => SaveCsv(subSysInfo, new List<T> { item }, dataType);
-
-        /// <summary>Appends the items to today's file, with a header row when the file is new.</summary>
-        public void SaveCsv<T>(SubSysInfo subSysInfo, IEnumerable<T> items, eSaveDataType dataType)
+        /// <summary>
+        /// Appends one item, or each item of a collection, as rows to today's file, with a header
+        /// row (the item type's property names) when the file is new.
+        /// </summary>
+        public void SaveCsv<T>(SubSysInfo subSysInfo, T itemOrItems, eSaveDataType dataType)
         {
-            var props = typeof(T).GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToList();
+            var rows = itemOrItems is System.Collections.IEnumerable items && !(itemOrItems is string)
+                ? items.Cast<object>().ToList()
+                : new List<object> { itemOrItems };
+            if (rows.Count == 0)
+            {
+                return;
+            }
+            var props = rows[0].GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).ToList();
             string path = GetCsvPath(subSysInfo, DateTime.Now, dataType);
             lock (_lock)
             {
@@ -34,9 +42,9 @@ namespace VisionCommon
                 {
                     sb.AppendLine(string.Join(",", props.Select(p => Quote(p.Name))));
                 }
-                foreach (var item in items)
+                foreach (var row in rows)
                 {
-                    sb.AppendLine(string.Join(",", props.Select(p => Quote(Convert.ToString(p.GetValue(item), CultureInfo.InvariantCulture)))));
+                    sb.AppendLine(string.Join(",", props.Select(p => Quote(Convert.ToString(p.GetValue(row), CultureInfo.InvariantCulture)))));
                 }
                 File.AppendAllText(path, sb.ToString());
             }

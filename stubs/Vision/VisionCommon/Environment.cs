@@ -55,7 +55,7 @@ namespace VisionCommon
         static partial void SetupSequences(AuroraEnvironment env);
     }
 
-    public class VisionSetting
+    public partial class VisionSetting
     {
         public eCoordUnit CoordUnit { get; set; } = eCoordUnit.Micro;
         public bool UseCamPattern { get; set; }
