@@ -79,7 +79,7 @@ namespace VisionAligner
         }
     }
 
-    public static class AlignAgentManager
+    public static partial class AlignAgentManager
     {
         static readonly Dictionary<string, Aligner> _Aligners = new Dictionary<string, Aligner>();
 

@@ -35,14 +35,14 @@ namespace VisionCommon
     /// <summary>
     /// A rigid move: rotate by T about the theta origin, then shift by (X, Y).
     /// </summary>
-    public class AlignDelta
+    public partial class AlignDelta
     {
         public double X { get; set; }
         public double Y { get; set; }
         public Angle T { get; set; } = new Angle();
     }
 
-    public class AlignResult
+    public partial class AlignResult
     {
         public AlignDelta Delta { get; set; } = new AlignDelta();
     }

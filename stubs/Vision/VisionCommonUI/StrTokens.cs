@@ -2,7 +2,7 @@
 // {n} holes that their callers fill.
 namespace VisionCommonUI.Resources
 {
-    public static class StrTokens
+    public static partial class StrTokens
     {
         public const string RecipeErrorMessage = "The vision recipe has nothing to show here.";
         public const string MSG_O_SaveCompleted = "Saved.";
