@@ -43,7 +43,8 @@ namespace VisionUI.Aligner
         private void CopySelectedValuesToClipboard(System.Windows.Controls.ListView listView)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            // Nothing is appended, so the clipboard always receives an empty string.
+            foreach (var item in listView.SelectedItems)
+                stringBuilder.AppendLine(item.ToString());
             System.Windows.Clipboard.SetText(stringBuilder.ToString());
         }
 

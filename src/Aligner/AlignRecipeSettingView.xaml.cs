@@ -77,6 +77,7 @@ namespace VisionUI.Aligner
 
         public void CreateProcPatternSettingView()
         {
+            gridProcPatternSettingView.Children.Add(ProcPatternSettingView);
         }
 
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

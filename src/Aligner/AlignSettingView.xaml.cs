@@ -49,9 +49,7 @@ namespace VisionUI.Aligner
                     Header = align.AlignName,
                     Content = CreateAlignRecipeSettingView(align),
                 };
-                // Tab order comes from AlignId, but selection later maps SelectedIndex back to
-                // eAlignId. The two line up only when the ids are 0..n-1 in the order the tabs
-                // were added.
+                // The tab carries its align id; selection reads it back.
                 tab.TabIndex = (int)align.AlignId;
                 tab.Style = FindResource("styleSubMenuRootTabItem") as Style;
                 alignTabControl.Items.Add(tab);
@@ -68,7 +66,7 @@ namespace VisionUI.Aligner
         private void AlignTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             TabControl tabControl = sender as TabControl;
-            (DataContext as AlignSettingViewModel).SetCurrentAlignInfo((eAlignId)tabControl.SelectedIndex);
+            (DataContext as AlignSettingViewModel).SetCurrentAlignInfo((eAlignId)((TabItem)tabControl.SelectedItem).TabIndex);
         }
 
         private AlignRecipeSettingView CreateAlignRecipeSettingView(AlignInfo alignInfo)

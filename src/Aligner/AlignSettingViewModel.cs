@@ -9,7 +9,6 @@ using VisionSequence.Aligner;
 using System.Windows;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using DevExpress.Xpf.Charts;
 using System.Collections.Generic;
 using Position = Aurora.Api.Devices.Position;
 
@@ -25,6 +24,7 @@ namespace VisionUI.Aligner
         private SubSysInfo _SubSysInfo;
         private AlignInfo _CurrentAlignInfo;
         private AlignRecipe _CurrentAlignRecipe;
+        private ISequence _DiagramSeq;
         Logger _Logger = new Logger(typeof(AlignSettingViewModel).Name);
         #endregion
         #region public properties
@@ -164,6 +164,7 @@ namespace VisionUI.Aligner
                 // Subscribes before showing so a run started from the diagram reports completion;
                 // SeqDiagram_Closed removes both handlers.
                 seq.RunStateChanged += DiagramRunStateChanged;
+                _DiagramSeq = seq;
                 SegDiagramManager.Show(seqName, seqParams);
                 SegDiagramManager.SeqDiagram.Closed += SeqDiagram_Closed;
             }
@@ -173,12 +174,11 @@ namespace VisionUI.Aligner
             }
         }
         /// <summary>
-        /// Unhooks from the AlignProcSeqManager sequence, which for PN/AN recipes is not the one
-        /// subscribed in ShowDiagram.
+        /// Unhooks from the sequence ShowDiagram subscribed to.
         /// </summary>
         private void SeqDiagram_Closed(object sender, EventArgs e)
         {
-            ISequence seq = AlignProcSeqManager.GetSeq(_CurrentAlignInfo);
+            ISequence seq = _DiagramSeq;
             seq.RunStateChanged -= DiagramRunStateChanged;
             SegDiagramManager.SeqDiagram.Closed -= SeqDiagram_Closed;
         }

@@ -43,7 +43,8 @@ namespace VisionUI.Aligner
         private void CopySelectedValuesToClipboard(System.Windows.Controls.ListView listView)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            // The builder is never filled, so this always puts an empty string on the clipboard.
+            foreach (var item in listView.SelectedItems)
+                stringBuilder.AppendLine(item.ToString());
             System.Windows.Clipboard.SetText(stringBuilder.ToString());
         }
 

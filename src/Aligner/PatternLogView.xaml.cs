@@ -31,12 +31,11 @@ namespace VisionUI.Aligner
                 CopySelectedValuesToClipboard(listView);
             }
         }
-        /// <summary>
-        /// The builder is never filled, so Ctrl+C currently puts an empty string on the clipboard.
-        /// </summary>
         private void CopySelectedValuesToClipboard(ListView listView)
         {
             StringBuilder sb = new StringBuilder();
+            foreach (var item in listView.SelectedItems)
+                sb.AppendLine(item.ToString());
             Clipboard.SetText(sb.ToString());
         }
 

@@ -1,6 +1,5 @@
 using Aurora.Api;
 using Aurora.View;
-using DevExpress.Xpf.Charts;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

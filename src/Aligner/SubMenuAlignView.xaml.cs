@@ -67,7 +67,7 @@ namespace VisionUI.Aligner
             return view;
         }
         /// <summary>
-        /// Not called from the tab building shown here.
+        /// The pattern-distance log, a tab of its own beside the subsystem's align settings.
         /// </summary>
         private PatternDistanceLogView CreatePatternDistanceLogView(SubSysInfo subSysInfo)
         {
@@ -119,6 +119,15 @@ namespace VisionUI.Aligner
                     item.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
 
                     tabControl.Items.Add(item);
+
+                    TabItem distanceItem = new TabItem()
+                    {
+                        Header = subSysInfo.SubSysName + " Distance",
+                        Content = CreatePatternDistanceLogView(subSysInfo)
+                    };
+                    distanceItem.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
+
+                    tabControl.Items.Add(distanceItem);
                 }
                 // The error tab appears only when the unit has no subsystems at all, not when all
                 // are non-align.

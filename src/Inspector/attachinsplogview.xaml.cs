@@ -43,6 +43,8 @@ namespace VisionUI.Inspector
         private void CopySelectedValuesToClipboard(System.Windows.Controls.ListView listView)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (var item in listView.SelectedItems)
+                sb.AppendLine(item.ToString());
 
             System.Windows.Clipboard.SetText(sb.ToString());
         }

@@ -39,7 +39,19 @@ namespace VisionUI.Inspector
         {
             AttachInspRecipe attachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
             // Editing a clone keeps the shared recipe untouched until Save copies the values back.
-            AttachInspRecipe = attachInspRecipe.Clone();
+            // With millimetres stored, the editor shows microns, as UpdateRecipeFromUI expects.
+            AttachInspRecipe attachInspRecipeUM = attachInspRecipe.Clone();
+            if (VisionSettingManager.VisionSetting.CoordUnit == eCoordUnit.Milli)
+            {
+                foreach (AttachInspParam attachInspParam in attachInspRecipeUM.AttachInspParams)
+                {
+                    attachInspParam.SpecW = MathUtil.ConvertUnitMilliToMicro(attachInspParam.SpecW);
+                    attachInspParam.ErrRangeW = MathUtil.ConvertUnitMilliToMicro(attachInspParam.ErrRangeW);
+                    attachInspParam.SpecH = MathUtil.ConvertUnitMilliToMicro(attachInspParam.SpecH);
+                    attachInspParam.ErrRangeH = MathUtil.ConvertUnitMilliToMicro(attachInspParam.ErrRangeH);
+                }
+            }
+            AttachInspRecipe = attachInspRecipeUM;
         }
 
         /// <summary>

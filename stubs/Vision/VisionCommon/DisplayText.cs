@@ -1,5 +1,5 @@
 // Stand-in for the program's camera display extras (VisionCommon): lines of text each in its own
-// colour, and the image size of a FOV's camera.
+// colour, the image size of a FOV's camera, and a found result's image position.
 using System.Collections.Generic;
 using Aurora.Api.DataType;
 
@@ -29,5 +29,14 @@ namespace VisionCommon
         }
 
         public static ImageSize GetImageSize(this CameraAgentBase cameraAgent) => new ImageSize(cameraAgent.Camera.ImageWidth, cameraAgent.Camera.ImageHeight);
+    }
+}
+
+namespace VisionCommon
+{
+    public abstract partial class BaseResult
+    {
+        /// <summary>The align log's name for where the result lies in the image.</summary>
+        public ImagePoint ImagePosition => Position;
     }
 }

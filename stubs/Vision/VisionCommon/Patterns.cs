@@ -150,7 +150,7 @@ namespace VisionCommon
         public override PatternIndex GetPatternIndex() => PatternIndex;
     }
 
-    public abstract class BaseResult
+    public abstract partial class BaseResult
     {
         protected BaseResult() { }
         protected BaseResult(ImagePoint position)

@@ -10,9 +10,4 @@ namespace VisionCommon
     {
         public eProcFovType ProcFovType { get; set; }
     }
-
-    public partial class AlignRecipe
-    {
-        public ProcParams ProcParams { get; set; } = new ProcParams();
-    }
 }

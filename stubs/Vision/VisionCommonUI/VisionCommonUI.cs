@@ -27,11 +27,6 @@ namespace VisionCommonUI
             HorizontalAlignment = HorizontalAlignment.Center;
             VerticalAlignment = VerticalAlignment.Center;
         }
-
-        public UCRecipeErrorTextBlock(string message) : this()
-        {
-            Text = message;
-        }
     }
 }
 
