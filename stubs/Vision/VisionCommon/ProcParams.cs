@@ -10,4 +10,9 @@ namespace VisionCommon
     {
         public eProcFovType ProcFovType { get; set; }
     }
+
+    public partial class AlignRecipe
+    {
+        public ProcParams ProcParams { get; set; } = new ProcParams();
+    }
 }

@@ -8,5 +8,6 @@ namespace VisionCommonUI.Resources
         public const string MSG_O_SaveCompleted = "Saved.";
         public const string MSG_E_NotSettedFov = "Every FOV must be assigned to a corner.";
         public const string MSG_E_DuplicateFovId = "A FOV is assigned to more than one corner.";
+        public const string MSG_E_NumberInvalid = "{0} must be more than {1} and at most {2}.";
     }
 }
