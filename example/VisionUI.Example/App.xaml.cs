@@ -19,7 +19,9 @@ namespace VisionUI.Example
             {
                 env.ModelManager.SaveModelItem(recipeName, VisionKeys.VisionRecipeKey, VisionRecipeManager.VisionDef);
             }
-            new MainWindow(env, recipeName).Show();
+            var window = new MainWindow(env, recipeName);
+            VisionUI.Pattern.ForceOkHandlerFactory.Register();
+            window.Show();
         }
     }
 }

@@ -33,7 +33,13 @@ namespace VisionUI.Example
             };
 
             AddTab("Recipe", new UCVisionRecipeMenuView { DataContext = recipeMenu });
+            AddTab("FOV patterns", new VisionUI.Pattern.SubMenuFovPatternRegistrationView());
+            AddTab("Camera patterns", new VisionUI.Pattern.SubMenuCamPatternRegistrationView());
+            AddTab("BCR log", new VisionUI.Pattern.SubMenuBcrLogView());
+            AddTab("Main camera", new VisionUI.Camera.SubMenuMainCamWindow());
             AddTab("Process test", new VisionUI.ProcTest.SubMenuProcTestView());
+            AddTab("Align", new VisionUI.Aligner.SubMenuAlignView());
+            AddTab("Attach inspection", new VisionUI.Inspector.SubMenuAttachInspView());
             AddTab("Calibration", new VisionUI.Setup.SubMenuCalView());
             AddTab("Autofocus", new VisionUI.Setup.SubMenuAutoFocusView());
             AddTab("Center tuning", new VisionUI.Setup.SubMenuCenterTuningView());

@@ -10,6 +10,9 @@ namespace VisionCommon
         {
             VisionSequence.Setup.CalSequence.Register(env);
             VisionSequence.Setup.SetupSequences.Register(env);
+            VisionSequence.Pattern.PatternSequences.Register(env);
+            VisionSequence.Aligner.AlignSequences.Register(env);
+            VisionSequence.Inspector.AttachInspSequences.Register(env);
         }
     }
 }
