@@ -16,11 +16,9 @@ namespace Aurora.Api
         public void W(string message, string function = "") => Write("W", function, message);
         public void E(string message, string function = "") => Write("E", function, message);
 
-        public void FuncI(string format = "", params object[] args) => Write("I", "", Format(format, args));
-        public void FuncW(string format = "", params object[] args) => Write("W", "", Format(format, args));
-        public void FuncE(string format = "", params object[] args) => Write("E", "", Format(format, args));
-
-        static string Format(string format, object[] args) => args == null || args.Length == 0 ? format : string.Format(format, args);
+        public void FuncI(string message = "", string function = "") => Write("I", function, message);
+        public void FuncW(string message, string function = "") => Write("W", function, message);
+        public void FuncE(string message, string function = "") => Write("E", function, message);
 
         void Write(string level, string function, string message)
         {
