@@ -56,7 +56,7 @@ namespace VisionUI.Setup
 
         private void CreateCameraView_Single()
         {
-            var fovInfo = new FovInfo(_SubSysInfo, eFovId.ZERO, "");
+            var fovInfo = new FovInfo(_SubSysInfo, eFovId.fov_1, "");
             var camView = IpViewManager.CreateCameraView(fovInfo, eDisplayType.SETUP_MANUAL);
             gridCameraView.Children.Add(camView);
         }
@@ -87,19 +87,19 @@ namespace VisionUI.Setup
                 // Any other id keeps the default cell (0,0) and overlaps FOV zero.
                 switch (fovInfo.FovId)
                 {
-                    case eFovId.ZERO:
+                    case eFovId.fov_1:
                         Grid.SetRow(camView, 0);
                         Grid.SetColumn(camView, 0);
                         break;
-                    case eFovId.ONE:
+                    case eFovId.fov_2:
                         Grid.SetRow(camView, 0);
                         Grid.SetColumn(camView, 1); 
                         break;
-                    case eFovId.TWO:
+                    case eFovId.fov_3:
                         Grid.SetRow(camView, 1);
                         Grid.SetColumn(camView, 0);
                         break;
-                    case eFovId.THREE:
+                    case eFovId.fov_4:
                         Grid.SetRow(camView, 1);
                         Grid.SetColumn(camView, 1);
                         break;

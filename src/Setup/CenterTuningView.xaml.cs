@@ -77,10 +77,10 @@ namespace VisionUI.Setup
                 // FOV ids other than the four corners get no row or column and stay at cell 0,0.
                 switch (fovInfo.FovId)
                 {
-                    case eFovId.LEFTUP: Grid.SetRow(cameraView, 0); Grid.SetColumn(cameraView, 0); break;
-                    case eFovId.RIGHTUP: Grid.SetRow(cameraView, 0); Grid.SetColumn(cameraView, 1); break;
-                    case eFovId.LEFTDOWN: Grid.SetRow(cameraView, 1); Grid.SetColumn(cameraView, 0); break;
-                    case eFovId.RIGHTDOWN: Grid.SetRow(cameraView, 1); Grid.SetColumn(cameraView, 1); break;
+                    case eFovId.fov_1: Grid.SetRow(cameraView, 0); Grid.SetColumn(cameraView, 0); break;
+                    case eFovId.fov_2: Grid.SetRow(cameraView, 0); Grid.SetColumn(cameraView, 1); break;
+                    case eFovId.fov_3: Grid.SetRow(cameraView, 1); Grid.SetColumn(cameraView, 0); break;
+                    case eFovId.fov_4: Grid.SetRow(cameraView, 1); Grid.SetColumn(cameraView, 1); break;
                 }
                 cameraViewGrid.Children.Add(cameraView);
             }

@@ -78,6 +78,36 @@ namespace VisionUI.Tests
         }
 
         [Fact]
+        public void Fovs_are_named_fov_1_to_fov_4_in_the_editor_keys_and_saved_recipe_and_keys_make_valid_view_names()
+        {
+            for (int u = 0; u < 2; u++)
+            {
+                _vm.CMD_AddUnit.Execute(null);
+                var unit = _vm.SelectedVisionDef.UnitRecipes[u];
+                _vm.CMD_AddSubSysRecipe.Execute(unit);
+                _vm.SelectedSubsystemPropertyName = "FovRecipes";
+                foreach (var subSys in unit.SubSysRecipes) for (int i = 0; i < 3; i++) _vm.CMD_AddRecipe.Execute(subSys);
+            }
+            VisionRecipeManager.VisionDef = _vm.SelectedVisionDef;
+            RecipeFileManager.SaveVisionRecipe();
+
+            var names = new[] { "fov_1", "fov_2", "fov_3", "fov_4" };
+            var reopened = new Aurora.AuroraEnvironment(_env.Env.RecipeFolder, _env.Env.LogFolder);
+            reopened.RegisterItemType(VisionKeys.VisionRecipeKey, typeof(VisionDef));
+            var saved = (VisionDef)reopened.ModelManager.ModelItem("Test", VisionKeys.VisionRecipeKey);
+            Assert.Equal(2, saved.UnitRecipes.Count);
+            foreach (var subSys in saved.UnitRecipes.SelectMany(u => u.SubSysRecipes))
+            {
+                Assert.Equal(names, subSys.FovRecipes.Select(f => f.FovName));
+                Assert.Equal(names, subSys.FovRecipes.Select(f => f.FovId.ToString()));
+            }
+            var fovInfos = VisionRecipeManager.GetFovInfos();
+            Assert.Equal(16, fovInfos.Count);
+            Assert.All(fovInfos, f => Assert.Matches("^[A-Za-z0-9_]+_fov_[1-4]$", f.GetKey()));
+            Assert.All(fovInfos.Select(f => VisionRecipeManager.GetSubSysInfo(f)), s => Assert.Matches("^[A-Za-z0-9_]+$", s.GetKey()));
+        }
+
+        [Fact]
         public void Presave_computes_the_coordinate_systems_that_the_motor_direction_and_move_objects_give()
         {
             _vm.CMD_AddUnit.Execute(null);

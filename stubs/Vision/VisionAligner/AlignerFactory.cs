@@ -25,7 +25,7 @@ namespace VisionAligner
         {
             lock (_Aligners)
             {
-                foreach (string key in _Aligners.Keys.Where(k => k.StartsWith(subSysInfo.GetKey() + ".")).ToList())
+                foreach (string key in _Aligners.Keys.Where(k => k.StartsWith(subSysInfo.GetKey() + "_")).ToList())
                 {
                     _Aligners.Remove(key);
                 }

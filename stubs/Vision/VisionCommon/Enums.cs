@@ -20,8 +20,6 @@ namespace VisionCommon
         None = -1,
         [XmlIgnore] Undefined = None,
         fov_1 = 0, fov_2, fov_3, fov_4, Align_5, Align_6,
-        [XmlIgnore] ZERO = fov_1, [XmlIgnore] ONE = fov_2, [XmlIgnore] TWO = fov_3, [XmlIgnore] THREE = fov_4,
-        [XmlIgnore] LEFTUP = fov_1, [XmlIgnore] RIGHTUP = fov_2, [XmlIgnore] LEFTDOWN = fov_3, [XmlIgnore] RIGHTDOWN = fov_4,
         CENTER = 10,
         ALL_FOV = 99
     }

@@ -28,7 +28,7 @@ namespace VisionCommon
         public eSubSysId SubSysId { get; }
         public string SubSysName { get; }
 
-        public string GetKey() => $"{UnitId}.{SubSysId}";
+        public string GetKey() => $"{UnitId}_{SubSysId}";
         public override bool Equals(object obj) => obj is SubSysInfo other && other.GetType() == GetType() && other.GetKey() == GetKey();
         public override int GetHashCode() => GetKey().GetHashCode();
         public override string ToString() => $"{UnitName} / {SubSysName}";
@@ -47,7 +47,7 @@ namespace VisionCommon
         public string FovName { get; }
 
         public SubSysInfo ToSubSysInfo() => new SubSysInfo(UnitId, SubSysId, UnitName, SubSysName);
-        public new string GetKey() => $"{UnitId}.{SubSysId}.{FovId}";
+        public new string GetKey() => $"{UnitId}_{SubSysId}_{FovId}";
         public override bool Equals(object obj) => obj is FovInfo other && other.GetKey() == GetKey();
         public override int GetHashCode() => GetKey().GetHashCode();
         public override string ToString() => FovName;
@@ -66,7 +66,7 @@ namespace VisionCommon
         public string AlignName { get; }
 
         public SubSysInfo ToSubSysInfo() => new SubSysInfo(UnitId, SubSysId, UnitName, SubSysName);
-        public new string GetKey() => $"{UnitId}.{SubSysId}.{AlignId}";
+        public new string GetKey() => $"{UnitId}_{SubSysId}_{AlignId}";
         public override bool Equals(object obj) => obj is AlignInfo other && other.GetKey() == GetKey();
         public override int GetHashCode() => GetKey().GetHashCode();
         public override string ToString() => AlignName;

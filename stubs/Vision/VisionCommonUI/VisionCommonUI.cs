@@ -17,10 +17,6 @@ namespace VisionCommonUI
     /// <summary>Shows the recipe error text where a screen has nothing to show.</summary>
     public class UCRecipeErrorTextBlock : Label
     {
-        public UCRecipeErrorTextBlock() : this(VisionCommonUI.Resources.StrTokens.RecipeErrorMessage)
-        {
-        }
-
         public UCRecipeErrorTextBlock(string message)
         {
             Content = message;
