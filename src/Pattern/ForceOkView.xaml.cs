@@ -9,10 +9,11 @@ namespace VisionUI.Pattern
 {
     /// <summary>
     /// Shows the find image of a Force OK request on a camera display. A click sets ForceOkPoint;
-    /// Re-search looks for the pattern inside the ROI drawn on the display and, when found, gives
-    /// NewFindResult (status NOT_FOUND_RETRY) and its point; Apply sets IsApply and closes
-    /// ParentWindow. The display stays reachable through GetDisplay after Dispose, because
-    /// ForceOkWindow asks for it after closing.
+    /// Re-search has the pattern finder look inside the ROI drawn on the display (the whole image
+    /// when none is drawn) and, when found, gives NewFindResult (status NOT_FOUND_RETRY) and its
+    /// point; Apply, enabled once a point is set, sets IsApply and closes ParentWindow. The display
+    /// stays reachable through GetDisplay after Dispose, because ForceOkWindow asks for it after
+    /// closing.
     /// </summary>
     public partial class ForceOkView : UserControl, IDisposable
     {
@@ -39,9 +40,9 @@ namespace VisionUI.Pattern
             _CameraView.ImageClicked += (s, point) => SetForceOkPoint(point);
             gridDisplay.Children.Add(_CameraView);
 
-            // Without the pattern's info there is nothing to build a result from: only closing
-            // (not found) is offered.
-            btnApply.IsEnabled = patternInfo != null;
+            // Apply waits for a point. Without the pattern's info there is nothing to build a
+            // result from: only closing (not found) is offered.
+            btnApply.IsEnabled = false;
             btnResearch.IsEnabled = patternInfo != null;
             tbForceOkPoint.Text = patternInfo == null ? "The pattern is not in the pattern store." : PatternUtil.GetPatternDescription(patternInfo);
         }
@@ -56,24 +57,20 @@ namespace VisionUI.Pattern
             ForceOkPoint = point;
             _CameraView.SetMarker(point);
             tbForceOkPoint.Text = $"Point {point}";
+            btnApply.IsEnabled = _PatternInfo != null;
         }
 
         /// <summary>
-        /// The pattern is found where it was taught, if it was taught and that point lies inside
-        /// the drawn ROI; otherwise the result stays NOT_FOUND and is not used.
+        /// When the finder does not find the pattern, the result stays NOT_FOUND and is not used.
         /// </summary>
         private void btnResearch_Click(object sender, RoutedEventArgs e)
         {
-            ImageRoi roi = _Display.GetFindRoi();
-            ImagePoint taught = _PatternInfo.TrainParam.TrainOrigin.Origin;
-            var result = new PatternResult { FovId = _FovInfo.FovId, PatternIndex = _PatternInfo.GetPatternIndex().Clone() as PatternIndex };
-            if (_PatternInfo.IsRegistered && roi != null
-                && taught.X >= roi.X && taught.X <= roi.X + roi.Width && taught.Y >= roi.Y && taught.Y <= roi.Y + roi.Height)
+            List<BaseResult> found = PatternFinder.Find(_PatternInfo, _Display.Image, _Display.GetFindRoi());
+            var result = new PatternResult { FovId = _FovInfo.FovId, PatternIndex = _PatternInfo.GetPatternIndex().Clone() as PatternIndex, Results = found };
+            if (found != null)
             {
-                ImagePoint center = IpAdapter.Instance.IpEnvironment.GetImageCenter(_Display.Image);
                 result.Status = eFoundStatus.NOT_FOUND_RETRY;
-                result.Results = new List<BaseResult> { new ModelFinderResult(taught, (ImagePoint)(taught - center), Angle.CreateWithDegree(0), 1.0) };
-                SetForceOkPoint(taught);
+                SetForceOkPoint(found[0].Position);
             }
             else
             {

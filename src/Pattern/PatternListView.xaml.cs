@@ -100,6 +100,9 @@ namespace VisionUI.Pattern
                     srcPatternInfo = srcPatternAgent.GetPatternInfo(srcFovInfo, patternIndex);
 
                     dstPatternAgent = CamPatternAgentManager.GetAgent(dstFovRecipe.CamRecipe.CamId);
+                    // A FOV on the same camera already shares the camera's patterns: nothing to copy.
+                    if (dstPatternAgent == srcPatternAgent)
+                        return;
                     dstPatternInfo = srcPatternInfo.Clone() as PatternInfo;
                     (dstPatternInfo as CamPatternInfo).PatternIndex = new CamPatternIndex(dstFovRecipe.CamRecipe.CamId, patternIndex, 0);
                 }

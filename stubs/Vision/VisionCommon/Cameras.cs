@@ -22,17 +22,15 @@ namespace VisionCommon
 
     public enum AlignStatus { Ok, Marginal, NotMatching, Error }
 
-    /// <summary>An image a camera grabbed for a FOV: its size and what it was grabbed for.</summary>
+    /// <summary>An image a camera grabbed: its size.</summary>
     public class GrabImage
     {
-        public GrabImage(FovInfo fovInfo, int width, int height)
+        public GrabImage(int width, int height)
         {
-            FovInfo = fovInfo;
             Width = width;
             Height = height;
         }
 
-        public FovInfo FovInfo { get; }
         public int Width { get; }
         public int Height { get; }
     }
@@ -53,15 +51,13 @@ namespace VisionCommon
 
     public class DisplayRoi
     {
-        public DisplayRoi(ImageRoi roi, bool isFixed, eColor color)
+        public DisplayRoi(ImageRoi roi, eColor color)
         {
             Roi = roi;
-            IsFixed = isFixed;
             Color = color;
         }
 
         public ImageRoi Roi { get; }
-        public bool IsFixed { get; }
         public eColor Color { get; }
     }
 
@@ -137,7 +133,7 @@ namespace VisionCommon
                 _rois.Clear();
                 if (roi != null)
                 {
-                    _rois.Add(new DisplayRoi(roi, isFixed, color));
+                    _rois.Add(new DisplayRoi(roi, color));
                 }
             }
             Changed?.Invoke(this, EventArgs.Empty);
@@ -209,7 +205,7 @@ namespace VisionCommon
             Camera.LiveDisplay = null;
         }
 
-        public GrabImage Grab(FovInfo fovInfo) => new GrabImage(fovInfo, Camera.ImageWidth, Camera.ImageHeight);
+        public GrabImage Grab() => new GrabImage(Camera.ImageWidth, Camera.ImageHeight);
     }
 
     public partial class CameraBase
@@ -277,11 +273,6 @@ namespace VisionCommon
                 if (isActivated) _activated.Add(Key(fovInfo, displayType));
                 else _activated.Remove(Key(fovInfo, displayType));
             }
-        }
-
-        public static bool IsFovCamViewWindowActivated(FovInfo fovInfo, eDisplayType displayType)
-        {
-            lock (_activated) return _activated.Contains(Key(fovInfo, displayType));
         }
 
         public static string GetFovCamViewWindowTitle(FovInfo fovInfo, eDisplayType displayType) =>

@@ -1,6 +1,7 @@
 // Stand-in for the program's pattern model (VisionCommon): pattern indexes and infos, the find
-// results, and the pattern agents, a store of pattern infos per FOV (FovPatternAgent, one per
-// subsystem) or per camera (CamPatternAgent), kept as an XML file in the recipe folder.
+// results, the vision library's pattern finder (PatternFinder), and the pattern agents, a store of
+// pattern infos per FOV (FovPatternAgent, one per subsystem) or per camera (CamPatternAgent), kept
+// as an XML file in the recipe folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +69,6 @@ namespace VisionCommon
     {
         public eLightId LightId { get; set; }
         public int Ch { get; set; }
-        public int Value { get; set; }
     }
 
     public class LightInfo
@@ -254,6 +254,26 @@ namespace VisionCommon
             $"[{patternInfo.GetPatternId()}] {patternInfo.PatternName} ({patternInfo.PatternType}{(patternInfo.IsRegistered ? "" : ", not registered")})";
     }
 
+    /// <summary>
+    /// The vision library's pattern find on an ideal machine: a registered pattern is found where
+    /// it was taught, when that point lies inside the ROI, if one is given.
+    /// </summary>
+    public static class PatternFinder
+    {
+        /// <summary>The found results, or null when the pattern is not found.</summary>
+        public static List<BaseResult> Find(PatternInfo patternInfo, GrabImage image, ImageRoi roi = null)
+        {
+            ImagePoint taught = patternInfo.TrainParam.TrainOrigin.Origin;
+            if (!patternInfo.IsRegistered
+                || roi != null && (taught.X < roi.X || taught.X > roi.X + roi.Width || taught.Y < roi.Y || taught.Y > roi.Y + roi.Height))
+            {
+                return null;
+            }
+            ImagePoint center = IpAdapter.Instance.IpEnvironment.GetImageCenter(image);
+            return new List<BaseResult> { new ModelFinderResult(taught, (ImagePoint)(taught - center), Angle.CreateWithDegree(0), 1.0) };
+        }
+    }
+
     /// <summary>The pattern infos of one subsystem's FOVs or of one camera, kept in one XML file.</summary>
     public abstract class PatternAgentBase
     {
@@ -362,12 +382,9 @@ namespace VisionCommon
 
     public class FovPatternAgent : PatternAgentBase
     {
-        public FovPatternAgent(SubSysInfo subSysInfo, string path) : base(path)
+        public FovPatternAgent(string path) : base(path)
         {
-            SubSysInfo = subSysInfo;
         }
-
-        public SubSysInfo SubSysInfo { get; }
 
         protected override bool IsOfFov(PatternIndex index, eFovId fovId) => index is FovPatternIndex f && f.FovId == fovId;
     }
@@ -397,7 +414,7 @@ namespace VisionCommon
             {
                 if (!_agents.TryGetValue(path, out var agent))
                 {
-                    agent = new FovPatternAgent(subSysInfo, path);
+                    agent = new FovPatternAgent(path);
                     _agents[path] = agent;
                 }
                 return agent;

@@ -1,7 +1,7 @@
 // Stand-in for the program's pattern-finding sequence (VisionSequence.Pattern) on an ideal
-// machine: a registered pattern is found where it was taught; a pattern not registered for its FOV
-// is not found, and the sequence then asks the operator (PATTERN_FORCE_OK_REQUEST) and waits for
-// the answer. A BCR find is also logged (CSV) and published (UPDATE_BCR_RESULT).
+// machine: PatternFinder finds a registered pattern where it was taught; a pattern not registered
+// for its FOV is not found, and the sequence then asks the operator (PATTERN_FORCE_OK_REQUEST) and
+// waits for the answer. A BCR find is also logged (CSV) and published (UPDATE_BCR_RESULT).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -79,17 +79,16 @@ namespace VisionSequence.Pattern
                 : CamPatternAgentManager.GetAgent(VisionRecipeManager.GetCamRecipe(fovInfo).CamId);
             PatternInfo patternInfo = agent.GetPatternInfo(findParam.PatternIndex);
             var camera = CameraAgentManager.GetCameraAgent(fovInfo);
-            GrabImage image = camera?.Grab(fovInfo) ?? new GrabImage(fovInfo, 2448, 2048);
+            GrabImage image = camera?.Grab() ?? new GrabImage(2448, 2048);
             var result = new PatternResult { FovId = fovInfo.FovId, PatternIndex = (PatternIndex)findParam.PatternIndex.Clone() };
 
             bool isOfFov = findParam.PatternIndex is not FovPatternIndex f || f.FovId == fovInfo.FovId;
-            if (patternInfo != null && patternInfo.IsRegistered && isOfFov)
+            List<BaseResult> found = patternInfo != null && isOfFov ? PatternFinder.Find(patternInfo, image) : null;
+            if (found != null)
             {
-                ImagePoint found = patternInfo.TrainParam.TrainOrigin.Origin;
-                ImagePoint center = IpAdapter.Instance.IpEnvironment.GetImageCenter(image);
                 result.Status = eFoundStatus.FOUND;
-                result.Results = new List<BaseResult> { new ModelFinderResult(found, (ImagePoint)(found - center), Angle.CreateWithDegree(0), 1.0) };
-                _logger.I($"{fovInfo.GetKey()} pattern {findParam.PatternIndex} found at {found}", nameof(Find));
+                result.Results = found;
+                _logger.I($"{fovInfo.GetKey()} pattern {findParam.PatternIndex} found at {found[0].Position}", nameof(Find));
                 return result;
             }
 
