@@ -65,7 +65,7 @@ namespace VisionUI.Inspector
         {
             AttachInspResult? attachInspResult = msg.Param as AttachInspResult;
 
-            // The collection is bound to the DataGrid, so it is changed only on the UI dispatcher;
+            // The collection is bound to the ListView, so it is changed only on the UI dispatcher;
             // the event may arrive on another thread.
             Application.Current.Dispatcher.BeginInvoke(() =>
             {

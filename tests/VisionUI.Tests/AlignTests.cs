@@ -37,8 +37,6 @@ namespace VisionUI.Tests
             align.ProcParams.ProcFovType = eProcFovType.FovsWithENF;
             alignSys.AlignRecipes.Add(align);
             var hwSys = new SubSysRecipe { SubSysId = eSubSysId.subsys_2, SubSysName = "hw", SubSysType = eSubSysType.HW };
-            hwSys.InspRecipe.AttachInspRecipe = new AttachInspRecipe();
-            hwSys.InspRecipe.AttachInspRecipe.AttachInspParams.Add(new AttachInspParam { SpecW = 0.5, ErrRangeW = 0.02, SpecH = 1.25, ErrRangeH = 0.03 });
             var unit = new UnitRecipe { UnitId = eUnitId.unit_1, UnitName = "u1" };
             unit.SubSysRecipes.Add(alignSys);
             unit.SubSysRecipes.Add(hwSys);
@@ -64,6 +62,17 @@ namespace VisionUI.Tests
 
             viewModel.UpdateRecipeFromUI();
             Assert.Equal(0.25, VisionRecipeManager.GetAlignRecipe(alignInfo).AlignLimit.X);
+        }
+
+        [Fact]
+        public void The_Undefined_tab_of_an_align_subsystem_without_align_recipes_selects_and_aligns_nothing()
+        {
+            VisionRecipeManager.GetSubSysRecipe(_align).AlignRecipes.Clear();
+            var viewModel = new AlignSettingViewModel(_align);
+
+            // The subsystem lacks every align id, the Undefined tab's among them.
+            viewModel.SetCurrentAlignInfo(eAlignId.align_1);
+            viewModel.BtnCmdAlign.Execute(null);
         }
 
         [Fact]
@@ -109,7 +118,7 @@ namespace VisionUI.Tests
         }
 
         [Fact]
-        public void Attach_recipe_editor_shows_microns_and_saves_millimetres_unchanged()
+        public void Attach_recipe_editor_adds_specs_to_a_new_subsystems_recipe_in_microns_and_saves_millimetres_unchanged()
         {
             File.WriteAllText(Path.Combine(_env.Env.RecipeFolder, VisionSettingManager.FileName),
                 "<VisionSetting><CoordUnit>Milli</CoordUnit></VisionSetting>");
@@ -118,13 +127,15 @@ namespace VisionUI.Tests
             {
                 var viewModel = new AttachInspRecipeSettingViewModel(_hw);
                 viewModel.UpdateRecipeFromFile();
-                Assert.Equal(500, viewModel.AttachInspRecipe.AttachInspParams[0].SpecW, 9);
-
+                // As the property grid's collection editor adds a spec.
+                viewModel.AttachInspRecipe.AttachInspParams.Add(new AttachInspParam { SpecW = 500, ErrRangeW = 20, SpecH = 1250, ErrRangeH = 30 });
                 viewModel.UpdateRecipeFromUI();
+
                 viewModel.UpdateRecipeFromFile();
+                Assert.Equal(500, viewModel.AttachInspRecipe.AttachInspParams[0].SpecW, 9);
                 viewModel.UpdateRecipeFromUI();
 
-                var stored = VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams[0];
+                var stored = VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Single();
                 Assert.Equal(new[] { 0.5, 0.02, 1.25, 0.03 }, new[] { stored.SpecW, stored.ErrRangeW, stored.SpecH, stored.ErrRangeH }.Select(v => Math.Round(v, 9)));
             }
             finally

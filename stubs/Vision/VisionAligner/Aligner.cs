@@ -9,12 +9,12 @@ namespace VisionAligner
 {
     public class Aligner
     {
+        readonly AlignInfo _AlignInfo;
+
         public Aligner(AlignInfo alignInfo)
         {
-            AlignInfo = alignInfo;
+            _AlignInfo = alignInfo;
         }
-
-        public AlignInfo AlignInfo { get; }
 
         /// <summary>
         /// One point: the rotation can't be measured, so it is given. The delta rotates refPoint by
@@ -38,7 +38,7 @@ namespace VisionAligner
         AlignResult Fit(List<DoublePoint> refPoints, List<DoublePoint> measPoints, double? givenRadian, int flipY)
         {
             // Work in the delta's axes: Y (and with it the sense of rotation) times flipY.
-            DoublePoint origin = VisionRecipeManager.GetThetaOrigin(AlignInfo);
+            DoublePoint origin = VisionRecipeManager.GetThetaOrigin(_AlignInfo);
             double ox = origin.X, oy = origin.Y * flipY;
             int n = refPoints.Count;
             double rx = 0, ry = 0, mx = 0, my = 0;

@@ -26,8 +26,7 @@ namespace VisionCommon
 
     public partial class InspRecipe
     {
-        /// <summary>Null on a subsystem without attach inspection.</summary>
-        public AttachInspRecipe AttachInspRecipe { get; set; }
+        public AttachInspRecipe AttachInspRecipe { get; set; } = new AttachInspRecipe();
     }
 
     public static partial class VisionRecipeManager

@@ -81,8 +81,9 @@ namespace VisionCommon
         public static AlignInfo GetAlignInfo(eUnitId unitId, eSubSysId subSysId, eAlignId alignId) =>
             GetAlignInfos(unitId, subSysId).FirstOrDefault(a => a.AlignId == alignId);
 
+        /// <summary>Null for a null align info, as for one the subsystem lacks.</summary>
         public static AlignRecipe GetAlignRecipe(AlignInfo alignInfo) =>
-            GetSubSysRecipe(alignInfo)?.AlignRecipes.FirstOrDefault(a => a.AlignId == alignInfo.AlignId);
+            alignInfo == null ? null : GetSubSysRecipe(alignInfo)?.AlignRecipes.FirstOrDefault(a => a.AlignId == alignInfo.AlignId);
 
         public static CalRecipe GetCalRecipe(SubSysInfo subSysInfo) => GetSubSysRecipe(subSysInfo)?.CalRecipe;
     }

@@ -92,7 +92,6 @@ namespace VisionCommon
 
     public partial class InspRecipe : RecipeBase<InspRecipe>
     {
-        public bool UseInspection { get; set; }
     }
 
     [TypeConverter(typeof(ExpandableObjectConverter))]

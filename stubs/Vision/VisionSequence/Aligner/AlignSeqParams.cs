@@ -10,22 +10,19 @@ using VisionCommon;
 
 namespace VisionSequence
 {
-    /// <summary>Verify measures once and moves nothing; the other modes correct the stage until in position.</summary>
+    /// <summary>The run mode; the screens start align runs in Verify, and the stand-in's runs measure once in any mode.</summary>
     public enum eSeqMode { Auto, FDM, Verify }
 
     public abstract class SeqParamsBase
     {
-        protected SeqParamsBase(SubSysInfo subSysInfo, object requester, eDisplayType displayType, eSeqMode seqMode)
+        protected SeqParamsBase(SubSysInfo subSysInfo, eDisplayType displayType, eSeqMode seqMode)
         {
             SubSysInfo = subSysInfo;
-            Requester = requester;
             DisplayType = displayType;
             SeqMode = seqMode;
         }
 
         public SubSysInfo SubSysInfo { get; }
-        /// <summary>Who asked for the run; the stand-in only keeps it.</summary>
-        public object Requester { get; }
         public eDisplayType DisplayType { get; }
         public eSeqMode SeqMode { get; set; }
     }
@@ -68,7 +65,7 @@ namespace VisionSequence.Aligner
     public class AlignProcSeqParams : SeqParamsBase
     {
         public AlignProcSeqParams(AlignInfo alignInfo, object requester, eDisplayType displayType, eSeqMode seqMode = eSeqMode.Auto)
-            : base(alignInfo.ToSubSysInfo(), requester, displayType, seqMode)
+            : base(alignInfo.ToSubSysInfo(), displayType, seqMode)
         {
             AlignInfo = alignInfo;
         }
@@ -76,10 +73,9 @@ namespace VisionSequence.Aligner
         public AlignInfo AlignInfo { get; }
     }
 
-    /// <summary>How many positions the PN/AN run measures.</summary>
+    /// <summary>The PN/AN run's reference-distance parameter; the stand-in's run measures once.</summary>
     public class RefDistParam
     {
-        public int PosCount { get; set; } = 1;
     }
 
     public class AlignProcSeqParams_PN_AN : AlignProcSeqParams
@@ -87,10 +83,7 @@ namespace VisionSequence.Aligner
         public AlignProcSeqParams_PN_AN(AlignInfo alignInfo, RefDistParam refDistParam, object requester, eDisplayType displayType, eSeqMode seqMode)
             : base(alignInfo, requester, displayType, seqMode)
         {
-            RefDistParam = refDistParam;
         }
-
-        public RefDistParam RefDistParam { get; }
     }
 
     public class PatternResultItem

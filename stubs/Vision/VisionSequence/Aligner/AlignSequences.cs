@@ -106,10 +106,7 @@ namespace VisionSequence.Aligner
         }
     }
 
-    /// <summary>
-    /// Measures and aligns; in Verify mode once, otherwise it moves the stage by the delta through
-    /// the align director and measures again, up to the retry count or until in position.
-    /// </summary>
+    /// <summary>Measures and aligns once; moves nothing (both screens start it in Verify mode).</summary>
     public class AlignProcSeq : SequenceBase
     {
         public AlignProcSeq(string name) : base(name) { }
@@ -120,39 +117,23 @@ namespace VisionSequence.Aligner
         {
             var seqParams = (AlignProcSeqParams)param;
             SubSysInfo subSysInfo = seqParams.SubSysInfo;
-            AlignRecipe recipe = VisionRecipeManager.GetAlignRecipe(seqParams.AlignInfo);
-            int count = seqParams.SeqMode == eSeqMode.Verify ? 1 : Math.Max(1, recipe.AlignRetry.RetryCount);
-            AlignResult result = null;
-            for (int cnt = 1; cnt <= count; cnt++)
+            var patternResults = new Dictionary<eFovId, PatternResult>();
+            var distanceResults = new List<PatternDistanceResult>();
+            AlignResult result = AlignSeqUtil.MeasureAndAlign(seqParams, 1, patternResults, distanceResults);
+            foreach (var pair in patternResults)
             {
-                token.ThrowIfCancellationRequested();
-                var patternResults = new Dictionary<eFovId, PatternResult>();
-                var distanceResults = new List<PatternDistanceResult>();
-                result = AlignSeqUtil.MeasureAndAlign(seqParams, cnt, patternResults, distanceResults);
-                foreach (var pair in patternResults)
-                {
-                    FovInfo fovInfo = VisionRecipeManager.GetFovInfo(subSysInfo, pair.Key);
-                    Publish(fovInfo.GetKey(), VisionEventId.UPDATE_PATTERN_RESULT, pair.Value);
-                }
-                new CsvManager().SaveCsv(subSysInfo, AlignResultItemManager.GetAlignResultItem(subSysInfo, result), eSaveDataType.OffsetResult);
-                Publish(subSysInfo.GetKey(), VisionEventId.UPDATE_ALIGN_RESULT, result);
-                AlignSeqUtil.PublishDistances(subSysInfo, distanceResults);
-
-                bool inPosition = Math.Abs(result.Delta.X) <= recipe.AlignRetry.InPosXY && Math.Abs(result.Delta.Y) <= recipe.AlignRetry.InPosXY
-                    && Math.Abs(result.Delta.T.Degree) <= recipe.AlignRetry.InPosT;
-                if (seqParams.SeqMode == eSeqMode.Verify || result.Status != AlignStatus.Ok || inPosition)
-                {
-                    break;
-                }
-                Position move = AlignDirectorManager.Instance.GetDirector(subSysInfo).ApplyDirection(result.Delta.ToPosition());
-                EquipAdapter.Instance.AlignMotionManager.RelMove(subSysInfo, move);
+                FovInfo fovInfo = VisionRecipeManager.GetFovInfo(subSysInfo, pair.Key);
+                Publish(fovInfo.GetKey(), VisionEventId.UPDATE_PATTERN_RESULT, pair.Value);
             }
+            new CsvManager().SaveCsv(subSysInfo, AlignResultItemManager.GetAlignResultItem(subSysInfo, result), eSaveDataType.OffsetResult);
+            Publish(subSysInfo.GetKey(), VisionEventId.UPDATE_ALIGN_RESULT, result);
+            AlignSeqUtil.PublishDistances(subSysInfo, distanceResults);
             SequenceContext.SetContext(this, string.Format(VisionContextKeys.CNTXT_KEY_ALIGN_RESULT_WITH_OFFSET, seqParams.AlignInfo.GetKey()), result);
             return result;
         }
     }
 
-    /// <summary>Measures and aligns at each position of the reference-distance parameter; moves nothing.</summary>
+    /// <summary>Measures and aligns once, as index 0 of its results; moves nothing.</summary>
     public class AlignProcSeq_PN_AN : SequenceBase
     {
         public AlignProcSeq_PN_AN() : base(VisionKeys.AlignProcSeqKey_PN_AN) { }
@@ -162,27 +143,14 @@ namespace VisionSequence.Aligner
             var seqParams = (AlignProcSeqParams_PN_AN)param;
             SubSysInfo subSysInfo = seqParams.SubSysInfo;
             var resultsParam = new AlignResultsParam();
-            var patternResultsByFov = new Dictionary<eFovId, Dictionary<int, PatternResult>>();
+            var patternResults = new Dictionary<eFovId, PatternResult>();
             var distanceResults = new List<PatternDistanceResult>();
-            for (int idx = 0; idx < seqParams.RefDistParam.PosCount; idx++)
-            {
-                token.ThrowIfCancellationRequested();
-                var patternResults = new Dictionary<eFovId, PatternResult>();
-                resultsParam.AlignResults[idx] = AlignSeqUtil.MeasureAndAlign(seqParams, idx, patternResults, distanceResults);
-                resultsParam.MeasureResults[idx] = patternResults.Values.FirstOrDefault()?.Results.FirstOrDefault();
-                foreach (var pair in patternResults)
-                {
-                    if (!patternResultsByFov.ContainsKey(pair.Key))
-                    {
-                        patternResultsByFov[pair.Key] = new Dictionary<int, PatternResult>();
-                    }
-                    patternResultsByFov[pair.Key][idx] = pair.Value;
-                }
-            }
-            foreach (var pair in patternResultsByFov)
+            resultsParam.AlignResults[0] = AlignSeqUtil.MeasureAndAlign(seqParams, 0, patternResults, distanceResults);
+            resultsParam.MeasureResults[0] = patternResults.Values.FirstOrDefault()?.Results.FirstOrDefault();
+            foreach (var pair in patternResults)
             {
                 FovInfo fovInfo = VisionRecipeManager.GetFovInfo(subSysInfo, pair.Key);
-                Publish(fovInfo.GetKey(), VisionEventId.UPDATE_PATTERN_RESULTS, pair.Value);
+                Publish(fovInfo.GetKey(), VisionEventId.UPDATE_PATTERN_RESULTS, new Dictionary<int, PatternResult> { [0] = pair.Value });
             }
             new CsvManager().SaveCsv(subSysInfo, resultsParam.AlignResults.Values.Select(r => AlignResultItemManager.GetAlignResultItem(subSysInfo, r)).ToList(), eSaveDataType.OffsetResult);
             Publish(subSysInfo.GetKey(), VisionEventId.UPDATE_ALIGN_RESULTS, resultsParam);

@@ -4,7 +4,6 @@
 // to onCompleted.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using Aurora;
 using VisionCommon;
@@ -15,13 +14,12 @@ namespace VisionSequence.Inspector
     public class AttachInspSeqParams_C2_F4_MV : SeqParamsBase
     {
         public AttachInspSeqParams_C2_F4_MV(SubSysInfo subSysInfo, object requester, eDisplayType displayType)
-            : base(subSysInfo, requester, displayType, eSeqMode.Auto) { }
+            : base(subSysInfo, displayType, eSeqMode.Auto) { }
     }
 
     public class AttachInspResultAll
     {
         public List<AttachInspResult> AttachInspResults { get; set; } = new List<AttachInspResult>();
-        public InspStatus InspStatus => AttachInspResults.All(r => r.InspStatus == InspStatus.GOOD) ? InspStatus.GOOD : InspStatus.NG;
     }
 
     public class AttachInspSeq : SequenceBase
