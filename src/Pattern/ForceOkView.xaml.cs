@@ -67,7 +67,7 @@ namespace VisionUI.Pattern
             ImageRoi roi = _Display.GetFindRoi();
             ImagePoint taught = _PatternInfo.TrainParam.TrainOrigin.Origin;
             var result = new PatternResult { FovId = _FovInfo.FovId, PatternIndex = _PatternInfo.GetPatternIndex().Clone() as PatternIndex };
-            if (_PatternInfo.IsRegistered && roi != null
+            if (_PatternInfo.IsRegistered && (roi.Width != 0 || roi.Height != 0)
                 && taught.X >= roi.X && taught.X <= roi.X + roi.Width && taught.Y >= roi.Y && taught.Y <= roi.Y + roi.Height)
             {
                 ImagePoint center = IpAdapter.Instance.IpEnvironment.GetImageCenter(_Display.Image);

@@ -101,7 +101,7 @@ namespace VisionUI.Pattern
             int patternId = SelectedPattern.PatternId;
             PatternInfo patternInfo = SelectedPattern.PatternInfo ?? CreatePatternInfo(patternId);
             ImageRoi roi = Display?.GetFindRoi();
-            if (roi != null)
+            if (roi != null && (roi.Width != 0 || roi.Height != 0))
             {
                 patternInfo.TrainRoi = roi;
                 patternInfo.TrainParam.TrainOrigin.Origin = roi.Center;

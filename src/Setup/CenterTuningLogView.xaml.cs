@@ -35,7 +35,7 @@ namespace VisionUI.Setup
             // Only completion events from this view's own subsystem move the selection, since
             // several subsystems publish the same event id.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CENTERTUNING_COMPLETE)
-            .Where(x => x.From == _SubSysInfo.SubSysName)
+            .Where(x => x.From == _SubSysInfo.GetKey())
             .Subscribe((EventMessage msg) => ChangeLastRowColor(msg));
         }
 

@@ -92,7 +92,7 @@ namespace VisionUI.Setup
             // The sequence result carries the number of iterations done, which the log view uses
             // to select the matching row.
             int CurrentCnt = (int)seqResult.Param;
-            VisionEnv.AuroraEnv.EventPublisher.Publish(new EventMessage(_SubSysInfo.SubSysName, VisionEventId.CENTERTUNING_COMPLETE, CurrentCnt));
+            VisionEnv.AuroraEnv.EventPublisher.Publish(new EventMessage(_SubSysInfo.GetKey(), VisionEventId.CENTERTUNING_COMPLETE, CurrentCnt));
         }
 
         private void AddAlignDelta(Position position)

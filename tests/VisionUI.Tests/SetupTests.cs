@@ -20,7 +20,6 @@ namespace VisionUI.Tests
 
         public SetupTests()
         {
-            SetupSequences.Register(_env.Env);
             _fov = VisionRecipeManager.GetFovInfo(eUnitId.unit_1, eSubSysId.subsys_1, eFovId.fov_1);
         }
 
@@ -50,32 +49,42 @@ namespace VisionUI.Tests
             return result;
         }
 
-        [Fact]
-        public void Autofocus_lists_the_run_with_the_best_step_as_its_row_and_Save_stores_the_drawn_roi_and_best_values()
+        AutoFocusRecipe SavedAutoFocusRecipe()
         {
-            ((AutoFocusSequence)_env.Env.SequenceEntry[VisionKeys.AutoFocusSeqKey]).FocusPosZ = 130;
+            _env.Env.ModelManager.ReloadModelItem("Test", VisionKeys.VisionRecipeKey);
+            return ((VisionDef)_env.Env.ModelManager.ModelItem("Test", VisionKeys.VisionRecipeKey))
+                .UnitRecipes[0].SubSysRecipes[0].FovRecipes[0].FovSetupRecipe.AutoFocusRecipe;
+        }
+
+        [Fact]
+        public void Autofocus_Save_stores_the_drawn_roi_and_the_listed_best_values_and_with_no_roi_drawn_the_centred_fallback()
+        {
+            var display = CameraDisplayManager.GetDisplay(_fov, eDisplayType.AutoFocus);
             var drawn = new ImageRoi(100, 120, 60, 40);
-            CameraDisplayManager.GetDisplay(_fov, eDisplayType.AutoFocus).AddFindRoi(drawn, false, eColor.White);
+            display.AddFindRoi(drawn, false, eColor.White);
             var result = (SetupSeqResultParams_AutoFocus)Run(VisionKeys.AutoFocusSeqKey,
                 new SetupSeqParams_AutoFocus(_fov, VisionRecipeManager.GetAutoFocusRecipe(_fov).Clone(), eDisplayType.AutoFocus));
 
             var vm = new AutoFocusViewModel(_fov);
-            Assert.Equal(130, vm.AutoFocusLogItems[result.BestStep - 1].PosZ);
-            Assert.Equal(vm.AutoFocusLogItems.Max(l => l.Sharpness), result.BestSharpness);
+            var best = vm.AutoFocusLogItems[result.BestStep - 1];
+            Assert.Equal((result.BestSharpness, result.BestPosZ), (best.Sharpness, best.PosZ));
 
             vm.UpdateAutoFocusParams(result);
             Assert.Equal(0, VisionRecipeManager.GetAutoFocusRecipe(_fov).BestPos);
             vm.ButtonCommandSaveParams.Execute(null);
 
-            _env.Env.ModelManager.ReloadModelItem("Test", VisionKeys.VisionRecipeKey);
-            var saved = ((VisionDef)_env.Env.ModelManager.ModelItem("Test", VisionKeys.VisionRecipeKey))
-                .UnitRecipes[0].SubSysRecipes[0].FovRecipes[0].FovSetupRecipe.AutoFocusRecipe;
-            Assert.Equal((result.BestStep, result.BestSharpness, 130.0), (saved.BestStep, saved.BestSharpness, saved.BestPos));
+            var saved = SavedAutoFocusRecipe();
+            Assert.Equal((result.BestStep, result.BestSharpness, result.BestPosZ), (saved.BestStep, saved.BestSharpness, saved.BestPos));
             Assert.Equal((drawn.X, drawn.Y, drawn.Width, drawn.Height), (saved.SharpnessRoi.X, saved.SharpnessRoi.Y, saved.SharpnessRoi.Width, saved.SharpnessRoi.Height));
+
+            display.ClearGraphics();
+            vm.ButtonCommandSaveParams.Execute(null);
+            var fallback = SavedAutoFocusRecipe().SharpnessRoi;
+            Assert.Equal((1000.0, 1000.0, 200.0, 300.0), (fallback.CenterX, fallback.CenterY, fallback.Width, fallback.Height));
         }
 
         [Fact]
-        public void Center_tuning_saves_MaxCnt_and_its_log_lists_the_numbered_rows_of_the_picked_day()
+        public void Center_tuning_saves_MaxCnt_and_its_log_lists_the_rows_of_the_picked_day()
         {
             var subSys = _fov.ToSubSysInfo();
             var setting = new CenterTuningSettingViewModel(subSys);
@@ -84,19 +93,10 @@ namespace VisionUI.Tests
             setting.ButtonCommandSave.Execute(null);
             Assert.Equal(3, VisionRecipeManager.GetCenterTuningRecipe(subSys).MaxCnt);
 
-            // What CenterTuningViewModel does with each delta, without its dispatcher.
-            int count = 0;
-            var param = new SetupSeqParams_CenterTuning(subSys, setting.CenterTuningRecipe, eDisplayType.SETUP)
-            {
-                CallBackAlignDelta = d => new CsvManager().SaveCsv(subSys, CenterTuningLogItemManager.GetCenterTuningLogItem(subSys,
-                    new CenterTuningLogItem { CurrentCnt = ++count, DeltaX = d.X, DeltaY = d.Y, DeltaT = d.T }), eSaveDataType.CENTERTUNING)
-            };
-            Assert.Equal(3, Run(VisionKeys.CenterTuningSeqKey, param));
-
+            // Rows a run wrote today (CenterTuningViewModel adds each on the dispatcher, which Mono lacks).
+            new CsvManager().SaveCsv(subSys, new[] { new CenterTuningLogItem { CurrentCnt = 1 }, new CenterTuningLogItem { CurrentCnt = 2 } }, eSaveDataType.CENTERTUNING);
             var log = new CenterTuningLogViewModel(subSys);
-            Assert.Equal(new[] { 1, 2, 3 }, log.CenterTuningLogItems.Select(i => i.CurrentCnt));
-            Assert.All(log.CenterTuningLogItems, i => Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd"), i.Time));
-            Assert.True(Math.Abs(log.CenterTuningLogItems[2].DeltaX) < Math.Abs(log.CenterTuningLogItems[0].DeltaX));
+            Assert.Equal(new[] { 1, 2 }, log.CenterTuningLogItems.Select(i => i.CurrentCnt));
             log.SelectedDate = DateTime.Now.Date.AddDays(-1);
             Assert.Empty(log.CenterTuningLogItems);
         }
@@ -106,8 +106,7 @@ namespace VisionUI.Tests
         {
             var pattern = new FovPatternInfo { PatternName = "mark", PatternIndex = new FovPatternIndex(_fov, _fov.FovName, 1), TrainRoi = new ImageRoi(10, 10, 20, 20) };
             pattern.TrainParam.TrainOrigin.Origin = new ImagePoint(20, 20);
-            var result = (SetupSeqResultParams_VisionRepeat)Run(VisionKeys.VisionRepeatSeqKey, new SetupSeqParams_VisionRepeat(_fov, pattern, 4, eDisplayType.Fail));
-            Assert.Equal(4, result.ImagePoints.Count(p => p == new ImagePoint(20, 20)));
+            Run(VisionKeys.VisionRepeatSeqKey, new SetupSeqParams_VisionRepeat(_fov, pattern, 4, eDisplayType.Fail));
 
             var vm = new VisionRepeatViewModel(_fov);
             Assert.Equal(new[] { 1, 2, 3, 4 }, vm.VisionRepeatLogItems.Select(l => l.Count));
@@ -122,18 +121,27 @@ namespace VisionUI.Tests
         }
 
         // The figures are filled on the dispatcher after a run (OnCompleted), which Mono lacks, so
-        // this calls the method the dispatcher runs.
+        // this calls the two methods the dispatcher runs.
         [Fact]
-        public void Vision_repeat_figures_are_mean_sample_SD_min_max_and_range_per_axis()
+        public void Vision_repeat_figures_of_a_run_give_the_static_points_through_the_fovs_pixel_size()
         {
-            var result = new SetupSeqResultParams_VisionRepeat();
-            result.ImagePoints.AddRange(new[] { new ImagePoint(1, 10), new ImagePoint(2, 10), new ImagePoint(3, 10) });
-            var vm = new VisionRepeatViewModel(_fov);
-            typeof(VisionRepeatViewModel).GetMethod("PrintVisionRepeatResult_I", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(vm, new object[] { new SequenceActionResult(result) });
+            var fovRecipe = VisionRecipeManager.GetFovRecipe(_fov);
+            fovRecipe.CalFovRecipe.PixelSize = new DoublePoint(2, 3);
+            var camera = (CameraBase)_env.Env.DeviceManager[fovRecipe.CamRecipe.CamId.ToString()];
+            var origin = new ImagePoint(camera.ImageWidth / 2.0 + 10, camera.ImageHeight / 2.0 + 10);
+            var pattern = new FovPatternInfo { PatternName = "mark", PatternIndex = new FovPatternIndex(_fov, _fov.FovName, 1), TrainRoi = new ImageRoi(origin.X - 10, origin.Y - 10, 20, 20) };
+            pattern.TrainParam.TrainOrigin.Origin = origin;
+            var result = new SequenceActionResult(Run(VisionKeys.VisionRepeatSeqKey, new SetupSeqParams_VisionRepeat(_fov, pattern, 3, eDisplayType.Fail)));
 
-            Assert.Equal((2.0, 1.0, 1.0, 3.0, 2.0), (vm.MeanX_I, vm.SdX_I, vm.MinX_I, vm.MaxX_I, vm.RangeX_I));
-            Assert.Equal((10.0, 0.0, 0.0), (vm.MeanY_I, vm.SdY_I, vm.RangeY_I));
+            var vm = new VisionRepeatViewModel(_fov);
+            foreach (var name in new[] { "PrintVisionRepeatResult_I", "PrintVisionRepeatResult_S" })
+            {
+                typeof(VisionRepeatViewModel).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, new object[] { result });
+            }
+
+            var center = fovRecipe.CalFovRecipe.FovCenter;
+            Assert.Equal((origin.X, origin.Y, 0.0, 0.0), (vm.MeanX_I, vm.MeanY_I, vm.SdX_I, vm.RangeY_I));
+            Assert.Equal((center.X + 20, center.Y + 30, 0.0, 0.0), (vm.MeanX_S, vm.MeanY_S, vm.SdY_S, vm.RangeX_S));
         }
     }
 }

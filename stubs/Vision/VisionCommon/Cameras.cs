@@ -143,12 +143,13 @@ namespace VisionCommon
             Changed?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>A copy of the find ROI, or an empty ROI (size 0) when none is drawn.</summary>
         public ImageRoi GetFindRoi()
         {
             lock (_lock)
             {
                 var roi = _rois.LastOrDefault()?.Roi;
-                return roi == null ? null : new ImageRoi(roi.X, roi.Y, roi.Width, roi.Height);
+                return roi == null ? new ImageRoi() : new ImageRoi(roi.X, roi.Y, roi.Width, roi.Height);
             }
         }
 

@@ -76,24 +76,26 @@ namespace VisionCommon
         public List<LightParam> LightParams { get; set; } = new List<LightParam>();
     }
 
-    /// <summary>A rectangle in image pixels.</summary>
+    /// <summary>A rectangle in image pixels, held as its centre and size; its corner X, Y follows them.</summary>
     public partial class ImageRoi
     {
         public ImageRoi() { }
         public ImageRoi(double x, double y, double width, double height)
         {
-            X = x;
-            Y = y;
+            CenterX = x + width / 2;
+            CenterY = y + height / 2;
             Width = width;
             Height = height;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+        public double X => CenterX - Width / 2;
+        public double Y => CenterY - Height / 2;
         public double Width { get; set; }
         public double Height { get; set; }
 
-        public ImagePoint Center => new ImagePoint(X + Width / 2, Y + Height / 2);
+        public ImagePoint Center => new ImagePoint(CenterX, CenterY);
         public override string ToString() => $"({X:0.#}, {Y:0.#}, {Width:0.#} x {Height:0.#})";
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for the program's setup recipes (VisionCommon): the FOV's autofocus and vision-repeat
 // recipes, the subsystem's center-tuning recipe, the keys of their sequences, the events those
 // sequences publish, and the recipe queries for them.
-using System.Xml.Serialization;
 
 namespace VisionCommon
 {

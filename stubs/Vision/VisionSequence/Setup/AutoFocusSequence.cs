@@ -51,13 +51,13 @@ namespace VisionSequence.Setup
         public AutoFocusSequence() : base(nameof(AutoFocusSequence)) { }
 
         /// <summary>The Z (µm) at which the simulated lens is in focus.</summary>
-        public double FocusPosZ { get; set; }
+        const double FocusPosZ = 130;
 
         /// <summary>The simulated lens's depth of field (µm): the sharpness halves this far from focus.</summary>
-        public double DepthOfField { get; set; } = 50;
+        const double DepthOfField = 50;
 
         /// <summary>How long (ms) one step (Z move and grab) of the simulated machine takes.</summary>
-        public int StepTimeMs { get; set; } = 50;
+        const int StepTimeMs = 50;
 
         protected override object Run(object param, CancellationToken token)
         {

@@ -31,13 +31,13 @@ namespace VisionSequence.Setup
         public CenterTuningSequence() : base(nameof(CenterTuningSequence)) { }
 
         /// <summary>Where the simulated material lies off centre when a run starts.</summary>
-        public Position InitialOffset { get; set; } = new Position(120, -80, 0.5);
+        static readonly Position InitialOffset = new Position(120, -80, 0.5);
 
         /// <summary>The share of each commanded correction the simulated stage carries out.</summary>
-        public double CorrectionRatio { get; set; } = 0.5;
+        const double CorrectionRatio = 0.5;
 
         /// <summary>How long (ms) one step (grab, align and stage move) of the simulated machine takes.</summary>
-        public int StepTimeMs { get; set; } = 50;
+        const int StepTimeMs = 50;
 
         protected override object Run(object param, CancellationToken token)
         {

@@ -2,9 +2,9 @@
 // rows and result, and two sequences that simulate an ideal camera and stage. The static run finds
 // the taught pattern RepeatCount times without moving; the dynamic run moves the stage away and
 // back between finds. The ideal machine finds the pattern at its train origin every time; the
-// static point is that image point seen from the FOV centre through the camera's pixel size. Each
-// row is published and written to the day's CSV. A pattern that is not taught is not found: the
-// run stops and reports nothing.
+// static point is that image point seen from the FOV centre through the FOV's calibrated pixel
+// size X and Y. Each row is published and written to the day's CSV. A pattern that is not taught
+// is not found: the run stops and reports nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,11 +68,8 @@ namespace VisionSequence.Setup
             _IsDynamic = isDynamic;
         }
 
-        /// <summary>The simulated camera's pixel size (µm per pixel).</summary>
-        public double PixelSize { get; set; } = 5;
-
         /// <summary>How long (ms) one step (grab and find) of the simulated machine takes.</summary>
-        public int StepTimeMs { get; set; } = 50;
+        const int StepTimeMs = 50;
 
         protected override object Run(object param, CancellationToken token)
         {
@@ -93,7 +90,8 @@ namespace VisionSequence.Setup
                 // The ideal stage comes back exactly, so a dynamic find sees what a static one sees.
                 var found = (ImagePoint)p.PatternInfo.TrainParam.TrainOrigin.Origin.Clone();
                 var center = fovRecipe.CalFovRecipe.FovCenter;
-                var staticPoint = new StaticPoint(center.X + (found.X - imageCenter.X) * PixelSize, center.Y + (found.Y - imageCenter.Y) * PixelSize);
+                var pixelSize = fovRecipe.CalFovRecipe.PixelSize;
+                var staticPoint = new StaticPoint(center.X + (found.X - imageCenter.X) * pixelSize.X, center.Y + (found.Y - imageCenter.Y) * pixelSize.Y);
                 result.ImagePoints.Add(found);
                 result.StaticPoints.Add(staticPoint);
 
