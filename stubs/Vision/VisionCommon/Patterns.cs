@@ -76,24 +76,26 @@ namespace VisionCommon
         public List<LightParam> LightParams { get; set; } = new List<LightParam>();
     }
 
-    /// <summary>A rectangle in image pixels.</summary>
-    public partial class ImageRoi
+    /// <summary>A rectangle in image pixels, held as its centre and size; its corner X, Y follows them.</summary>
+    public class ImageRoi
     {
         public ImageRoi() { }
         public ImageRoi(double x, double y, double width, double height)
         {
-            X = x;
-            Y = y;
+            CenterX = x + width / 2;
+            CenterY = y + height / 2;
             Width = width;
             Height = height;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
+        public double CenterX { get; set; }
+        public double CenterY { get; set; }
+        public double X => CenterX - Width / 2;
+        public double Y => CenterY - Height / 2;
         public double Width { get; set; }
         public double Height { get; set; }
 
-        public ImagePoint Center => new ImagePoint(X + Width / 2, Y + Height / 2);
+        public ImagePoint Center => new ImagePoint(CenterX, CenterY);
         public override string ToString() => $"({X:0.#}, {Y:0.#}, {Width:0.#} x {Height:0.#})";
     }
 
@@ -256,7 +258,7 @@ namespace VisionCommon
 
     /// <summary>
     /// The vision library's pattern find on an ideal machine: a registered pattern is found where
-    /// it was taught, when that point lies inside the ROI, if one is given.
+    /// it was taught, when that point lies inside the ROI, if one is given and drawn (not empty).
     /// </summary>
     public static class PatternFinder
     {
@@ -265,7 +267,7 @@ namespace VisionCommon
         {
             ImagePoint taught = patternInfo.TrainParam.TrainOrigin.Origin;
             if (!patternInfo.IsRegistered
-                || roi != null && (taught.X < roi.X || taught.X > roi.X + roi.Width || taught.Y < roi.Y || taught.Y > roi.Y + roi.Height))
+                || roi != null && (roi.Width != 0 || roi.Height != 0) && (taught.X < roi.X || taught.X > roi.X + roi.Width || taught.Y < roi.Y || taught.Y > roi.Y + roi.Height))
             {
                 return null;
             }
