@@ -41,6 +41,10 @@ namespace VisionUI.Layout
         }
         #endregion
         #region Etc Events
+        private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            (DataContext as CamLayoutSettingViewModel).CMD_VisibleChanged.Execute(e.NewValue);
+        }
         #endregion
     }
 }

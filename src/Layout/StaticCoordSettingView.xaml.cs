@@ -44,7 +44,10 @@ namespace VisionUI.Layout
         #endregion
 
         #region Etc Events
-
+        private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            (DataContext as StaticCoordSettingViewModel).CMD_VisibleChanged.Execute(e.NewValue);
+        }
         #endregion
     }
 }

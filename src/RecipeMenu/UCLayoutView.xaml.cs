@@ -7,9 +7,6 @@ namespace VisionUI.RecipeMenu
     /// </summary>
     public partial class UCLayoutView : UserControl
     {
-        /// <summary>
-        /// Placeholder view whose XAML holds only an empty Grid.
-        /// </summary>
         public UCLayoutView()
         {
             InitializeComponent();

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using Aurora.Api;
 
@@ -29,8 +30,8 @@ namespace Aurora
             RecipeFolder = recipeFolder;
             LogFolder = logFolder;
             IngredientsManager = new IngredientsManager(Path.Combine(recipeFolder, "Ingredient"));
-            ModelManager = new ModelManager(Path.Combine(recipeFolder, "Model"));
             RecipeManager = new RecipeManager(Path.Combine(recipeFolder, "Recipe"));
+            ModelManager = new ModelManager(Path.Combine(recipeFolder, "Model"), RecipeManager.Store);
             DeviceManager = new DeviceManager(Path.Combine(recipeFolder, "Device"));
             var bus = new EventBus();
             EventObservable = bus;
@@ -84,6 +85,11 @@ namespace Aurora
         }
 
         public void Reload(string name, string key) => _items.Remove((key, name));
+
+        public void Reload(string key)
+        {
+            foreach (var item in _items.Keys.Where(k => k.Item1 == key).ToList()) _items.Remove(item);
+        }
 
         public void Save(string name, string key, object item)
         {
@@ -139,14 +145,23 @@ namespace Aurora
 
     public class ModelManager
     {
-        public ModelManager(string folder)
+        readonly ItemStore _recipes;
+
+        public ModelManager(string folder, ItemStore recipes)
         {
             Store = new ItemStore(folder);
+            _recipes = recipes;
         }
 
         public ItemStore Store { get; }
         public object ModelItem(string modelName, string key) => Store.Item(modelName, key);
-        public void ReloadModelItem(string modelName, string key) => Store.Reload(modelName, key);
+
+        /// <summary>Recipes are made from the models, so the recipes under the key read their saved files again too.</summary>
+        public void ReloadModelItem(string modelName, string key)
+        {
+            Store.Reload(modelName, key);
+            _recipes.Reload(key);
+        }
         public void SaveModelItem(string modelName, string key, object item) => Store.Save(modelName, key, item);
     }
 

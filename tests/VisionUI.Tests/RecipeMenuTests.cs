@@ -23,6 +23,18 @@ namespace VisionUI.Tests
         public void Dispose() => _env.Dispose();
 
         [Fact]
+        public void Reloaded_recipe_reads_the_saved_recipe_and_drops_unsaved_edits()
+        {
+            _env.Env.RecipeManager.SaveRecipeItem(1, VisionKeys.VisionRecipeKey, new VisionDef { UnitRecipes = { new UnitRecipe() } });
+            var vm = new UCVisionRecipeMenuRecipe(_env.Env);
+            vm.OnChanged((1, "Test"));
+            vm.CMD_DeleteUnit.Execute(vm.SelectedUnitItem);
+
+            vm.Reloaded((1, "Test"));
+            Assert.Single(vm.SelectedVisionDef.UnitRecipes);
+        }
+
+        [Fact]
         public void AddUnit_takes_the_lowest_free_id_with_subsystem_fov_and_align_zero_and_stops_at_ten()
         {
             for (int i = 0; i < 3; i++) _vm.CMD_AddUnit.Execute(null);

@@ -1,5 +1,7 @@
 // Stand-in for the program's align parts of VisionCommon: the align recipe's process parameters,
 // the FOV's reference point, the calibration's theta origin, and the align result with its delta.
+using System.ComponentModel;
+
 namespace VisionCommon
 {
     /// <summary>The one mode the stand-in aligner computes: a least-squares rigid fit.</summary>
@@ -16,6 +18,7 @@ namespace VisionCommon
     }
 
     /// <summary>Where the FOV's mark lies in the static frame when the material sits right.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class RefPointRecipe : RecipeBase<RefPointRecipe>
     {
         public StaticPoint RefPoint { get; set; } = new StaticPoint();

@@ -18,6 +18,7 @@ namespace VisionCommon
         public override string ToString() => FovId.ToString();
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class AttachInspRecipe : RecipeBase<AttachInspRecipe>
     {
         public eAttachInspFovType AttachInspFovType { get; set; }

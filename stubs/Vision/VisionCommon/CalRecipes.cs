@@ -2,6 +2,8 @@
 // its calibration setup (the axes to calibrate, the step counts and units of the move plan), a
 // FOV's calibration values (pixel size, rotation error, calibration pattern), their query, and the
 // keys of the calibration sequence and its log event.
+using System.ComponentModel;
+
 namespace VisionCommon
 {
     public partial class SubSysRecipe
@@ -10,6 +12,7 @@ namespace VisionCommon
     }
 
     /// <summary>The setup (calibration and tuning) recipes of a subsystem.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class SubSysSetupRecipe : RecipeBase<SubSysSetupRecipe>
     {
         public CalSetupRecipe CalSetupRecipe { get; set; } = new CalSetupRecipe();
@@ -19,6 +22,7 @@ namespace VisionCommon
     /// Which axes the calibration moves, and its plan: DistanceStep steps of DistanceUnit mm to each
     /// side for X and Y, RotationStep steps of RotationUnit degrees to each side for T.
     /// </summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CalSetupRecipe : RecipeBase<CalSetupRecipe>
     {
         public bool UseX { get; set; } = true;

@@ -1,10 +1,12 @@
 // Stand-in for the program's geometry (VisionCommon): points with their operators, Angle,
 // CoordSystem and MathUtil. All of it computes for real.
 using System;
+using System.ComponentModel;
 using System.Xml.Serialization;
 
 namespace VisionCommon
 {
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class DoublePoint : ICloneable
     {
         public DoublePoint() { }
@@ -70,6 +72,7 @@ namespace VisionCommon
         public MotionPoint(double x, double y) : base(x, y) { }
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class Angle : ICloneable
     {
         public Angle() { }

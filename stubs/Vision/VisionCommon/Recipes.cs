@@ -78,6 +78,7 @@ namespace VisionCommon
     }
 
     /// <summary>The camera a FOV looks through.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CamRecipe : RecipeBase<CamRecipe>
     {
         public eCamId CamId { get; set; }
@@ -90,6 +91,7 @@ namespace VisionCommon
         public override string ToString() => AlignName;
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class InspRecipe : RecipeBase<InspRecipe>
     {
         public bool UseInspection { get; set; }
@@ -108,6 +110,7 @@ namespace VisionCommon
     }
 
     /// <summary>The subsystem's calibration: static axes, FOV spacing and centre type.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CalRecipe : RecipeBase<CalRecipe>
     {
         public CoordSystem CoordSystem { get; set; } = new CoordSystem();
@@ -116,6 +119,7 @@ namespace VisionCommon
     }
 
     /// <summary>A FOV's place in the static layout.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CalFovRecipe : RecipeBase<CalFovRecipe>
     {
         public eFovCoordPos FovCoordPos { get; set; }
@@ -123,11 +127,13 @@ namespace VisionCommon
         public StaticPoint FovCenterOffset { get; set; } = new StaticPoint();
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CoordConvRecipe : RecipeBase<CoordConvRecipe>
     {
         public CoordSystem CoordSystem { get; set; } = new CoordSystem();
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class DirectorRecipe : RecipeBase<DirectorRecipe>
     {
         public CoordSystem CoordSystem { get; set; } = new CoordSystem();

@@ -1,6 +1,7 @@
 // Stand-in for the program's setup recipes (VisionCommon): the FOV's autofocus and vision-repeat
 // recipes, the subsystem's center-tuning recipe, the keys of their sequences, the events those
 // sequences publish, and the recipe queries for them.
+using System.ComponentModel;
 using System.Xml.Serialization;
 
 namespace VisionCommon
@@ -10,6 +11,7 @@ namespace VisionCommon
         public FovSetupRecipe FovSetupRecipe { get; set; } = new FovSetupRecipe();
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class FovSetupRecipe : RecipeBase<FovSetupRecipe>
     {
         public AutoFocusRecipe AutoFocusRecipe { get; set; } = new AutoFocusRecipe();
@@ -25,6 +27,7 @@ namespace VisionCommon
     /// Where to look for focus (Z from StartPos to EndPos, µm), the rough and fine pitches, the
     /// sharpness ROI, and the best step, sharpness and Z of the last run that was saved.
     /// </summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class AutoFocusRecipe : RecipeBase<AutoFocusRecipe>
     {
         public double StartPos { get; set; } = -500;
@@ -38,12 +41,14 @@ namespace VisionCommon
     }
 
     /// <summary>How many tuning moves a center-tuning run makes at most.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class CenterTuningRecipe : RecipeBase<CenterTuningRecipe>
     {
         public int MaxCnt { get; set; } = 10;
     }
 
     /// <summary>How often the pattern is found, and which pattern (FOV or camera pattern, by number).</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public partial class VisionRepeatRecipe : RecipeBase<VisionRepeatRecipe>
     {
         public int RepeatCount { get; set; } = 10;

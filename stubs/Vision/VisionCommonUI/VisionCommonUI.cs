@@ -1,5 +1,6 @@
 // Stand-in for the program's common UI (VisionCommonUI): message boxes over WPF's MessageBox, the
 // message texts, the recipe error text block and the property grid of the recipe editor.
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using Aurora.View;
@@ -32,14 +33,33 @@ namespace VisionCommonUI
 
 namespace VisionCommonUI.Visualizer
 {
-    /// <summary>A property grid on its DataContext.</summary>
+    /// <summary>A property grid on its DataContext; a list's items are listed beside the grid, which shows the selected one.</summary>
     public class UCDevPropertyGrid : UserControl
     {
+        readonly ListBox _List = new ListBox { MinWidth = 120 };
+        readonly PropertyGridEx _Grid = new PropertyGridEx();
+
         public UCDevPropertyGrid()
         {
-            var grid = new PropertyGridEx();
-            grid.SetBinding(PropertyGridEx.SelectedObjectProperty, new System.Windows.Data.Binding());
-            Content = grid;
+            var panel = new DockPanel();
+            DockPanel.SetDock(_List, Dock.Left);
+            panel.Children.Add(_List);
+            panel.Children.Add(_Grid);
+            Content = panel;
+            _List.SelectionChanged += (s, e) => _Grid.SelectedObject = _List.SelectedItem;
+            DataContextChanged += (s, e) => Show(e.NewValue);
+        }
+
+        void Show(object value)
+        {
+            var items = value as IList;
+            _List.ItemsSource = items;
+            _List.Visibility = items != null ? Visibility.Visible : Visibility.Collapsed;
+            _Grid.SelectedObject = items != null ? null : value;
+            if (items?.Count > 0)
+            {
+                _List.SelectedIndex = 0;
+            }
         }
     }
 }
