@@ -177,6 +177,9 @@ namespace VisionUI.Setup
         /// </summary>
         private void Button_Save_Click(object sender, RoutedEventArgs e)
         {
+            if (cbCalPattern.SelectedIndex == -1)
+                return;
+
             // Save
             UpdateRecipeFromUI();
             RecipeFileManager.SaveVisionRecipe();

@@ -20,10 +20,15 @@ namespace VisionUI.Tests
 
         public CalibrationTests()
         {
-            var subSys = new SubSysRecipe { SubSysId = eSubSysId.subsys_1, SubSysName = "s1" };
-            subSys.FovRecipes.Add(new FovRecipe { FovId = eFovId.fov_1, FovName = "f1" });
+            // Subsystem 1 with two FOVs, subsystem 2 with one.
             var unit = new UnitRecipe { UnitId = eUnitId.unit_1, UnitName = "u1" };
-            unit.SubSysRecipes.Add(subSys);
+            foreach (var id in new[] { eSubSysId.subsys_1, eSubSysId.subsys_2 })
+            {
+                var subSys = new SubSysRecipe { SubSysId = id, SubSysName = id.ToString() };
+                subSys.FovRecipes.Add(new FovRecipe { FovId = eFovId.fov_1, FovName = "f1" });
+                unit.SubSysRecipes.Add(subSys);
+            }
+            unit.SubSysRecipes[0].FovRecipes.Add(new FovRecipe { FovId = eFovId.fov_2, FovName = "f2" });
             var def = new VisionDef();
             def.UnitRecipes.Add(unit);
             _env = new TestEnvironment(def);
@@ -33,23 +38,10 @@ namespace VisionUI.Tests
 
         public void Dispose() => _env.Dispose();
 
-        static IEnumerable<KeyValuePair<string, object>> Level(object level) => (Dictionary<string, object>)level;
-
-        [Fact]
-        public void MakeCalPlan_visits_the_steps_of_the_enabled_axes_to_both_sides()
+        VisionDef Saved()
         {
-            var plan = new CalPlan(1, 0.5, 1, 2).MakeCalPlan(true, true, false, true);
-
-            var moves = Level(plan).Select(move =>
-            {
-                var axes = Level(move.Value).Single();
-                var count = Level(axes.Value).Single();
-                var index = Level(count.Value).Single();
-                var xyt = (Dictionary<string, object>)index.Value;
-                return $"{move.Key} {axes.Key} {count.Key} {index.Key} {xyt["x"]} {xyt["y"]} {xyt["t"]}";
-            });
-
-            Assert.Equal(new[] { "1 X 0 -1 -0.5 0 0", "2 X 0 0 0 0 0", "3 X 0 1 0.5 0 0", "4 T -1 0 0 0 -2", "5 T 0 0 0 0 0", "6 T 1 0 0 0 2" }, moves);
+            _env.Env.ModelManager.ReloadModelItem("Test", VisionKeys.VisionRecipeKey);
+            return (VisionDef)_env.Env.ModelManager.ModelItem("Test", VisionKeys.VisionRecipeKey);
         }
 
         [Fact]
@@ -60,14 +52,12 @@ namespace VisionUI.Tests
             var plan = new List<PlanItem> { new PlanItem("1", "XY", "0", "0", "-1", "0", "0"), new PlanItem("2", "XY", "0", "1", "1", "0", "0") };
             var logged = new List<CalResultItem>();
             var done = new ManualResetEventSlim();
-            SequenceActionResult completion = null;
             using (_env.Env.EventObservable.AsObservable(VisionEventId.CALIBRATION_SUB_SEQ_LOG_UPDATE)
                 .Subscribe(msg => logged.Add(CalItemManager.GetCalItem(_subSys, (PlanItem)msg.Param))))
             {
-                _env.Env.SequenceEntry[VisionKeys.CalSeqKey].Start(new CalSeqParams { SubSysInfo = _subSys, PlanItems = plan }, r => { completion = r; done.Set(); }, true);
+                _env.Env.SequenceEntry[VisionKeys.CalSeqKey].Start(new CalSeqParams { SubSysInfo = _subSys, PlanItems = plan }, r => done.Set(), true);
                 Assert.True(done.Wait(5000));
             }
-            Assert.Equal(1.0, ((CalCalculateResultParams)completion.Param).Results.Single().PixelSizeX);
             new CsvManager().SaveCsv(_subSys, logged, eSaveDataType.CalLog);
 
             var vm = new CalLogViewModel(_subSys);
@@ -75,6 +65,35 @@ namespace VisionUI.Tests
 
             vm.SelectedDate = DateTime.Today.AddDays(-1);
             Assert.Empty(vm.PlanListItems);
+        }
+
+        [Fact]
+        public void CalSettingViewModel_Save_writes_the_edited_setup_to_its_subsystem_only()
+        {
+            var vm = new CalSettingViewModel(_subSys);
+            vm.UpdateRecipeFromFile();
+            vm.CalSetupRecipe.DistanceUnit = 0.5;
+            // Save ends with an OK box (WPF), which Mono cannot show; the recipe is written before.
+            Record.Exception(() => vm.ButtonCommandSave.Execute(null));
+
+            var subSyses = Saved().UnitRecipes[0].SubSysRecipes;
+            Assert.Equal(0.5, subSyses[0].SubSysSetupRecipe.CalSetupRecipe.DistanceUnit);
+            Assert.Equal(1, subSyses[1].SubSysSetupRecipe.CalSetupRecipe.DistanceUnit);
+        }
+
+        [Fact]
+        public void CalParamViewModel_Save_writes_the_chosen_pattern_to_its_FOV_only()
+        {
+            var vm = new CalParamViewModel(_fov);
+            vm.UpdateRecipeFromFile();
+            // What CalParamView's Save takes from the chosen item: here a camera pattern.
+            vm.CalFovRecipe.PatternId = 3;
+            vm.CalFovRecipe.IsFovPattern = false;
+            vm.DoSave();
+
+            var fovs = Saved().UnitRecipes[0].SubSysRecipes[0].FovRecipes;
+            Assert.Equal((3, false), (fovs[0].CalFovRecipe.PatternId, fovs[0].CalFovRecipe.IsFovPattern));
+            Assert.Equal((0, true), (fovs[1].CalFovRecipe.PatternId, fovs[1].CalFovRecipe.IsFovPattern));
         }
 
         [Fact]

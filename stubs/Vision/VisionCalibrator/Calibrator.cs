@@ -5,7 +5,7 @@ using VisionCommon;
 
 namespace VisionCalibrator
 {
-    public partial class Calibrator
+    public class Calibrator
     {
         public Calibrator(FovInfo fovInfo)
         {
@@ -16,6 +16,14 @@ namespace VisionCalibrator
 
         /// <summary>Whether the static frame's Y is mirrored, from the calibration recipe.</summary>
         public eFlipY GetFlipY() => VisionRecipeManager.GetCalRecipe(FovInfo).CoordSystem.IsFlipY ? eFlipY.Flip : eFlipY.Normal;
+
+        /// <summary>
+        /// The FOV recipe handed over after a reload; the calibrator reads the recipe manager, so
+        /// it keeps nothing.
+        /// </summary>
+        public void RefreshFovRecipe(FovRecipe fovRecipe)
+        {
+        }
     }
 
     public static class CalibratorManager

@@ -27,7 +27,7 @@ namespace VisionSequence.Setup
         /// The moves, in order: move count → axes ("XY", "X" or "Y", then "T") → count (the Y step,
         /// or the T step) → index (the X step) → "x", "y" (mm) and "t" (degrees) from the start
         /// position. X and Y visit the grid of their steps row by row; T turns at the start
-        /// position. Steps run from -n to n when bothSides, else from 0 to n.
+        /// position. Steps run from -n to n (the program asks for both sides).
         /// </summary>
         public object MakeCalPlan(bool bothSides, bool isX, bool isY, bool isT)
         {
@@ -35,9 +35,9 @@ namespace VisionSequence.Setup
             if (isX || isY)
             {
                 string axes = (isX ? "X" : "") + (isY ? "Y" : "");
-                foreach (int y in Steps(isY ? _DistanceStep : 0, bothSides))
+                foreach (int y in Steps(isY ? _DistanceStep : 0))
                 {
-                    foreach (int x in Steps(isX ? _DistanceStep : 0, bothSides))
+                    foreach (int x in Steps(isX ? _DistanceStep : 0))
                     {
                         AddMove(plan, axes, y, x, x * _DistanceUnit, y * _DistanceUnit, 0);
                     }
@@ -45,7 +45,7 @@ namespace VisionSequence.Setup
             }
             if (isT)
             {
-                foreach (int t in Steps(_RotationStep, bothSides))
+                foreach (int t in Steps(_RotationStep))
                 {
                     AddMove(plan, "T", t, 0, 0, 0, t * _RotationUnit);
                 }
@@ -53,8 +53,7 @@ namespace VisionSequence.Setup
             return plan;
         }
 
-        static IEnumerable<int> Steps(int count, bool bothSides) =>
-            bothSides ? Enumerable.Range(-count, 2 * count + 1) : Enumerable.Range(0, count + 1);
+        static IEnumerable<int> Steps(int count) => Enumerable.Range(-count, 2 * count + 1);
 
         static void AddMove(Dictionary<string, object> plan, string axes, int count, int index, double x, double y, double t)
         {
@@ -68,8 +67,6 @@ namespace VisionSequence.Setup
     /// <summary>One plan point: X and Y in mm (the log shows them in its unit), T in degrees.</summary>
     public class PlanItem
     {
-        public PlanItem() { }
-
         public PlanItem(string moveCount, string xy, string count, string index, string x, string y, string t)
         {
             MoveCount = moveCount;
@@ -103,7 +100,6 @@ namespace VisionSequence.Setup
     /// <summary>What a calibration measured for one camera.</summary>
     public class CalCalculateResult
     {
-        public eCamId CamId { get; set; }
         public Angle ErrorRot { get; set; } = new Angle();
         public double PixelSizeX { get; set; }
         public double PixelSizeY { get; set; }
