@@ -8,7 +8,6 @@ using VisionAligner;
 using VisionCommon;
 using VisionInspector;
 using VisionSequence.Aligner;
-using VisionSequence.Inspector;
 using VisionUI.Aligner;
 using VisionUI.Inspector;
 using Xunit;
@@ -43,8 +42,6 @@ namespace VisionUI.Tests
             var def = new VisionDef();
             def.UnitRecipes.Add(unit);
             _env = new TestEnvironment(def);
-            AlignSequences.Register(_env.Env);
-            AttachInspSequences.Register(_env.Env);
             _align = VisionRecipeManager.GetSubSysInfos(eUnitId.unit_1)[0];
             _hw = VisionRecipeManager.GetSubSysInfos(eUnitId.unit_1)[1];
         }

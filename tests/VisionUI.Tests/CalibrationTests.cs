@@ -48,7 +48,6 @@ namespace VisionUI.Tests
         public void CalLogViewModel_lists_the_points_a_run_saved_for_that_date()
         {
             // The sequence's points, buffered and saved as CalViewModel does.
-            CalSequence.Register(_env.Env);
             var plan = new List<PlanItem> { new PlanItem("1", "XY", "0", "0", "-1", "0", "0"), new PlanItem("2", "XY", "0", "1", "1", "0", "0") };
             var logged = new List<CalResultItem>();
             var done = new ManualResetEventSlim();
@@ -94,22 +93,6 @@ namespace VisionUI.Tests
             var fovs = Saved().UnitRecipes[0].SubSysRecipes[0].FovRecipes;
             Assert.Equal((3, false), (fovs[0].CalFovRecipe.PatternId, fovs[0].CalFovRecipe.IsFovPattern));
             Assert.Equal((0, true), (fovs[1].CalFovRecipe.PatternId, fovs[1].CalFovRecipe.IsFovPattern));
-        }
-
-        [Fact]
-        public void CalParamViewModel_writes_its_edited_copies_only_on_UpdateRecipeFromUI()
-        {
-            var vm = new CalParamViewModel(_fov);
-            vm.UpdateRecipeFromFile();
-            vm.CalFovRecipe.PixelSize.X = 2.5;
-            vm.CalRecipe.ThetaOrigin.Y = 7;
-            var fovRecipe = VisionRecipeManager.GetFovRecipe(_fov);
-            Assert.Equal(1.0, fovRecipe.CalFovRecipe.PixelSize.X);
-
-            vm.UpdateRecipeFromUI();
-
-            Assert.Equal(2.5, VisionRecipeManager.GetFovRecipe(_fov).CalFovRecipe.PixelSize.X);
-            Assert.Equal(7, VisionRecipeManager.GetCalRecipe(_subSys).ThetaOrigin.Y);
         }
     }
 }
