@@ -263,17 +263,9 @@ namespace VisionCommon
     /// <summary>Which FOV views are popped out into their own window.</summary>
     public static class CamViewWindowUtil
     {
-        static readonly HashSet<string> _activated = new HashSet<string>();
-
-        static string Key(FovInfo fovInfo, eDisplayType displayType) => $"{fovInfo.GetKey()}.{displayType}";
-
+        /// <summary>The library tracks the FOV windows that are open; nothing here reads it, so it keeps nothing.</summary>
         public static void SetFovCamViewWindowActivated(FovInfo fovInfo, eDisplayType displayType, bool isActivated)
         {
-            lock (_activated)
-            {
-                if (isActivated) _activated.Add(Key(fovInfo, displayType));
-                else _activated.Remove(Key(fovInfo, displayType));
-            }
         }
 
         public static string GetFovCamViewWindowTitle(FovInfo fovInfo, eDisplayType displayType) =>
