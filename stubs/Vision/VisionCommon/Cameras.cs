@@ -260,7 +260,7 @@ namespace VisionCommon
         public eDisplayType displayType;
     }
 
-    /// <summary>Which FOV views are popped out into their own window.</summary>
+    /// <summary>The helpers of the windows a FOV view is popped out into.</summary>
     public static class CamViewWindowUtil
     {
         /// <summary>The library tracks the FOV windows that are open; nothing here reads it, so it keeps nothing.</summary>
