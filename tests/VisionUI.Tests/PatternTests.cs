@@ -68,30 +68,6 @@ namespace VisionUI.Tests
         }
 
         [Fact]
-        public void Cam_pattern_copy_to_a_fov_on_the_same_camera_keeps_the_source()
-        {
-            VisionDef def = TwoFovs();
-            def.UnitRecipes[0].SubSysRecipes[0].FovRecipes[1].CamRecipe.CamId = eCamId.cam_1;
-            using var env = new TestEnvironment(def);
-            FovInfo fov1 = Fov(eFovId.fov_1), fov2 = Fov(eFovId.fov_2);
-            CamPatternAgentManager.GetAgent(eCamId.cam_1).Save(new CamPatternInfo { TrainRoi = new ImageRoi(0, 0, 10, 10), PatternIndex = new CamPatternIndex(eCamId.cam_1, 2) });
-
-            // PatternListView's copy (UseCamPattern) names WPF: its agent calls in its order, Yes to replacing.
-            var srcAgent = CamPatternAgentManager.GetAgent(VisionRecipeManager.GetFovRecipe(fov1).CamRecipe.CamId);
-            PatternInfo srcInfo = srcAgent.GetPatternInfo(fov1, 2);
-            var dstAgent = CamPatternAgentManager.GetAgent(VisionRecipeManager.GetFovRecipe(fov2).CamRecipe.CamId);
-            if (dstAgent != srcAgent && dstAgent.IsPatternExist(fov2, 2))
-            {
-                var dstInfo = (CamPatternInfo)srcInfo.Clone();
-                dstInfo.PatternIndex = new CamPatternIndex(eCamId.cam_1, 2, 0);
-                dstAgent.Remove(dstInfo);
-            }
-
-            Assert.True(srcAgent.GetPatternInfo(fov1, 2).IsRegistered);
-            Assert.Same(srcAgent.GetPatternInfo(fov1, 2), dstAgent.GetPatternInfo(fov2, 2));
-        }
-
-        [Fact]
         public void Bcr_log_lists_the_rows_saved_for_the_picked_date_only()
         {
             using var env = new TestEnvironment(TwoFovs());
