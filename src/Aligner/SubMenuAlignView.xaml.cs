@@ -44,12 +44,12 @@ namespace VisionUI.Aligner
         }
         private void ClearView()
         {
-            // A visible view is left as is, so the operator's tabs are not torn down mid-use; it
-            // rebuilds after being hidden and shown again.
-            if (IsVisible == true) return;
+            // The update may arrive off the UI thread, so the visibility is read on the dispatcher.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                unitTabControl.Items.Clear();
+                // A visible view is left as is, so the operator's tabs are not torn down mid-use; it
+                // rebuilds after being hidden and shown again.
+                if (IsVisible == false) unitTabControl.Items.Clear();
                 _IsViewInitialized = false;
             }));
         }
@@ -161,7 +161,7 @@ namespace VisionUI.Aligner
             tabControl.Items.Add(tabItem);
         }
         /// <summary>
-        /// Rebuilds tabs on show if a recipe update cleared them while hidden.
+        /// Rebuilds tabs on show if a recipe update reset the flag since the last build.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -170,6 +170,7 @@ namespace VisionUI.Aligner
             {
                 if (_IsViewInitialized == false)
                 {
+                    unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }

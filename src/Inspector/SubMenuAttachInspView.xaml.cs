@@ -45,23 +45,18 @@ namespace VisionUI.Inspector
 
         private void ClearView()
         {
-            // While the view is on screen a recipe update leaves the current tabs in place; only a
-            // hidden view is cleared.
-            if (this.IsVisible)
+            // The recipe update can arrive off the UI thread, so the visibility check and the clear
+            // are marshalled to the dispatcher.
+            Application.Current.Dispatcher.BeginInvoke(() =>
             {
-            }
-            else
-            {
-                // The recipe update can arrive off the UI thread, so clearing the tabs is
-                // marshalled to the dispatcher.
-                Application.Current.Dispatcher.BeginInvoke(() =>
-                {
+                // While the view is on screen a recipe update leaves the current tabs in place; only
+                // a hidden view is cleared.
+                if (!this.IsVisible)
                     unitTabControl.Items.Clear();
-                    // Resetting the flag makes the next time the view becomes visible rebuild the
-                    // tabs from the updated recipe.
-                    _IsViewInitialized = false;
-                });
-            }
+                // Resetting the flag makes the next time the view becomes visible rebuild the
+                // tabs from the updated recipe.
+                _IsViewInitialized = false;
+            });
         }
 
         #endregion 최초 입장시만 한번
@@ -183,7 +178,10 @@ namespace VisionUI.Inspector
                 // The first build happens in the constructor; this rebuilds only after ClearView
                 // has reset the flag.
                 if (!_IsViewInitialized)
+                {
+                    unitTabControl.Items.Clear();
                     InitializeView();
+                }
             }
         }
     }

@@ -36,13 +36,10 @@ namespace VisionUI.Pattern
         }
 
         /// <summary>
-        /// A recipe update resets the flag only while the view is hidden. The view is then rebuilt
-        /// on its next show. If it is visible, the flag stays set.
+        /// A recipe update resets the flag. The view is then rebuilt on its next show.
         /// </summary>
         private void ClearView()
         {
-            if (this.IsVisible) return;
-
             // The flag is written on the UI thread, where IsVisibleChanged reads it.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -77,7 +74,7 @@ namespace VisionUI.Pattern
             bool isVisible = (bool)e.NewValue;
             if (isVisible)
             {
-                // Rebuilds only when a recipe update cleared the flag while the view was hidden.
+                // Rebuilds only when a recipe update has cleared the flag since the last build.
                 if (!_IsViewInitialized)
                 {
                     this.InitializeView();

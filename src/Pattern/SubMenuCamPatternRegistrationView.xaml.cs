@@ -35,20 +35,15 @@ namespace VisionUI.Pattern
         }
         void ClearView()
         {
-            //해당 View가 Visible시 갱신하지않음.
-            if (IsVisible)
-            {
-                // A recipe change while this screen is visible leaves its tabs as they are; only a
-                // hidden screen is reset.
-                return;
-            }
             //UI 갱신
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // The tab items belong to the UI thread, so clearing is queued on the dispatcher
-                // and runs after ClearView returns. The flag is reset in the same queued action,
-                // so the next show rebuilds the tabs.
-                camTabControl.Items.Clear();
+                // The tab items and the visibility belong to the UI thread, so the check and the
+                // clear are queued on the dispatcher and run after ClearView returns. The flag is
+                // reset in the same queued action, so the next show rebuilds the tabs.
+                //해당 View가 Visible시 갱신하지않음.
+                if (!IsVisible)
+                    camTabControl.Items.Clear();
                 _IsViewInitialized = false;
             }));
         }
@@ -104,6 +99,7 @@ namespace VisionUI.Pattern
                 // Tabs are built on the first show and again on the first show after a reset.
                 if (_IsViewInitialized == false)
                 {
+                    camTabControl.Items.Clear();
                     InitializeView();
                 }
             }

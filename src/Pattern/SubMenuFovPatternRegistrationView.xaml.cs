@@ -50,17 +50,14 @@ namespace VisionUI.Pattern
 
         void ClearView()
         {
-            // A recipe update while the view is shown leaves the tabs as they are. Only a hidden
-            // view is cleared, and it is rebuilt the next time it becomes visible.
-            if(this.IsVisible)
-            {
-                return;
-            }
-            // This is queued on the UI dispatcher so the tab items are touched on the UI thread,
-            // whatever thread raises the update.
+            // This is queued on the UI dispatcher so the visibility and the tab items are read on
+            // the UI thread, whatever thread raises the update.
             Application.Current.Dispatcher.BeginInvoke(() =>
                 {
-                    this.unitTabControl.Items.Clear();
+                    // A recipe update while the view is shown leaves the tabs as they are. Only a
+                    // hidden view is cleared; either is rebuilt the next time it becomes visible.
+                    if(!this.IsVisible)
+                        this.unitTabControl.Items.Clear();
                     _IsViewInitialized = false;
                 }
             );
@@ -218,6 +215,7 @@ namespace VisionUI.Pattern
             {
                 if (!_IsViewInitialized)
                 {
+                    this.unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }

@@ -34,20 +34,18 @@ namespace VisionUI.ProcTest
         }
 
         /// <summary>
-        /// A recipe update clears the tabs only while this view is hidden. Clearing them also
-        /// resets _IsViewInitialized, so the next time the view becomes visible the tabs are
-        /// rebuilt from the new recipe.
+        /// A recipe update clears the tabs only while this view is hidden. It also resets
+        /// _IsViewInitialized, so the next time the view becomes visible the tabs are rebuilt from
+        /// the new recipe.
         /// </summary>
         private void ClearView()
         {
-            if (IsVisible)
-                return;
-
-            // The update event may arrive off the UI thread, so the tab items are changed through
-            // the dispatcher.
+            // The update event may arrive off the UI thread, so the visibility is read and the tab
+            // items are changed through the dispatcher.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                subMenuProcTestTabControl.Items.Clear();
+                if (!IsVisible)
+                    subMenuProcTestTabControl.Items.Clear();
                 _IsViewInitialized = false;
             }));
         }
@@ -212,6 +210,7 @@ namespace VisionUI.ProcTest
             {
                 if (_IsViewInitialized == false)
                 {
+                    subMenuProcTestTabControl.Items.Clear();
                     InitializeView();
                     return;
                 }

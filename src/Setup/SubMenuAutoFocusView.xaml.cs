@@ -38,12 +38,10 @@ namespace VisionUI.Setup
 
         private void ClearView()
         {
-            if (IsVisible)
-                return;
-
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
-                unitTabControl.Items.Clear();
+                if (!IsVisible)
+                    unitTabControl.Items.Clear();
                 _IsViewInitialized = false;
             });
         }
@@ -200,8 +198,7 @@ namespace VisionUI.Setup
         }
 
         /// <summary>
-        /// Tabs are built on the first show, and rebuilt only after a recipe update cleared them
-        /// while hidden.
+        /// Tabs are built on the first show, and rebuilt only after a recipe update reset the flag.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -211,6 +208,7 @@ namespace VisionUI.Setup
             {
                 if (!_IsViewInitialized)
                 {
+                    unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }

@@ -41,17 +41,14 @@ namespace VisionUI.Setup
 
         private void ClearView()
         {
-            // While this view is visible its tabs are left as they are; only a hidden view is
-            // cleared.
-            if (IsVisible)
-                return;
-
-            // The recipe event may arrive off the UI thread, so the clear is marshalled to the
-            // dispatcher. Resetting the flag together with the clear makes the next show rebuild
-            // every tab.
+            // The recipe event may arrive off the UI thread, so the check and the clear are
+            // marshalled to the dispatcher. Resetting the flag makes the next show rebuild every tab.
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
-                unitTabControl.Items.Clear();
+                // While this view is visible its tabs are left as they are; only a hidden view is
+                // cleared.
+                if (!IsVisible)
+                    unitTabControl.Items.Clear();
                 _IsViewInitialized = false;
             });
         }
@@ -176,6 +173,7 @@ namespace VisionUI.Setup
             {
                 if (!_IsViewInitialized)
                 {
+                    unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }

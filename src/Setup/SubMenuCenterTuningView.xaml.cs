@@ -57,16 +57,14 @@ namespace VisionUI.Setup
 
         private void ClearView()
         {
-            // While the page is on screen its tabs are left alone; the rebuild happens only after
-            // it has been hidden.
-            if (IsVisible)
-                return;
-
-            // The recipe event may arrive off the UI thread, so the tab items are cleared through
-            // the dispatcher. The reset is queued, so it can land after a later visibility change.
+            // The recipe event may arrive off the UI thread, so the visibility is read and the tab
+            // items are cleared through the dispatcher.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                unitTabControl.Items.Clear();
+                // While the page is on screen its tabs are left alone; they are rebuilt when it is
+                // next shown.
+                if (!IsVisible)
+                    unitTabControl.Items.Clear();
                 _IsViewInitialized = false;
             }));
         }
@@ -209,6 +207,7 @@ namespace VisionUI.Setup
             {
                 if (!_IsViewInitialized)
                 {
+                    unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }
@@ -217,8 +216,7 @@ namespace VisionUI.Setup
         #endregion
 
         /// <summary>
-        /// False until the first time the page is shown, and set back to false by a recipe update
-        /// while the page is hidden.
+        /// False until the first time the page is shown, and set back to false by a recipe update.
         /// </summary>
         bool _IsViewInitialized = false;
     }

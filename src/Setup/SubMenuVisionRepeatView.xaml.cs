@@ -58,16 +58,14 @@ namespace VisionUI.Setup
 
         private void ClearView()
         {
-            // A recipe update while the page is shown is ignored, so the tabs on screen can be
-            // stale until the page is hidden and a later update arrives.
-            if (IsVisible)
-                return;
-
-            // The clear is marshalled to the UI thread because the event source thread is not
-            // fixed.
+            // The check and the clear are marshalled to the UI thread because the event source
+            // thread is not fixed.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                unitTabControl.Items.Clear();
+                // A recipe update while the page is shown leaves its tabs in place until the page is
+                // next shown.
+                if (!IsVisible)
+                    unitTabControl.Items.Clear();
                 _IsViewInitialized = false;
             }));
         }
@@ -253,6 +251,7 @@ namespace VisionUI.Setup
             {
                 if (!_IsViewInitialized)
                 {
+                    unitTabControl.Items.Clear();
                     InitializeView();
                 }
             }
