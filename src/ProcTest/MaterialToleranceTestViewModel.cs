@@ -370,7 +370,7 @@ namespace VisionUI.ProcTest
             _AlignRecipe = VisionRecipeManager.GetAlignRecipe(new AlignInfo(subSysInfo, eAlignId.align_1, "Align1"));
             var fov_infos = VisionRecipeManager.GetFovInfos(_SubSysInfo);
             // The flip-Y value used by Align comes from the calibrator of the first FOV only.
-            _Calibrator = CalibratorManager.GetCalibrator(fov_infos[0]);
+            _Calibrator = fov_infos.Count > 0 ? CalibratorManager.GetCalibrator(fov_infos[0]) : null;
 
             ApplyCommand = new DelegateCommand(Apply);
             AlignCommand = new DelegateCommand(Align);
@@ -517,8 +517,8 @@ namespace VisionUI.ProcTest
             }
             AddOffsetsToPoints(toShow, cx, cy);
 
-            // Path 
-            RefPos.PathData = $"M {toShow[0].X},{toShow[0].Y} " +
+            // Path (empty when no reference points were loaded)
+            RefPos.PathData = toShow.Count == 0 ? "" : $"M {toShow[0].X},{toShow[0].Y} " +
                               string.Join(" ", Enumerable.Range(1, toShow.Count - 1)
                                                   .Select(i => $"L {toShow[i].X},{toShow[i].Y}")) +
                               " Z";
@@ -560,6 +560,9 @@ namespace VisionUI.ProcTest
 
         private void Align(object obj)
         {
+            // A FOV count outside 1–4 loaded no reference points, so there is nothing to align.
+            if (refPoints.Count == 0) return;
+
             var refPoints_now = new List<DoublePoint>();
             var meaPoints_now = new List<DoublePoint>();
 
