@@ -12,11 +12,8 @@ namespace VisionUI.Pattern
     public partial class ForceOkWindow : Window
     {
         private static Logger _logger = new Logger(nameof(ForceOkWindow));
-        /// <summary>
-        /// Static, so it is shared by every window. Show reads the value set by the most recently
-        /// constructed window.
-        /// </summary>
-        private static FovInfo _FovInfo;
+        private FovInfo _FovInfo;
+        private ForceOkView _ForceOkView;
 
         public string WINDOW_TITLE => "Force OK Window";
 
@@ -38,7 +35,8 @@ namespace VisionUI.Pattern
         public void CreateView(PatternInfo patternInfo, object findImage)
         {
             IpViewManager.CreateForceOkView(_FovInfo, patternInfo, findImage, this);
-            gridForceOkView.Children.Add(IpViewManager.ForceOkView);
+            _ForceOkView = IpViewManager.ForceOkView;
+            gridForceOkView.Children.Add(_ForceOkView);
         }
 
         public void ResetPosition()
@@ -48,7 +46,7 @@ namespace VisionUI.Pattern
         }
 
         /// <summary>
-        /// Takes a snapshot of the shared view's state before disposing it. The point and the
+        /// Takes a snapshot of this window's view before disposing it. The point and the
         /// result are cloned so the disposal does not reach them. Setting Result is what makes
         /// IsDone true and ends the wait in Show. Closing is never cancelled, and closing without
         /// applying gives NOT_FOUND.
@@ -56,12 +54,12 @@ namespace VisionUI.Pattern
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             ForceOkResult result = new ForceOkResult();
-            result.FoundStatus = IpViewManager.ForceOkView.IsApply ? eFoundStatus.FOUND : eFoundStatus.NOT_FOUND;
-            result.ForceOkPoint = (IpViewManager.ForceOkView.ForceOkPoint as DoublePoint).Clone() as ImagePoint;
-            result.NewFindResult = IpViewManager.ForceOkView.NewFindResult?.Clone() as PatternResult;
+            result.FoundStatus = _ForceOkView.IsApply ? eFoundStatus.FOUND : eFoundStatus.NOT_FOUND;
+            result.ForceOkPoint = (_ForceOkView.ForceOkPoint as DoublePoint).Clone() as ImagePoint;
+            result.NewFindResult = _ForceOkView.NewFindResult?.Clone() as PatternResult;
             this.Result = result;
 
-            IpViewManager.ForceOkView.Dispose();
+            _ForceOkView.Dispose();
         }
 
         /// <summary>
@@ -114,11 +112,11 @@ namespace VisionUI.Pattern
                     {
                         patternResult.Status = eFoundStatus.FOUND;
                         patternResult.Results = CreateResults(patternInfo.PatternType, IpAdapter.Instance.IpEnvironment.GetImageCenter(findImage), forceOkPoint);
-                        patternAgent.SetLineCenterPoint(patternResult, patternInfo, IpViewManager.ForceOkView.GetDisplay());
+                        patternAgent.SetLineCenterPoint(patternResult, patternInfo, window._ForceOkView.GetDisplay());
                     }
                     // FovId, the index and the fixture info are set on whichever result was
                     // chosen, including a re-searched one.
-                    patternResult.FovId = _FovInfo.FovId;
+                    patternResult.FovId = fovInfo.FovId;
                     patternResult.PatternIndex = patternInfo.GetPatternIndex().Clone() as PatternIndex;
                     patternResult.MoreInfo = CreateFixtureResult(patternAgent, patternInfo, forceOkPoint);
                     _logger.I($"Force OK ({window.Result.FoundStatus}) : {forceOkPoint}");
