@@ -370,12 +370,17 @@ namespace VisionUI.Pattern
                     PatternRecipe patternRecipe = VisionRecipeManager.GetPatternRecipe(_SubSysInfo, infoKey.FovId);
                     var procPatternInfos = patternRecipe.ProcPatternInfos;
                     ProcPatternInfo procPatternInfo = procPatternInfos.Where(p => p.ProcPatternId.Equals(infoKey.ProcPatternId) && p.ProcId.Equals(_ProcId)).FirstOrDefault();
-                    // A row is written back only if the recipe still names the same pattern as
-                    // when the row was built. Otherwise the row no longer matches this entry and
-                    // is skipped.
-                    if (_PatternCbInfos[infoKey].PatternName == procPatternInfo.PatternName)
+                    // A row is written back only if the recipe still has this entry and names the
+                    // same pattern as when the row was built. Otherwise the row no longer matches
+                    // this entry and is skipped.
+                    if (procPatternInfo != null && _PatternCbInfos[infoKey].PatternName == procPatternInfo.PatternName)
                     {
                         int index = _PatternCbInfos[infoKey].PatternComboBox.SelectedIndex;
+                        // With nothing selected, the recipe keeps its pattern.
+                        if (index < 0)
+                        {
+                            continue;
+                        }
                         // If the index list is missing or shorter than the selection, it is
                         // rebuilt from the agents. Reading list[index] afterwards still needs the
                         // rebuilt list to cover that index.
@@ -402,6 +407,7 @@ namespace VisionUI.Pattern
             }
             catch (Exception exception)
             {
+                Aurora.View.MessageUtil.ShowErrorToast($"[{_SubSysInfo.SubSysId}] Process pattern selections not stored: {exception.Message}");
                 _Logger.FuncE(exception.Message);
             }
         }
