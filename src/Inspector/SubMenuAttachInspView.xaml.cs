@@ -112,9 +112,9 @@ namespace VisionUI.Inspector
                         continue;
 
                     var subsysRecipe = VisionRecipeManager.GetSubSysRecipe(info) as SubSysRecipe;
-                    // Assumes the cast succeeded; a recipe of another type throws here and is
-                    // caught below, which makes the whole unit return null.
-                    if (subsysRecipe!.InspRecipe.AttachInspRecipe == null)
+                    // A recipe of another type or without an inspection recipe is skipped too; if no
+                    // tab is left, the error tab below says so.
+                    if (subsysRecipe?.InspRecipe?.AttachInspRecipe == null)
                         continue;
 
                     var subsysTabItem = new TabItem()

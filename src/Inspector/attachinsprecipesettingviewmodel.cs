@@ -24,14 +24,13 @@ namespace VisionUI.Inspector
         {
             _SubSysInfo = subSysInfo;
             _SubSysRecipe = VisionRecipeManager.GetSubSysRecipe(subSysInfo);
-            // The editor first binds to the shared recipe object; UpdateRecipeFromFile later swaps
-            // in a clone.
-            AttachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+            // The editor binds to a clone (in microns when millimetres are stored) from the start.
+            UpdateRecipeFromFile();
         }
 
         public void RefreshVisionRecipes()
         {
-            AttachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
+            UpdateRecipeFromFile();
             _SubSysRecipe = VisionRecipeManager.GetSubSysRecipe(_SubSysInfo);
         }
 
