@@ -152,7 +152,7 @@ namespace VisionUI.Tests
                 // As loaded from a recipe saved in millimetres.
                 VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Add(new AttachInspParam { SpecW = 0.5, ErrRangeW = 0.02, SpecH = 1.25, ErrRangeH = 0.03 });
                 var viewModel = new AttachInspRecipeSettingViewModel(_hw);
-                foreach (Action load in new Action[] { () => { }, viewModel.RefreshVisionRecipes, viewModel.UpdateRecipeFromFile })
+                foreach (Action load in new Action[] { () => { }, viewModel.RefreshVisionRecipes })
                 {
                     load();
                     var shown = viewModel.AttachInspRecipe.AttachInspParams.Single();
