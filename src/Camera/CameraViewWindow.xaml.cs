@@ -76,11 +76,6 @@ namespace VisionUI.Camera
             CamViewWindowUtil.SetFovCamViewWindowActivated(_FovInfo, _displayType, false);
 
             RestoreMainCameraView();
-            // Closing is cancelled and the window is hidden instead; a new CameraViewWindow is
-            // still created on every show.
-            e.Cancel = true;
-            // Hiding is deferred because Hide cannot be called while the window is closing.
-            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new HideWindow(_HideWindow));
         }
 
         private void _HideWindow()
@@ -110,8 +105,7 @@ namespace VisionUI.Camera
 
         private void UpdateVisionRecipes()
         {
-            // Reloaded whenever the window becomes visible, so it picks up recipe changes made
-            // while it was hidden.
+            // Reloaded whenever the window becomes visible.
             _FovRecipe = VisionRecipeManager.GetFovRecipe(_FovInfo);
         }
 

@@ -17,6 +17,7 @@ namespace VisionUI.Camera
     public partial class MainCameraView : UserControl, IDisposable
     {
         private IDisposable _EventDisposable;
+        private IDisposable _DeviceEventDisposable;
 
         private static Logger _Logger = new Logger("MainCameraView");
 
@@ -50,9 +51,7 @@ namespace VisionUI.Camera
         {
             if (_EventDisposable == null)
             {
-                // This subscription is not stored in _EventDisposable, so it lives as long as the
-                // event source and cannot be ended through this instance.
-                VisionEnv.AuroraEnv.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED")
+                this._DeviceEventDisposable = VisionEnv.AuroraEnv.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED")
                     .Subscribe(msg => ResetCameraView(msg));
 
                 var observable = VisionEventId.GetRecipeUpdateObservable();
@@ -79,10 +78,9 @@ namespace VisionUI.Camera
         }
 
         /// <summary>
-        /// Compares the current recipes with the clones taken at the last build, by index. Only
-        /// position or display type changes trigger a rebuild; entries added beyond the old count,
-        /// or FOVs absent from the snapshot, do not. Any exception is logged and treated as "no
-        /// change".
+        /// Compares the current recipes with the clones taken at the last build, by index. Position
+        /// or display type changes, added or removed entries, and FOVs for this display absent
+        /// from the snapshot trigger a rebuild. Any exception is logged and treated as a change.
         /// </summary>
         private bool HasToRefreshView()
         {
@@ -95,6 +93,7 @@ namespace VisionUI.Camera
                     if (_OldFovRecipes.ContainsKey(fov))
                     {
                         var oldRcp = _OldFovRecipes[fov].MainUiRecipes;
+                        if (oldRcp.Count != uiRcp.Count) return true;
                         for (int i = 0; i < oldRcp.Count; i++)
                         {
                             if (i < uiRcp.Count)
@@ -110,11 +109,16 @@ namespace VisionUI.Camera
                             }
                         }
                     }
+                    else if (IsInDisplay(newFovRecipe))
+                    {
+                        return true;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 _Logger.FuncE(ex.Message);
+                return true;
             }
 
             return false;
@@ -163,7 +167,7 @@ namespace VisionUI.Camera
                                 .Where(child => child.GetFovInfo().Equals(fovInfo)).FirstOrDefault();
 
                                 gridMainCameraView.Children.Remove(target);
-                                target.Dispose();
+                                target?.Dispose();
 
                                 var camView = IpViewManager.CreateCameraView(fovInfo, _displayType);
                                 Grid.SetRow(camView, ltFovUiPosRow);
@@ -282,11 +286,11 @@ namespace VisionUI.Camera
         }
 
         /// <summary>
-        /// Each child is cast to UserControl, so any other element type in the grid throws here.
+        /// Disposes the camera views; other children, such as the recipe error text, are only removed.
         /// </summary>
         private void ClearView()
         {
-            foreach (var child in gridMainCameraView.Children)
+            foreach (var child in gridMainCameraView.Children.OfType<CameraView>())
             {
                 IpViewManager.DisposeCameraView((UserControl)child);
             }
@@ -299,19 +303,19 @@ namespace VisionUI.Camera
         }
 
         /// <summary>
-        /// One definition per distinct row or column index, not per highest index. For rows {0, 2}
-        /// this adds only two rows, so a view placed at row 2 falls into the last row.
+        /// One definition per index up to the highest one, so for rows {0, 2} a view placed at row 2
+        /// gets its own row and row 1 stays empty.
         /// </summary>
         private void AddRowColumnDefinitions()
         {
             var rows = GetUiPosRows();
-            foreach (var row in rows)
+            for (var row = 0; row <= rows.LastOrDefault(); row++)
             {
                 gridMainCameraView.RowDefinitions.Add(new RowDefinition());
             }
 
             var cols = GetUiPosCols();
-            foreach (var col in cols)
+            for (var col = 0; col <= cols.LastOrDefault(); col++)
             {
                 gridMainCameraView.ColumnDefinitions.Add(new ColumnDefinition());
             }
@@ -465,7 +469,8 @@ namespace VisionUI.Camera
 
         public void Dispose()
         {
-            
+            _EventDisposable?.Dispose();
+            _DeviceEventDisposable?.Dispose();
         }
     }
 }

@@ -62,8 +62,8 @@ namespace VisionUI.Camera
 
         /// <summary>
         /// On recipe activation, adopts whatever view the manager now returns for this display
-        /// type. The manager drops its view before this grid is cleared and the new view is added;
-        /// nothing is done if the same view is already hosted.
+        /// type. The view it replaces is disposed before this grid is cleared and the new view is
+        /// added; nothing is done if the same view is already hosted.
         /// </summary>
         private void UpdateView()
         {
@@ -73,7 +73,7 @@ namespace VisionUI.Camera
 
                 if (!gridMainCameraViewWindow.Children.Contains(mainCameraView))
                 {
-                    MainCameraViewManager.Instance.DisposeMainCameraView(_displayType);
+                    gridMainCameraViewWindow.Children.OfType<MainCameraView>().FirstOrDefault()?.Dispose();
                     gridMainCameraViewWindow.Children.Clear();
                     gridMainCameraViewWindow.Children.Add(mainCameraView);
                 }
