@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Threading;
 using VisionUI.Camera;
 using VisionCommon;
 using VisionCommon.Database;
@@ -25,8 +24,6 @@ namespace VisionUI.Camera
         /// through RestoreMainCameraView.
         /// </summary>
         private List<UserControl> _CamViewList;
-
-        private delegate void HideWindow();
 
         public CameraViewWindow(FovInfo fovInfo, eDisplayType displayType)
         {
@@ -76,11 +73,6 @@ namespace VisionUI.Camera
             CamViewWindowUtil.SetFovCamViewWindowActivated(_FovInfo, _displayType, false);
 
             RestoreMainCameraView();
-        }
-
-        private void _HideWindow()
-        {
-            Hide();
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
