@@ -15,8 +15,9 @@ using VisionCommon;
 namespace VisionUI.Aligner
 {
     /// <summary>
-    /// Keeps the align log list for one subsystem: saved results for the chosen date, followed by
-    /// live results that arrive as events and are also drawn on the camera displays.
+    /// Keeps the align log list for one subsystem: saved results for the chosen date, followed, while
+    /// that date is today, by live results that arrive as events and are also drawn on the camera
+    /// displays.
     /// </summary>
     public class AlignLogViewModel : NotifyPropertyChangedBase
     {
@@ -85,7 +86,9 @@ namespace VisionUI.Aligner
             // queues the add and returns without waiting.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                AlignResultItems.Add(AlignResultItemManager.GetAlignResultItem(_SubSysInfo, alignResult));
+                // Live results are today's, so only a list showing today takes them.
+                if (SelectedDate == DateTime.Now.Date)
+                    AlignResultItems.Add(AlignResultItemManager.GetAlignResultItem(_SubSysInfo, alignResult));
             }));
 
             // Drawing on the display happens on a pool thread apart from the list update. There is
@@ -105,6 +108,8 @@ namespace VisionUI.Aligner
 
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (SelectedDate != DateTime.Now.Date)
+                    return;
                 foreach (var pair in alignResultsParam.AlignResults)
                 {
                     AlignResult alignResult = pair.Value;

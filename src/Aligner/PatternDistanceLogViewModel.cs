@@ -17,8 +17,8 @@ using VisionInspector;
 namespace VisionUI.Aligner
 {
     /// <summary>
-    /// Holds the pattern-distance results for the selected day, loaded from CSV, and also appends
-    /// live results for this subsystem as they arrive.
+    /// Holds the pattern-distance results for the selected day, loaded from CSV, and while that day
+    /// is today also appends live results for this subsystem as they arrive.
     /// </summary>
     public class PatternDistanceLogViewModel : NotifyPropertyChangedBase
     {
@@ -75,6 +75,9 @@ namespace VisionUI.Aligner
 
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => //UI에 바로 적
             {
+                // Live results are today's; a list showing another day takes none of them.
+                if (SelectedDate != DateTime.Now.Date)
+                    return;
                 foreach (var patternDistanceResult in patternDistanceResults)
                 {
                     // With the FovsWithENF FOV type and more than one result, the Align_6 to

@@ -14,8 +14,8 @@ using VisionSequence.Aligner;
 namespace VisionUI.Aligner
 {
     /// <summary>
-    /// Keeps pattern results for one subsystem: live results are appended and saved to the daily
-    /// CSV, and a date change reloads that day's file.
+    /// Keeps pattern results for one subsystem: live results are saved to the daily CSV and appended
+    /// while the list shows today, and a date change reloads that day's file.
     /// </summary>
     public class PatternLogViewModel : NotifyPropertyChangedBase
     {
@@ -88,7 +88,9 @@ namespace VisionUI.Aligner
             // thread, so the save can finish before the row appears.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                PatternResultItems.Add(newItem);
+                // Only a list showing today takes live rows; they are saved to today's CSV below.
+                if (SelectedDate == DateTime.Now.Date)
+                    PatternResultItems.Add(newItem);
             }));
 
             _CsvManager.SaveCsv(_SubSysInfo, newItem, eSaveDataType.PatternResult);
@@ -103,6 +105,8 @@ namespace VisionUI.Aligner
 
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
+                if (SelectedDate != DateTime.Now.Date)
+                    return;
                 foreach (var kv in patternResults)
                 {
                     var alignResult = kv.Value;
