@@ -93,16 +93,16 @@ namespace VisionUI.Aligner
 
         public void UpdateRecipeFromUI()
         {
-            // The UI's objects are put straight into the stored recipe, so the recipe and the UI
-            // share those instances until the next UpdateRecipeFromFile.
+            // Copies of the UI's objects go into the stored recipe, so later edits in the UI don't
+            // touch it until the next UpdateRecipeFromUI.
             AlignRecipe alignRecipe = VisionRecipeManager.GetAlignRecipe(_AlignInfo);
 
-            alignRecipe.AlignRetry = AlignRetry;
-            alignRecipe.AlignOffset = AlignOffset;
-            alignRecipe.AlignLimit = AlignLimit;
-            alignRecipe.AlignTgtDist = AlignTgtDist;
-            alignRecipe.ProcParams = ProcParams;
-            alignRecipe.InspParams = InspParams;
+            alignRecipe.AlignRetry = AlignRetry.Clone();
+            alignRecipe.AlignOffset = AlignOffset.Clone();
+            alignRecipe.AlignLimit = AlignLimit.Clone();
+            alignRecipe.AlignTgtDist = AlignTgtDist.Clone();
+            alignRecipe.ProcParams = ProcParams.Clone();
+            alignRecipe.InspParams = InspParams.Clone();
         }
 
     }

@@ -59,6 +59,10 @@ namespace VisionUI.Tests
 
             viewModel.UpdateRecipeFromUI();
             Assert.Equal(0.25, VisionRecipeManager.GetAlignRecipe(alignInfo).AlignLimit.X);
+
+            // An edit after the save stays in the UI until the next save.
+            viewModel.AlignLimit.X = 0.5;
+            Assert.Equal(0.25, VisionRecipeManager.GetAlignRecipe(alignInfo).AlignLimit.X);
         }
 
         [Fact]
