@@ -52,11 +52,13 @@ namespace VisionUI.Aligner
                 // The tab carries its align id; selection reads it back.
                 tab.TabIndex = (int)align.AlignId;
                 tab.Style = FindResource("styleSubMenuRootTabItem") as Style;
-                alignTabControl.Items.Add(tab);
+                if (tab.Content != null)
+                    alignTabControl.Items.Add(tab);
             }
             alignTabControl.SelectionChanged += AlignTabControl_SelectionChanged;
 
-            // With no aligns at all, an "Undefined" tab holding the recipe error text is added.
+            // With no aligns, or an align whose tab failed to build, an "Undefined" tab holding the
+            // recipe error text is added.
             if (alignInfos.Count == 0 || alignTabControl.Items.Count < alignInfos.Count)
             {
                 PrintRecipeError(typeof(AlignRecipe).Name, alignTabControl);
@@ -73,8 +75,8 @@ namespace VisionUI.Aligner
         {
             try
             {
-                // If building the view or its view model throws, the error is logged and the tab
-                // gets null content. Save skips such tabs.
+                // If building the view or its view model throws, the error is logged and null is
+                // returned, so that align gets no tab.
                 AlignRecipeSettingView view = new AlignRecipeSettingView(alignInfo);
                 AlignRecipeSettingViewModel viewModel = new AlignRecipeSettingViewModel(alignInfo);
                 view.DataContext = viewModel;

@@ -231,11 +231,18 @@ namespace VisionUI.Aligner
                 // The delta is converted to machine axes by the subsystem director before the
                 // move, so the sign convention follows that director.
                 Position motionDelta = director.ApplyDirection(delta.ToPosition());
-                // The relative move runs off the UI thread; its completion and errors are not
-                // awaited here.
+                // The relative move runs off the UI thread; its completion is not awaited here, and
+                // a failure is shown to the operator.
                 Task.Run(() =>
                 {
-                    VisionCommon.EquipAdapter.Instance.AlignMotionManager.RelMove(_SubSysInfo, motionDelta);
+                    try
+                    {
+                        VisionCommon.EquipAdapter.Instance.AlignMotionManager.RelMove(_SubSysInfo, motionDelta);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBoxUtil.ShowMessageBoxError(ex.Message);
+                    }
                 });
             }
         }

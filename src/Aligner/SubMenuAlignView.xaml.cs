@@ -89,7 +89,8 @@ namespace VisionUI.Aligner
                 };
                 item.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
 
-                unitTabControl.Items.Add(item);
+                if (item.Content != null)
+                    unitTabControl.Items.Add(item);
             }
             // An error tab is added when there are no units or some unit tab failed to be added.
             if (unitInfos.Count == 0 || unitTabControl.Items.Count < unitInfos.Count)
@@ -141,7 +142,7 @@ namespace VisionUI.Aligner
             {
                 _Logger.FuncE(ex.Message, nameof(GetSubSystemTabControl));
             }
-            // Returned on failure, leaving that unit's tab with no content.
+            // Returned on failure; that unit gets no tab and the error tab is shown instead.
             return null;
         }
         private void PrintRecipeError(string recipeName, TabControl tabControl)
