@@ -66,10 +66,12 @@ namespace VisionUI.Inspector
             AttachInspResult? attachInspResult = msg.Param as AttachInspResult;
 
             // The collection is bound to the ListView, so it is changed only on the UI dispatcher;
-            // the event may arrive on another thread.
+            // the event may arrive on another thread. Live results are today's, so only a list
+            // showing today takes them.
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
-                AttachInspResultItems.Add(AttachInspResultItemManager.GetAttachInspResultItem(_SubSysInfo, attachInspResult));
+                if (SelectedDate == DateTime.Now.Date)
+                    AttachInspResultItems.Add(AttachInspResultItemManager.GetAttachInspResultItem(_SubSysInfo, attachInspResult));
             });
 
             // Drawing on the camera display runs off the UI thread so it does not hold up event

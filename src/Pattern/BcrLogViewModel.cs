@@ -76,14 +76,15 @@ namespace VisionUI.Pattern
         
         /// <summary>
         /// Events arrive on the publisher's thread. The add is posted to the UI dispatcher because
-        /// the DataGrid is bound to this collection. Live results are appended whatever date is
-        /// selected.
+        /// the DataGrid is bound to this collection. Live results are today's, so they are appended
+        /// only while today is selected.
         /// </summary>
         public void UpdateBcrResult(EventMessage msg)
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                BcrResultItems.Add(BcrResultItemManager.GetBcrResultItem(_SubSysInfo, msg.Param as PatternResult));
+                if (SelectedDate == DateTime.Now.Date)
+                    BcrResultItems.Add(BcrResultItemManager.GetBcrResultItem(_SubSysInfo, msg.Param as PatternResult));
             }));
         }
 
