@@ -789,7 +789,7 @@ namespace VisionUI.RecipeMenu
         {
             // Uses string concatenation, not format arguments. When a subsystem is selected, a
             // selected unit is needed too.
-            VisionPropertyViewHeader = SelectedSubsysItem != null ? string.Format(SelectedUnitItem.UnitName + " / " + SelectedSubsysItem.SubSysName) : string.Empty;
+            VisionPropertyViewHeader = SelectedSubsysItem != null ? SelectedUnitItem.UnitName + " / " + SelectedSubsysItem.SubSysName : string.Empty;
             if (obj is string key)
             {
                 Log.I($"Selected : {key}", nameof(SelectProperty));

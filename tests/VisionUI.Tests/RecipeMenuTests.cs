@@ -145,6 +145,24 @@ namespace VisionUI.Tests
         }
 
         [Fact]
+        public void Selecting_a_subsystem_after_align_edits_keeps_its_align_T_direction()
+        {
+            _vm.CMD_AddUnit.Execute(null);
+            _vm.CMD_AddSubSysRecipe.Execute(_vm.SelectedVisionDef.UnitRecipes[0]);
+            var (first, second) = (_vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[0], _vm.SelectedVisionDef.UnitRecipes[0].SubSysRecipes[1]);
+            second.LayoutRecipe.IsAlignMotor = true;
+            second.LayoutRecipe.AlignMotorDirection.DirectionT = eDirection.Negative;
+
+            // Selecting ends by rebuilding the property page, which needs WPF; the layout values are read before it.
+            Assert.ThrowsAny<Exception>(() => _vm.SelectedSubsysItem = first);
+            _vm.UseAlignMotor = true;
+            _vm.UsingTeachingMotorSetting = eMotorType.Align;
+            Assert.ThrowsAny<Exception>(() => _vm.SelectedSubsysItem = second);
+
+            Assert.Equal(eDirection.Negative, second.LayoutRecipe.AlignMotorDirection.DirectionT);
+        }
+
+        [Fact]
         public void CamLayoutSetting_turns_rotation_and_flip_into_a_coordinate_type_and_saves_them_back()
         {
             var camera = new CameraBase("cam_9");
