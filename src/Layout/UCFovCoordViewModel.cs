@@ -79,8 +79,7 @@ namespace VisionUI.Layout
                 var fovCoordData = _fovRecipe.CalFovRecipe;
                 if (fovCoordData != null)
                 {
-                    // The view model holds Clone() results rather than the recipe's own points
-                    // until SaveFovCenterToRecipe runs.
+                    // The view model holds Clone() results rather than the recipe's own points.
                     FovCenter = fovCoordData.FovCenter.Clone() as StaticPoint;
                     FovCenterOffset = fovCoordData.FovCenterOffset.Clone() as StaticPoint;
                     SelectedFovId = _fovId;
@@ -115,9 +114,9 @@ namespace VisionUI.Layout
                 var fovCoordData = _fovRecipe.CalFovRecipe;
                 if(fovCoordData != null)
                 {
-                    // Only FovCenter is written back, as this view model's own instance, so the
-                    // recipe and the view model share it until FovCenter is replaced.
-                    fovCoordData.FovCenter = FovCenter;
+                    // Only FovCenter is written back, as a copy, so later edits here stay out of
+                    // the recipe until the next save.
+                    fovCoordData.FovCenter = FovCenter.Clone() as StaticPoint;
                 }
             }
         }
