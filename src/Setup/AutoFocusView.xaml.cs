@@ -15,9 +15,10 @@ namespace VisionUI.Setup
     /// </summary>
     public partial class AutoFocusView : UserControl, IUpdateRecipe, IDisposable
     {
-        private static Logger _Logger;
+        private Logger _Logger;
         private FovInfo _FovInfo;
         private FovRecipe _FovRecipe;
+        private IDisposable _EventDisposable;
 
         public AutoFocusView(FovInfo fovInfo)
         {
@@ -28,8 +29,8 @@ namespace VisionUI.Setup
         }
 
         /// <summary>
-        /// Runs on every show. Hiding calls Dispose, which removes the camera view, so each show
-        /// holds exactly one camera view.
+        /// Runs on every show. Hiding calls Dispose, which removes the camera view and ends the
+        /// subscription, so each show holds exactly one camera view and one subscription.
         /// </summary>
         private void Init()
         {
@@ -50,7 +51,7 @@ namespace VisionUI.Setup
             var autoFocusBestPosObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_BEST_POS)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            autoFocusBestPosObservable.Subscribe(autoFocusLog =>
+            _EventDisposable = autoFocusBestPosObservable.Subscribe(autoFocusLog =>
             {
                 UpdateAutoFocusBestPos(autoFocusLog);
             });
@@ -139,6 +140,8 @@ namespace VisionUI.Setup
         public void Dispose()
         {
             RemoveCameraView();
+            _EventDisposable?.Dispose();
+            _EventDisposable = null;
         }
 
         private void RemoveCameraView()

@@ -18,9 +18,11 @@ namespace VisionUI.Setup
     /// Holds a cloned AutoFocusRecipe as a working copy. ROI and best results are written into the
     /// shared recipe only by Save.
     /// </summary>
-    public class AutoFocusViewModel : NotifyPropertyChangedBase, IUpdateRecipe
+    public class AutoFocusViewModel : NotifyPropertyChangedBase, IUpdateRecipe, IDisposable
     {
         private Logger _Logger;
+        private IDisposable _LogClearDisposable;
+        private IDisposable _LogDisposable;
         private CsvManager _CsvManager = new CsvManager();
         private ISequence _Seq;
 
@@ -78,7 +80,7 @@ namespace VisionUI.Setup
             var autoFocusLogClearObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CLEAR_AUTO_FOCUS_LOG)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            autoFocusLogClearObservable.Subscribe(_ =>
+            _LogClearDisposable = autoFocusLogClearObservable.Subscribe(_ =>
             {
                 ClearAutoFocusLog();
             });
@@ -86,10 +88,20 @@ namespace VisionUI.Setup
             var autoFocusLogObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_LOG)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            autoFocusLogObservable.Subscribe(autoFocusLog =>
+            _LogDisposable = autoFocusLogObservable.Subscribe(autoFocusLog =>
             {
                 UpdateAutoFocusLog(autoFocusLog);
             });
+        }
+
+        /// <summary>
+        /// Ends the event subscriptions; the menu calls it when it rebuilds its tabs and drops
+        /// this view model.
+        /// </summary>
+        public void Dispose()
+        {
+            _LogClearDisposable?.Dispose();
+            _LogDisposable?.Dispose();
         }
 
         public void ClearAutoFocusLog()

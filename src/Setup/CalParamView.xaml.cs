@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -234,11 +235,14 @@ namespace VisionUI.Setup
         }
 
         /// <summary>
-        /// Only the typed chunk is parsed, not the resulting text of the box.
+        /// The text the box would hold after the input is parsed, with a trailing 0 so that a
+        /// number still being typed ("-", ".", "1.") passes.
         /// </summary>
         private void IsDecimalNumber(object sender, TextCompositionEventArgs e)
         {
-            if (!decimal.TryParse(e.Text, out _))
+            var textBox = (TextBox)sender;
+            string text = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
+            if (!decimal.TryParse(text + "0", NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, null, out _))
             {
                 e.Handled = true;
             }

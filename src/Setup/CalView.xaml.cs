@@ -264,6 +264,9 @@ namespace VisionUI.Setup
                 if (grid.Children[0] is UCRecipeErrorTextBlock)
                 {
                     grid.Children.Clear(); 
+                    // PrintRecipeError centred the grid; the next views fill it again.
+                    grid.VerticalAlignment = VerticalAlignment.Stretch;
+                    grid.HorizontalAlignment = HorizontalAlignment.Stretch;
                 }
             }
         }

@@ -16,7 +16,7 @@ using VisionCommonUI.Resources;
 
 namespace VisionUI.Setup
 {
-    internal class CalViewModel : INotifyPropertyChanged
+    internal class CalViewModel : INotifyPropertyChanged, IDisposable
     {
         /// <summary>
         /// Coordinates the calibration run. It starts the sequence from the settings plan, appends
@@ -26,6 +26,7 @@ namespace VisionUI.Setup
         public event PropertyChangedEventHandler PropertyChanged;
 
         private ISequence _CalSeq;
+        private IDisposable _LogDisposable;
 
         private SubSysInfo _SubSysInfo;
         private List<CalResultItem> _CalItems;
@@ -43,11 +44,18 @@ namespace VisionUI.Setup
 
             _CalItems = new List<CalResultItem>();
             // Log updates come from the sequence through the event bus and are marshalled to the
-            // UI thread. The subscription is never disposed, so every CalViewModel keeps receiving
-            // updates.
-            VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CALIBRATION_SUB_SEQ_LOG_UPDATE)
+            // UI thread. Dispose ends the subscription.
+            _LogDisposable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CALIBRATION_SUB_SEQ_LOG_UPDATE)
                 .Select(msg => msg.Param).ObserveOnDispatcher().Subscribe(x => UpdateLog((PlanItem)x));
 
+        }
+        /// <summary>
+        /// Ends the log subscription; the menu calls it when it rebuilds its tabs and drops
+        /// this view model.
+        /// </summary>
+        public void Dispose()
+        {
+            _LogDisposable?.Dispose();
         }
         //-----------------------------------------------------------------------
         public void SetCalSettingViewModel(CalSettingViewModel calSettingViewModel)

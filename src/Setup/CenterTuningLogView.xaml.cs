@@ -14,10 +14,11 @@ namespace VisionUI.Setup
     /// <summary>
     /// CenterTuningLogView.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class CenterTuningLogView : UserControl
+    public partial class CenterTuningLogView : UserControl, IDisposable
     {
         private SubSysInfo _SubSysInfo;
         private SubSysRecipe _SubSysRecipe;
+        private IDisposable _EventDisposable;
 
         public CenterTuningLogView(SubSysInfo subSysInfo)
         {
@@ -34,7 +35,7 @@ namespace VisionUI.Setup
         {
             // Only completion events from this view's own subsystem move the selection, since
             // several subsystems publish the same event id.
-            VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CENTERTUNING_COMPLETE)
+            _EventDisposable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.CENTERTUNING_COMPLETE)
             .Where(x => x.From == _SubSysInfo.GetKey())
             .Subscribe((EventMessage msg) => ChangeLastRowColor(msg));
         }
@@ -50,6 +51,12 @@ namespace VisionUI.Setup
                 // fifth row, index 4.
                 dataGridCenterTuning.SelectedIndex = Cnt - 1;
             });    
+        }
+
+        public void Dispose()
+        {
+            _EventDisposable?.Dispose();
+            _EventDisposable = null;
         }
     }
 }

@@ -185,6 +185,9 @@ namespace VisionUI.Setup
                 if (grid.Children[0] is UCRecipeErrorTextBlock)
                 {
                     grid.Children.Clear();
+                    // PrintRecipeError centred the grid; the camera views fill it again.
+                    grid.VerticalAlignment = VerticalAlignment.Stretch;
+                    grid.HorizontalAlignment = HorizontalAlignment.Stretch;
                 }
             }
         }
@@ -227,6 +230,11 @@ namespace VisionUI.Setup
 
         private void RemoveCenterTuningLogView()
         {
+            // The log view is built anew on each show, so its subscription ends here.
+            foreach (var c in gridCenterTuningLogView.Children)
+            {
+                (c as CenterTuningLogView)?.Dispose();
+            }
             gridCenterTuningLogView.Children.Clear();
         }
 

@@ -17,6 +17,7 @@ namespace VisionUI.Setup
         private static readonly Logger _Logger = new Logger("SubMenuAutoFocusView");
         private IDisposable _EventDisposable;
         private bool _IsViewInitialized = false;
+        private List<AutoFocusViewModel> _AutoFocusViewModels = new List<AutoFocusViewModel>();
         public SubMenuAutoFocusView()
         {
             InitializeComponent();
@@ -50,6 +51,10 @@ namespace VisionUI.Setup
 
         private void InitializeView()
         {
+            // The view models of tabs that a recipe update cleared end their subscriptions here.
+            _AutoFocusViewModels.ForEach(vm => vm.Dispose());
+            _AutoFocusViewModels.Clear();
+
             // TabIndex follows the order in which tabs are added; skipped entries do not use up an
             // index.
             int unitIndex = 0;
@@ -180,6 +185,7 @@ namespace VisionUI.Setup
             var AutoFocusViewModel = new AutoFocusViewModel(fovInfo);
 
             AutoFocusView.DataContext = AutoFocusViewModel;
+            _AutoFocusViewModels.Add(AutoFocusViewModel);
 
             return AutoFocusView;
         }

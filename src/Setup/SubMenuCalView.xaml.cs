@@ -16,6 +16,7 @@ namespace VisionUI.Setup
         private static readonly Logger _Logger = new Logger("SubMenuCalView");
         private IDisposable _EventDisposable;
         private bool _IsViewInitialized = false;
+        private List<CalViewModel> _CalViewModels = new List<CalViewModel>();
         public SubMenuCalView()
         {
             InitializeComponent();
@@ -62,6 +63,10 @@ namespace VisionUI.Setup
         /// </summary>
         private void InitializeView()
         {
+            // The view models of tabs that a recipe update cleared end their subscriptions here.
+            _CalViewModels.ForEach(vm => vm.Dispose());
+            _CalViewModels.Clear();
+
             var unitInfos = VisionRecipeManager.GetUnitInfos();
             foreach (var unitInfo in unitInfos)
             {
@@ -145,6 +150,7 @@ namespace VisionUI.Setup
             var calViewModel = new CalViewModel(subSysInfo);
 
             calView.DataContext = calViewModel;
+            _CalViewModels.Add(calViewModel);
 
             return calView;
         }

@@ -1,5 +1,6 @@
 #region DLLs
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using VisionCommon;
@@ -74,6 +75,10 @@ namespace VisionUI.Setup
 
         private void InitializeView()
         {
+            // The view models of tabs that a recipe update cleared end their subscriptions here.
+            _VisionRepeatViewModels.ForEach(vm => vm.Dispose());
+            _VisionRepeatViewModels.Clear();
+
             int unitTabIndex = 0;
             var unitInfos = VisionRecipeManager.GetUnitInfos();
 
@@ -215,6 +220,7 @@ namespace VisionUI.Setup
             var _VisionViewModel = new VisionRepeatViewModel(fovInfo);
 
             _VisionRepeatView.DataContext = _VisionViewModel;
+            _VisionRepeatViewModels.Add(_VisionViewModel);
 
             return _VisionRepeatView;
         }
@@ -263,6 +269,7 @@ namespace VisionUI.Setup
         #region Field
 
         bool _IsViewInitialized = false;
+        private List<VisionRepeatViewModel> _VisionRepeatViewModels = new List<VisionRepeatViewModel>();
 
         #endregion
     }

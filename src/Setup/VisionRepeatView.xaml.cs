@@ -20,13 +20,10 @@ namespace VisionUI.Setup
     {
         #region Fields
 
-        /// <summary>
-        /// Static, yet reassigned in each constructor, so every instance logs under the name of the
-        /// most recently created view.
-        /// </summary>
-        private static Logger _Logger;
+        private Logger _Logger;
         private VisionCommon.FovInfo _FovInfo;
         private FovRecipe _FovRecipe;
+        private IDisposable _EventDisposable;
 
         private int _patternId;
         private bool _isFovPattern;
@@ -91,7 +88,7 @@ namespace VisionUI.Setup
 
         /// <summary>
         /// Runs on every show, and each run adds a new camera view and a new event subscription.
-        /// The subscription handle is not kept.
+        /// Dispose, on hide, removes both.
         /// </summary>
         private void Init()
         {
@@ -118,7 +115,7 @@ namespace VisionUI.Setup
         private void SetObservable()
         {
             // The save event is filtered to this field of view by its key.
-            VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.VISION_REPEAT_SAVE_PARAMS)
+            _EventDisposable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.VISION_REPEAT_SAVE_PARAMS)
                        .Where(x => x.From == _FovInfo.GetKey())
                        .Subscribe(msg =>
                        {
@@ -353,8 +350,8 @@ namespace VisionUI.Setup
                 }
 
 
-                // Dispose runs on hide, not at end of life. Init recreates the camera view and
-                // combo map the next time the page is shown.
+                // Dispose runs on hide, not at end of life. Init recreates the camera view, combo
+                // map and save subscription the next time the page is shown.
                 Dispose();
             }
         }
@@ -390,6 +387,8 @@ namespace VisionUI.Setup
         {
             RemoveComboBoxes();
             RemoveCameraView();
+            _EventDisposable?.Dispose();
+            _EventDisposable = null;
         }
 
         private void RemoveComboBoxes()

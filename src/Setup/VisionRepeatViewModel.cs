@@ -23,7 +23,8 @@ namespace VisionUI.Setup
     /// </summary>
     public class VisionRepeatViewModel :
         NotifyPropertyChangedBase,
-        IUpdateRecipe
+        IUpdateRecipe,
+        IDisposable
     {
         public VisionRepeatRecipe VisionRepeatRecipe
         {
@@ -57,6 +58,7 @@ namespace VisionUI.Setup
             }
         }
         private Logger _Logger;
+        private IDisposable _LogDisposable;
         private ISequence? _Seq;
         private FovInfo _FovInfo;
         private FovRecipe _FovRecipe;
@@ -265,7 +267,16 @@ namespace VisionUI.Setup
         /// </summary>
         private void SetObservable()
         {
-            VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_VISION_REPEAT_LOG).Where(x => x.From == _FovInfo.GetKey()).Subscribe(param => UpdateVisionRepeatLog(param));
+            _LogDisposable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_VISION_REPEAT_LOG).Where(x => x.From == _FovInfo.GetKey()).Subscribe(param => UpdateVisionRepeatLog(param));
+        }
+
+        /// <summary>
+        /// Ends the log subscription; the menu calls it when it rebuilds its tabs and drops
+        /// this view model.
+        /// </summary>
+        public void Dispose()
+        {
+            _LogDisposable?.Dispose();
         }
 
         /// <summary>
