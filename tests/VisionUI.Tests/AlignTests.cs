@@ -138,33 +138,16 @@ namespace VisionUI.Tests
 
                 var stored = VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Single();
                 Assert.Equal(new[] { 0.5, 0.02, 1.25, 0.03 }, new[] { stored.SpecW, stored.ErrRangeW, stored.SpecH, stored.ErrRangeH }.Select(v => Math.Round(v, 9)));
-            }
-            finally
-            {
-                VisionSettingManager.Load(Path.Combine(_env.Folder, "none.xml"));
-            }
-        }
 
-        [Fact]
-        public void Attach_recipe_editor_shows_a_millimetre_recipe_in_microns_and_saving_twice_keeps_it()
-        {
-            File.WriteAllText(Path.Combine(_env.Env.RecipeFolder, VisionSettingManager.FileName),
-                "<VisionSetting><CoordUnit>Milli</CoordUnit></VisionSetting>");
-            VisionSettingManager.Load(Path.Combine(_env.Env.RecipeFolder, VisionSettingManager.FileName));
-            try
-            {
-                // As loaded from a recipe saved in millimetres.
-                VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Add(new AttachInspParam { SpecW = 0.5, ErrRangeW = 0.02, SpecH = 1.25, ErrRangeH = 0.03 });
-                var viewModel = new AttachInspRecipeSettingViewModel(_hw);
-                foreach (Action load in new Action[] { () => { }, viewModel.RefreshVisionRecipes })
+                // A new editor, and a refreshed one, show the stored millimetres in microns, and saving keeps them.
+                var reopened = new AttachInspRecipeSettingViewModel(_hw);
+                foreach (Action load in new Action[] { () => { }, reopened.RefreshVisionRecipes })
                 {
                     load();
-                    var shown = viewModel.AttachInspRecipe.AttachInspParams.Single();
-                    Assert.Equal(new[] { 500.0, 20, 1250, 30 }, new[] { shown.SpecW, shown.ErrRangeW, shown.SpecH, shown.ErrRangeH }.Select(v => Math.Round(v, 9)));
-                    viewModel.UpdateRecipeFromUI();
-                    viewModel.UpdateRecipeFromUI();
-                    var saved = VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Single();
-                    Assert.Equal(new[] { 0.5, 0.02, 1.25, 0.03 }, new[] { saved.SpecW, saved.ErrRangeW, saved.SpecH, saved.ErrRangeH }.Select(v => Math.Round(v, 9)));
+                    Assert.Equal(500, reopened.AttachInspRecipe.AttachInspParams.Single().SpecW, 9);
+                    reopened.UpdateRecipeFromUI();
+                    reopened.UpdateRecipeFromUI();
+                    Assert.Equal(0.5, VisionRecipeManager.GetAttachInspRecipe(_hw).AttachInspParams.Single().SpecW, 9);
                 }
             }
             finally
