@@ -91,8 +91,7 @@ namespace VisionUI.RecipeMenu
 
         public Boolean CanRename(string oldName, string newName, out string errMsg)
         {
-            var canRename = base.CanRename(oldName, newName, out errMsg);
-            return canRename;
+            return base.CanRename(oldName, newName, out errMsg);
         }
 
         public void OnChanged(string modelName)

@@ -293,16 +293,16 @@ namespace VisionUI.RecipeMenu
             subSysRecipe.FovRecipes.Add(
                 new FovRecipe
                 {
-                    FovId = (eFovId)0,
-                    FovName = ((eFovId)0).ToString()
+                    FovId = eFovId.fov_1,
+                    FovName = eFovId.fov_1.ToString()
                 }
                 );
 
             subSysRecipe.AlignRecipes.Add(
                 new AlignRecipe
                 {
-                    AlignId = (eAlignId)0,
-                    AlignName = ((eAlignId)0).ToString()
+                    AlignId = eAlignId.align_1,
+                    AlignName = eAlignId.align_1.ToString()
                 }
                 );
         }
@@ -534,8 +534,8 @@ namespace VisionUI.RecipeMenu
                     NotifyPropertyChanged(nameof(UseAlignMotor));
                     NotifyPropertyChanged(nameof(MotorDirectionT));
 
-                    FovDistX = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).X;
-                    FovDistY = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).Y;
+                    FovDistX = SelectedSubsysItem.CalRecipe.FovDistance.X;
+                    FovDistY = SelectedSubsysItem.CalRecipe.FovDistance.Y;
 
                     // Every time a subsystem is selected, editing goes back to the teaching motor
                     // settings.
@@ -668,7 +668,7 @@ namespace VisionUI.RecipeMenu
             set
             {
                 SetProperty(ref _FovDistX, value);
-                ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).X = _FovDistX;
+                SelectedSubsysItem.CalRecipe.FovDistance.X = _FovDistX;
             }
         }
 
@@ -679,7 +679,7 @@ namespace VisionUI.RecipeMenu
             set
             {
                 SetProperty(ref _FovDistY, value);
-                ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).Y = _FovDistY;
+                SelectedSubsysItem.CalRecipe.FovDistance.Y = _FovDistY;
             }
         }
 
@@ -783,7 +783,7 @@ namespace VisionUI.RecipeMenu
             set => SetProperty(ref visionPropertyView, value);
         }
 
-        public bool IsEnabledSelectedSubSysItem { get => (SelectedSubsysItem as VisionCommon.SubSysRecipe) != null; }
+        public bool IsEnabledSelectedSubSysItem { get => SelectedSubsysItem != null; }
 
         private void SelectProperty(object obj)
         {
