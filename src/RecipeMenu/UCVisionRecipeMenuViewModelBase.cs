@@ -322,33 +322,33 @@ namespace VisionUI.RecipeMenu
         {
             // Windows are matched by title. If a window with the same title is already open, it is
             // brought forward, and the new content, size and closed handler are ignored.
-            Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault((Window w) => w.Title == title);
+            Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.Title == title);
             if (window == null)
             {
-                Window window2 = new Window();
-                window2.Content = Content;
-                window2.Topmost = isTopMost;
-                window2.Title = title;
-                window2.Owner = Application.Current.MainWindow;
-                window2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                Window newWindow = new Window();
+                newWindow.Content = Content;
+                newWindow.Topmost = isTopMost;
+                newWindow.Title = title;
+                newWindow.Owner = Application.Current.MainWindow;
+                newWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Adding a null handler is a no-op, so closedEvent can be left out.
-                window2.Closed += closedEvent;
+                newWindow.Closed += closedEvent;
 
                 // Passing Size.Empty makes the window fit its content instead of using a fixed
                 // width and height.
                 if (size == Size.Empty)
                 {
-                    window2.SizeToContent = SizeToContent.WidthAndHeight;
+                    newWindow.SizeToContent = SizeToContent.WidthAndHeight;
                 }
                 else
                 {
-                    window2.Width = size.Width;
-                    window2.Height = size.Height;
+                    newWindow.Width = size.Width;
+                    newWindow.Height = size.Height;
                 }
 
 
                 // The new window is returned but not shown; showing it is up to the caller.
-                return window2;
+                return newWindow;
             }
             else
             {
