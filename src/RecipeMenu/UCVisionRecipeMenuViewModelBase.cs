@@ -293,16 +293,16 @@ namespace VisionUI.RecipeMenu
             subSysRecipe.FovRecipes.Add(
                 new FovRecipe
                 {
-                    FovId = (eFovId)0,
-                    FovName = ((eFovId)0).ToString()
+                    FovId = eFovId.fov_1,
+                    FovName = eFovId.fov_1.ToString()
                 }
                 );
 
             subSysRecipe.AlignRecipes.Add(
                 new AlignRecipe
                 {
-                    AlignId = (eAlignId)0,
-                    AlignName = ((eAlignId)0).ToString()
+                    AlignId = eAlignId.align_1,
+                    AlignName = eAlignId.align_1.ToString()
                 }
                 );
         }
@@ -322,33 +322,33 @@ namespace VisionUI.RecipeMenu
         {
             // Windows are matched by title. If a window with the same title is already open, it is
             // brought forward, and the new content, size and closed handler are ignored.
-            Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault((Window w) => w.Title == title);
+            Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.Title == title);
             if (window == null)
             {
-                Window window2 = new Window();
-                window2.Content = Content;
-                window2.Topmost = isTopMost;
-                window2.Title = title;
-                window2.Owner = Application.Current.MainWindow;
-                window2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                Window newWindow = new Window();
+                newWindow.Content = Content;
+                newWindow.Topmost = isTopMost;
+                newWindow.Title = title;
+                newWindow.Owner = Application.Current.MainWindow;
+                newWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // Adding a null handler is a no-op, so closedEvent can be left out.
-                window2.Closed += closedEvent;
+                newWindow.Closed += closedEvent;
 
                 // Passing Size.Empty makes the window fit its content instead of using a fixed
                 // width and height.
                 if (size == Size.Empty)
                 {
-                    window2.SizeToContent = SizeToContent.WidthAndHeight;
+                    newWindow.SizeToContent = SizeToContent.WidthAndHeight;
                 }
                 else
                 {
-                    window2.Width = size.Width;
-                    window2.Height = size.Height;
+                    newWindow.Width = size.Width;
+                    newWindow.Height = size.Height;
                 }
 
 
                 // The new window is returned but not shown; showing it is up to the caller.
-                return window2;
+                return newWindow;
             }
             else
             {
@@ -534,8 +534,8 @@ namespace VisionUI.RecipeMenu
                     NotifyPropertyChanged(nameof(UseAlignMotor));
                     NotifyPropertyChanged(nameof(MotorDirectionT));
 
-                    FovDistX = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).X;
-                    FovDistY = ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).Y;
+                    FovDistX = SelectedSubsysItem.CalRecipe.FovDistance.X;
+                    FovDistY = SelectedSubsysItem.CalRecipe.FovDistance.Y;
 
                     // Every time a subsystem is selected, editing goes back to the teaching motor
                     // settings.
@@ -668,7 +668,7 @@ namespace VisionUI.RecipeMenu
             set
             {
                 SetProperty(ref _FovDistX, value);
-                ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).X = _FovDistX;
+                SelectedSubsysItem.CalRecipe.FovDistance.X = _FovDistX;
             }
         }
 
@@ -679,7 +679,7 @@ namespace VisionUI.RecipeMenu
             set
             {
                 SetProperty(ref _FovDistY, value);
-                ((DoublePoint)SelectedSubsysItem.CalRecipe.FovDistance).Y = _FovDistY;
+                SelectedSubsysItem.CalRecipe.FovDistance.Y = _FovDistY;
             }
         }
 
@@ -783,7 +783,7 @@ namespace VisionUI.RecipeMenu
             set => SetProperty(ref visionPropertyView, value);
         }
 
-        public bool IsEnabledSelectedSubSysItem { get => (SelectedSubsysItem as VisionCommon.SubSysRecipe) != null; }
+        public bool IsEnabledSelectedSubSysItem { get => SelectedSubsysItem != null; }
 
         private void SelectProperty(object obj)
         {
