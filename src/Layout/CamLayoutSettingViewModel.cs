@@ -65,7 +65,7 @@ namespace VisionUI.Layout
             CMD_Save = new DelegateCommand(Save);
 
             UpdateRecipe();
-            UpdateDeivceStatus();
+            UpdateDeviceStatus();
         }
 
         void VisibleChanged(object obj)
@@ -74,7 +74,7 @@ namespace VisionUI.Layout
             if (visible)
             {
                 UpdateRecipe();
-                UpdateDeivceStatus();
+                UpdateDeviceStatus();
             }
             else
             {
@@ -95,7 +95,7 @@ namespace VisionUI.Layout
                 CamCoordSysType = CoordSystem.ToCoordSysType(Angle.CreateWithDegree(cfg.SetupDirection.RotationX), cfg.SetupDirection.FlipY);
             }
         }
-        void UpdateDeivceStatus()
+        void UpdateDeviceStatus()
         {
             if (_camDev != null)
             {

@@ -165,10 +165,10 @@ namespace VisionUI.Layout
             //Reverse, RotCW가 몇번 들어갔는지
             var deltaCoordSysTypeNum = 4 - (int)coordSysType % 4;
             //Flip이 여부와 몇번 Y축으로 뒤집혔는지
-            var FilpY = (int)coordSysType / 4;
+            var flipY = (int)coordSysType / 4;
 
 
-            if (FilpY == 0)
+            if (flipY == 0)
             {
                 // Unflipped types rotate the corner index: materialPos plus (4 - type % 4),
                 // wrapped to 0..3. Type 1 with materialPos 2 gives (2 + 3) % 4 = 1.
