@@ -121,10 +121,10 @@ namespace VisionUI.Layout
             var cfg = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(_camId) as CamConfig;
 
             // RotationX
-            var coordSys = CoordSystem.GetRotationX(CamCoordSysType);
+            var rotationX = CoordSystem.GetRotationX(CamCoordSysType);
             // This requires a CamConfig for _camId, otherwise this line throws. The degree value
             // is truncated to int, so 90.7 is stored as 90.
-            cfg!.SetupDirection.RotationX = (int)coordSys.Degree;
+            cfg!.SetupDirection.RotationX = (int)rotationX.Degree;
 
             cfg.SetupDirection.FlipY = CoordSystem.GetFlipY(CamCoordSysType);
 

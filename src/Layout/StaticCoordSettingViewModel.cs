@@ -188,11 +188,11 @@ namespace VisionUI.Layout
         {
             ObservableCollection<FovRecipe> fovRecipes = _SubSysRecipe.FovRecipes;
 
-            foreach (FovRecipe pos in fovRecipes)
+            foreach (FovRecipe fovRecipe in fovRecipes)
             {
-                if (pos.CalFovRecipe.FovCoordPos == targetCoordPos)
+                if (fovRecipe.CalFovRecipe.FovCoordPos == targetCoordPos)
                 {
-                    return pos.FovId;
+                    return fovRecipe.FovId;
                 }
             }
             // Returned when no FOV recipe is assigned to this corner; the save checks treat None
@@ -242,11 +242,11 @@ namespace VisionUI.Layout
             // Reset first, so a corner no recipe claims shows None instead of the previous
             // selection. If several recipes claim the same corner, the last one wins.
             vm.SelectedFovId = eFovId.None;
-            foreach (FovRecipe pos in fovRecipes)
+            foreach (FovRecipe fovRecipe in fovRecipes)
             {
-                if (pos.CalFovRecipe.FovCoordPos == fovCoordPos)
+                if (fovRecipe.CalFovRecipe.FovCoordPos == fovCoordPos)
                 {
-                    vm.SelectedFovId = pos.FovId;
+                    vm.SelectedFovId = fovRecipe.FovId;
                 }
             }
 
@@ -301,36 +301,36 @@ namespace VisionUI.Layout
             StaticPoint HLOriginPoint = new StaticPoint(FovDistX, 0);
             StaticPoint HHOriginPoint = new StaticPoint(FovDistX, FovDistY);
             StaticPoint LHOriginPoint = new StaticPoint(0, FovDistY);
-            foreach (FovRecipe pos in fovRecipes)
+            foreach (FovRecipe fovRecipe in fovRecipes)
             {
-                if (pos.CalFovRecipe.FovCoordPos == eFovCoordPos.LT)
+                if (fovRecipe.CalFovRecipe.FovCoordPos == eFovCoordPos.LT)
                 {
-                    LLOriginPoint = (LLOriginPoint + pos.CalFovRecipe.FovCenterOffset) as StaticPoint;
+                    LLOriginPoint = (LLOriginPoint + fovRecipe.CalFovRecipe.FovCenterOffset) as StaticPoint;
                 }
-                else if (pos.CalFovRecipe.FovCoordPos == eFovCoordPos.RT)
+                else if (fovRecipe.CalFovRecipe.FovCoordPos == eFovCoordPos.RT)
                 {
-                    HLOriginPoint = (HLOriginPoint + pos.CalFovRecipe.FovCenterOffset) as StaticPoint;
+                    HLOriginPoint = (HLOriginPoint + fovRecipe.CalFovRecipe.FovCenterOffset) as StaticPoint;
                 }
-                else if (pos.CalFovRecipe.FovCoordPos == eFovCoordPos.RB)
+                else if (fovRecipe.CalFovRecipe.FovCoordPos == eFovCoordPos.RB)
                 {
-                    HHOriginPoint = (HHOriginPoint + pos.CalFovRecipe.FovCenterOffset) as StaticPoint;
+                    HHOriginPoint = (HHOriginPoint + fovRecipe.CalFovRecipe.FovCenterOffset) as StaticPoint;
                 }
-                else if (pos.CalFovRecipe.FovCoordPos == eFovCoordPos.LB)
+                else if (fovRecipe.CalFovRecipe.FovCoordPos == eFovCoordPos.LB)
                 {
-                    LHOriginPoint = (LHOriginPoint + pos.CalFovRecipe.FovCenterOffset) as StaticPoint;
+                    LHOriginPoint = (LHOriginPoint + fovRecipe.CalFovRecipe.FovCenterOffset) as StaticPoint;
                 }
             }
 
-            Angle rotY = CoordSystem.GetRotationX(CSTypeStaticCoord);
+            Angle rotationX = CoordSystem.GetRotationX(CSTypeStaticCoord);
             eFlipY flipY = CoordSystem.GetFlipY(CSTypeStaticCoord);
             // Rotating about the centre keeps the outline in the same place; only its orientation
             // changes.
             StaticPoint rotOrigin = new StaticPoint(FovDistX * 0.5, FovDistY * 0.5);
 
-            StaticPoint LLRotPoint = RotateFlip(LLOriginPoint, rotY, rotOrigin, flipY) as StaticPoint;
-            StaticPoint HLRotPoint = RotateFlip(HLOriginPoint, rotY, rotOrigin, flipY) as StaticPoint;
-            StaticPoint HHRotPoint = RotateFlip(HHOriginPoint, rotY, rotOrigin, flipY) as StaticPoint;
-            StaticPoint LHRotPoint = RotateFlip(LHOriginPoint, rotY, rotOrigin, flipY) as StaticPoint;
+            StaticPoint LLRotPoint = RotateFlip(LLOriginPoint, rotationX, rotOrigin, flipY) as StaticPoint;
+            StaticPoint HLRotPoint = RotateFlip(HLOriginPoint, rotationX, rotOrigin, flipY) as StaticPoint;
+            StaticPoint HHRotPoint = RotateFlip(HHOriginPoint, rotationX, rotOrigin, flipY) as StaticPoint;
+            StaticPoint LHRotPoint = RotateFlip(LHOriginPoint, rotationX, rotOrigin, flipY) as StaticPoint;
 
             PolygonPoints = new PointCollection() { ToPoint(LLRotPoint), ToPoint(HLRotPoint), ToPoint(HHRotPoint), ToPoint(LHRotPoint) };
         }

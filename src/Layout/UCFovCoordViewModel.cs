@@ -76,14 +76,14 @@ namespace VisionUI.Layout
         {
             if (_fovRecipe != null && _fovId != eFovId.Undefined)
             {
-                var fovCoordData = _fovRecipe.CalFovRecipe;
-                if (fovCoordData != null)
+                var calFovRecipe = _fovRecipe.CalFovRecipe;
+                if (calFovRecipe != null)
                 {
                     // The view model holds Clone() results rather than the recipe's own points.
-                    FovCenter = fovCoordData.FovCenter.Clone() as StaticPoint;
-                    FovCenterOffset = fovCoordData.FovCenterOffset.Clone() as StaticPoint;
+                    FovCenter = calFovRecipe.FovCenter.Clone() as StaticPoint;
+                    FovCenterOffset = calFovRecipe.FovCenterOffset.Clone() as StaticPoint;
                     SelectedFovId = _fovId;
-                    FovCoordPos = fovCoordData.FovCoordPos;
+                    FovCoordPos = calFovRecipe.FovCoordPos;
                 }
             }
             else if (_fovId == eFovId.Undefined)
@@ -99,11 +99,11 @@ namespace VisionUI.Layout
         {
             if (_fovRecipe != null && _fovId != eFovId.Undefined)
             {
-                var fovCoordData = _fovRecipe.CalFovRecipe;
-                if (fovCoordData != null)
+                var calFovRecipe = _fovRecipe.CalFovRecipe;
+                if (calFovRecipe != null)
                 {
-                    FovCenter = fovCoordData.FovCenter.Clone() as StaticPoint;
-                    FovCenterOffset = fovCoordData.FovCenterOffset.Clone() as StaticPoint;
+                    FovCenter = calFovRecipe.FovCenter.Clone() as StaticPoint;
+                    FovCenterOffset = calFovRecipe.FovCenterOffset.Clone() as StaticPoint;
                 }
             }
         }
@@ -111,12 +111,12 @@ namespace VisionUI.Layout
         {
             if (_fovRecipe != null && _fovId != eFovId.Undefined)
             {
-                var fovCoordData = _fovRecipe.CalFovRecipe;
-                if(fovCoordData != null)
+                var calFovRecipe = _fovRecipe.CalFovRecipe;
+                if(calFovRecipe != null)
                 {
                     // Only FovCenter is written back, as a copy, so later edits here stay out of
                     // the recipe until the next save.
-                    fovCoordData.FovCenter = FovCenter.Clone() as StaticPoint;
+                    calFovRecipe.FovCenter = FovCenter.Clone() as StaticPoint;
                 }
             }
         }

@@ -15,10 +15,10 @@ namespace VisionUI.Layout
         public static readonly DependencyProperty IsReverseProperty = DependencyProperty.Register("IsReverse", typeof(bool), _classType, new PropertyMetadata(false, OnReverseChanged));
         private static void OnReverseChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            UCStaticCoordinate i = d as UCStaticCoordinate;
+            UCStaticCoordinate coord = d as UCStaticCoordinate;
             // This writes the value it was just handed back to the same property, so nothing
             // changes.
-            i.IsReverse = (bool)e.NewValue;
+            coord.IsReverse = (bool)e.NewValue;
         }
         public bool IsReverse
         {
@@ -36,8 +36,8 @@ namespace VisionUI.Layout
         public static readonly DependencyProperty DegreeProperty = DependencyProperty.Register("Degree", typeof(double), _classType, new PropertyMetadata(0.0, OnDegreeChanged));
         private static void OnDegreeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            UCStaticCoordinate i = d as UCStaticCoordinate;
-            i.Degree = (double)e.NewValue;
+            UCStaticCoordinate coord = d as UCStaticCoordinate;
+            coord.Degree = (double)e.NewValue;
         }
         public double Degree
         {
@@ -67,7 +67,7 @@ namespace VisionUI.Layout
         /// </summary>
         private static void OnPolygonPointsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            UCStaticCoordinate i = d as UCStaticCoordinate;
+            UCStaticCoordinate coord = d as UCStaticCoordinate;
             PointCollection polyPoints = (PointCollection)e.NewValue;
             if (polyPoints != null)
             {
@@ -75,10 +75,10 @@ namespace VisionUI.Layout
                 {
                     // A Thickness is used so a left/top margin can place an element at the point;
                     // right and bottom stay 0.
-                    i.LLPoint = new Thickness(polyPoints[0].X, polyPoints[0].Y, 0, 0);
-                    i.HLPoint = new Thickness(polyPoints[1].X, polyPoints[1].Y, 0, 0);
-                    i.HHPoint = new Thickness(polyPoints[2].X, polyPoints[2].Y, 0, 0);
-                    i.LHPoint = new Thickness(polyPoints[3].X, polyPoints[3].Y, 0, 0);
+                    coord.LLPoint = new Thickness(polyPoints[0].X, polyPoints[0].Y, 0, 0);
+                    coord.HLPoint = new Thickness(polyPoints[1].X, polyPoints[1].Y, 0, 0);
+                    coord.HHPoint = new Thickness(polyPoints[2].X, polyPoints[2].Y, 0, 0);
+                    coord.LHPoint = new Thickness(polyPoints[3].X, polyPoints[3].Y, 0, 0);
                 }
             }
         }
