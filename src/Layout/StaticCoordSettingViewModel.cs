@@ -147,10 +147,7 @@ namespace VisionUI.Layout
         //fov별, coordSystem을 이용해서 FovId를 계산
         public eFovId CalculateFovId(eMaterialPos materialPos, eCoordSysType coordSysType)
         {
-            // The initial value is always overwritten; the result only depends on GetFovCoordPos.
-            eFovCoordPos targetCoordPos = 0;
-
-            targetCoordPos = GetFovCoordPos(materialPos, coordSysType);
+            eFovCoordPos targetCoordPos = GetFovCoordPos(materialPos, coordSysType);
 
             return SearchFovId(targetCoordPos);
         }
