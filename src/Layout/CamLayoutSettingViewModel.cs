@@ -65,7 +65,7 @@ namespace VisionUI.Layout
             CMD_Save = new DelegateCommand(Save);
 
             UpdateRecipe();
-            UpdateDeivceStatus();
+            UpdateDeviceStatus();
         }
 
         void VisibleChanged(object obj)
@@ -74,7 +74,7 @@ namespace VisionUI.Layout
             if (visible)
             {
                 UpdateRecipe();
-                UpdateDeivceStatus();
+                UpdateDeviceStatus();
             }
             else
             {
@@ -95,7 +95,7 @@ namespace VisionUI.Layout
                 CamCoordSysType = CoordSystem.ToCoordSysType(Angle.CreateWithDegree(cfg.SetupDirection.RotationX), cfg.SetupDirection.FlipY);
             }
         }
-        void UpdateDeivceStatus()
+        void UpdateDeviceStatus()
         {
             if (_camDev != null)
             {
@@ -121,10 +121,10 @@ namespace VisionUI.Layout
             var cfg = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(_camId) as CamConfig;
 
             // RotationX
-            var coordSys = CoordSystem.GetRotationX(CamCoordSysType);
+            var rotationX = CoordSystem.GetRotationX(CamCoordSysType);
             // This requires a CamConfig for _camId, otherwise this line throws. The degree value
             // is truncated to int, so 90.7 is stored as 90.
-            cfg!.SetupDirection.RotationX = (int)coordSys.Degree;
+            cfg!.SetupDirection.RotationX = (int)rotationX.Degree;
 
             cfg.SetupDirection.FlipY = CoordSystem.GetFlipY(CamCoordSysType);
 
