@@ -124,13 +124,13 @@ namespace VisionUI.ProcTest
                 CollectionViewSource.GetDefaultView(CanvasMainModelShapes).Refresh();
             }
         }
-        private bool _isChecked;
+        private bool _isChecked_i;
         public bool IsChecked_I
         {
-            get => _isChecked;
+            get => _isChecked_i;
             set
             {
-                SetProperty(ref _isChecked, value);
+                SetProperty(ref _isChecked_i, value);
                 if (value && IcpPos != null)
                 {
                     IcpPos.ShapeVisible = Visibility.Visible;
