@@ -28,13 +28,13 @@ namespace VisionUI.ProcTest
         public double R { get; set; }
 
         /// <summary>
-        /// Despite the names, the arguments are the centre's y and x; the box is offset by R. R is
-        /// not re-read into width or height here.
+        /// The arguments are the centre's y and x; the box is offset by R. R is not re-read into
+        /// width or height here.
         /// </summary>
-        public void SetTopLeft(double top, double left)
+        public void SetTopLeft(double centerY, double centerX)
         {
-            Top = top - R;
-            Left = left - R;
+            Top = centerY - R;
+            Left = centerX - R;
         }
     }
 }
