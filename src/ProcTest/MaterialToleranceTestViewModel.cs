@@ -444,21 +444,21 @@ namespace VisionUI.ProcTest
             }
             SetMeasureUI();
 
-            var path4 = new System.Text.StringBuilder();
+            var measurePath = new System.Text.StringBuilder();
 
             // Slot 1 always starts the path. The loop then adds only the slots in use, and "Z"
             // closes the polygon.
-            path4.Append($"M {MeasureX1 + cx},{MeasureY1 + cy} ");
+            measurePath.Append($"M {MeasureX1 + cx},{MeasureY1 + cy} ");
             for (int i = 2; i <= FOV_count; i++)
             {
-                if (i == 2) path4.Append($"L {MeasureX2 + cx},{MeasureY2 + cy} ");
-                else if (i == 3) path4.Append($"L {MeasureX3 + cx},{MeasureY3 + cy} ");
-                else if (i == 4) path4.Append($"L {MeasureX4 + cx},{MeasureY4 + cy} ");
+                if (i == 2) measurePath.Append($"L {MeasureX2 + cx},{MeasureY2 + cy} ");
+                else if (i == 3) measurePath.Append($"L {MeasureX3 + cx},{MeasureY3 + cy} ");
+                else if (i == 4) measurePath.Append($"L {MeasureX4 + cx},{MeasureY4 + cy} ");
             }
 
-            path4.Append("Z");
+            measurePath.Append("Z");
 
-            MeaPos.PathData = path4.ToString();
+            MeaPos.PathData = measurePath.ToString();
             CollectionViewSource.GetDefaultView(CanvasMainModelShapes).Refresh();
 
         }
@@ -650,33 +650,33 @@ namespace VisionUI.ProcTest
             AlignY_I = _align_res_icp.Y;
             AlignT_I = _align_res_icp.T;
 
-            var path3 = new System.Text.StringBuilder();
+            var alignedPath = new System.Text.StringBuilder();
 
-            path3.Append($"M {paths[0].X + cx},{paths[0].Y + cy} ");
+            alignedPath.Append($"M {paths[0].X + cx},{paths[0].Y + cy} ");
             for (int i = 2; i <= FOV_count; i++)
             {
-                if (i == 2) path3.Append($"L {paths[1].X + cx},{paths[1].Y + cy} ");
-                else if (i == 3) path3.Append($"L {paths[2].X + cx},{paths[2].Y + cy} ");
-                else if (i == 4) path3.Append($"L {paths[3].X + cx},{paths[3].Y + cy} ");
+                if (i == 2) alignedPath.Append($"L {paths[1].X + cx},{paths[1].Y + cy} ");
+                else if (i == 3) alignedPath.Append($"L {paths[2].X + cx},{paths[2].Y + cy} ");
+                else if (i == 4) alignedPath.Append($"L {paths[3].X + cx},{paths[3].Y + cy} ");
             }
 
-            path3.Append("Z");
+            alignedPath.Append("Z");
 
-            NorPos.PathData = path3.ToString();
+            NorPos.PathData = alignedPath.ToString();
 
-            path3.Clear();
+            alignedPath.Clear();
 
-            path3.Append($"M {icp_pth[0].X + cx},{icp_pth[0].Y + cy} ");
+            alignedPath.Append($"M {icp_pth[0].X + cx},{icp_pth[0].Y + cy} ");
             for (int i = 2; i <= FOV_count; i++)
             {
-                if (i == 2) path3.Append($"L {icp_pth[1].X + cx},{icp_pth[1].Y + cy} ");
-                else if (i == 3) path3.Append($"L {icp_pth[2].X + cx},{icp_pth[2].Y + cy} ");
-                else if (i == 4) path3.Append($"L {icp_pth[3].X + cx},{icp_pth[3].Y + cy} ");
+                if (i == 2) alignedPath.Append($"L {icp_pth[1].X + cx},{icp_pth[1].Y + cy} ");
+                else if (i == 3) alignedPath.Append($"L {icp_pth[2].X + cx},{icp_pth[2].Y + cy} ");
+                else if (i == 4) alignedPath.Append($"L {icp_pth[3].X + cx},{icp_pth[3].Y + cy} ");
             }
 
-            path3.Append("Z");
+            alignedPath.Append("Z");
 
-            IcpPos.PathData = path3.ToString();
+            IcpPos.PathData = alignedPath.ToString();
 
             CollectionViewSource.GetDefaultView(CanvasMainModelShapes).Refresh();
 
