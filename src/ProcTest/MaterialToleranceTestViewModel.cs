@@ -28,8 +28,7 @@ namespace VisionUI.ProcTest
         public CircleModel CirclePoint(string name)
         {
             GetShape(name, out MaterialToleranceTestModel model);
-            var circle = model as CircleModel;
-            return circle;
+            return model as CircleModel;
         }
 
         private MaterialToleranceTestModel _refPos;
@@ -415,8 +414,7 @@ namespace VisionUI.ProcTest
                     newPoints.Add(new StaticPoint(MeasureX4, MeasureY4));
             }
 
-            var transformed = new List<DoublePoint>();
-            transformed = ApplyAlignment(newPoints, AlignT, AlignX, AlignY, thetaOrigin);
+            var transformed = ApplyAlignment(newPoints, AlignT, AlignX, AlignY, thetaOrigin);
             // Only the first FOV_count slots are written back. The higher slots keep their earlier
             // values.
             for (int i = 1; i <= FOV_count; i++)
@@ -775,9 +773,8 @@ namespace VisionUI.ProcTest
         /// </summary>
         public eShapeType GetShape(string name, out MaterialToleranceTestModel shapemodel)
         {
-            var _shape = CanvasMainModelShapes.FirstOrDefault(shape => shape.Name == name);
-            shapemodel = _shape;
-            switch (_shape)
+            shapemodel = CanvasMainModelShapes.FirstOrDefault(shape => shape.Name == name);
+            switch (shapemodel)
             {
                 case CircleModel _: return eShapeType.Circle;
                 case PathModel _: return eShapeType.Path;
