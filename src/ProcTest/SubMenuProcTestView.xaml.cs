@@ -79,7 +79,6 @@ namespace VisionUI.ProcTest
         }
 
         private enum eTabType
-
         {
             MaterialTolerance
         }
