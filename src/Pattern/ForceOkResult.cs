@@ -11,14 +11,14 @@ namespace VisionUI.Pattern
 
         /// <summary>
         /// The point and the find result are cloned, so the copy does not change when the originals
-        /// change. ForceOkPoint goes through DoublePoint for its Clone and is cast back to
+        /// change. ForceOkPoint's Clone gives a DoublePoint, which is cast back to
         /// ImagePoint.
         /// </summary>
         public object Clone()
         {
             var clone = new ForceOkResult();
             clone.FoundStatus = this.FoundStatus;
-            clone.ForceOkPoint = (this.ForceOkPoint as DoublePoint).Clone() as ImagePoint;
+            clone.ForceOkPoint = this.ForceOkPoint.Clone() as ImagePoint;
             clone.NewFindResult = NewFindResult?.Clone() as PatternResult;
             return clone;
         }

@@ -55,7 +55,7 @@ namespace VisionUI.Pattern
         {
             ForceOkResult result = new ForceOkResult();
             result.FoundStatus = _ForceOkView.IsApply ? eFoundStatus.FOUND : eFoundStatus.NOT_FOUND;
-            result.ForceOkPoint = (_ForceOkView.ForceOkPoint as DoublePoint).Clone() as ImagePoint;
+            result.ForceOkPoint = _ForceOkView.ForceOkPoint.Clone() as ImagePoint;
             result.NewFindResult = _ForceOkView.NewFindResult?.Clone() as PatternResult;
             this.Result = result;
 
@@ -179,14 +179,12 @@ namespace VisionUI.Pattern
             {
                 ImageTrainParam param = patternAgent.GetTrainParam(patternInfo) as ImageTrainParam;
                 Cross marksCross = param.TrainOrigin;
-                var fxRst = new FixtureResult()
+                return new FixtureResult()
                 {
-                    Origin = ((forceOkPoint as DoublePoint).Clone() as ImagePoint),
+                    Origin = forceOkPoint.Clone() as ImagePoint,
                     Offset = (forceOkPoint - marksCross.Origin) as ImagePoint,
                     Rotation = marksCross.Angle.Clone() as Angle,
                 };
-
-                return fxRst;
             }
             return null;
         }
