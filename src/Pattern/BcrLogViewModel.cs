@@ -17,7 +17,7 @@ namespace VisionUI.Pattern
         private ObservableCollection<BcrResultItem> bcrResultItems;
         private Aurora.Api.Logger _Logger = new Logger(nameof(BcrLogViewModel));
         private CsvManager _CsvManager = new CsvManager();
-        private string dislayName;
+        private string displayName;
         private SubSysInfo _SubSysInfo;
         private SubSysRecipe _SubSysRecipe;
         private DateTime selectedDate;
@@ -30,8 +30,8 @@ namespace VisionUI.Pattern
 
         public string DisplayName
         {
-            get => this.dislayName;
-            set => this.SetProperty(ref this.dislayName, value, () => this.DisplayName);
+            get => this.displayName;
+            set => this.SetProperty(ref this.displayName, value, () => this.DisplayName);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace VisionUI.Pattern
                 var results = _CsvManager.LoadCsv<BcrResultItem>(_SubSysInfo, dateTime, eSaveDataType.BCR);
                 if (results != null)
                 {
-                    foreach (var eventLog in results) { this.BcrResultItems.Add(eventLog); }
+                    foreach (var bcrResultItem in results) { this.BcrResultItems.Add(bcrResultItem); }
                 }
             }
             catch (Exception ex)

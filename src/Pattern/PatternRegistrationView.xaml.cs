@@ -49,10 +49,10 @@ namespace VisionUI.Pattern {
         }
 
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-            bool IsVisible = (bool)e.NewValue;
+            bool isVisible = (bool)e.NewValue;
             // The FovInfo is re-read before the views are built, so each time the control is shown
             // it reflects the current recipe and not the one passed to the constructor.
-            if (IsVisible) {
+            if (isVisible) {
                 RefreshVisionRecipes();
                 Init();
             }

@@ -158,19 +158,19 @@ namespace VisionUI.Pattern
                 Margin = new Thickness(5, 3, 5, 3)
             };
 
-            TextBlock textBlock = GetPatternName(procPatternInfo.PatternName);
+            TextBlock textBlock = CreatePatternNameTextBlock(procPatternInfo.PatternName);
             textBlock.TextAlignment = TextAlignment.Left;
             sectionPanel.Children.Add(textBlock);
 
-            ComboBox comboBoxAuto = new ComboBox();
-            sectionPanel.Children.Add(comboBoxAuto);
+            ComboBox patternComboBox = new ComboBox();
+            sectionPanel.Children.Add(patternComboBox);
 
-            SetPatternCbInfos(fovId, procPatternInfo, comboBoxAuto);
+            SetPatternCbInfos(fovId, procPatternInfo, patternComboBox);
 
             spSameFov.Children.Add(sectionPanel);
         }
 
-        private TextBlock GetPatternName(string patternName)
+        private TextBlock CreatePatternNameTextBlock(string patternName)
         {
             TextBlock textBlockTitle = new TextBlock()
             {
@@ -345,8 +345,8 @@ namespace VisionUI.Pattern
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool IsVisible = (bool)e.NewValue;
-            if (IsVisible)
+            bool isVisible = (bool)e.NewValue;
+            if (isVisible)
             {
                 RefreshVisionRecipes();
                 InitPatternItemsList();

@@ -193,16 +193,16 @@ namespace VisionUI.Pattern
         void PrintRecipeError(string recipeName, TabControl tabControl)
         {
             string errorMessage = string.Format(VisionCommonUI.Resources.StrTokens.RecipeErrorMessage, recipeName);
-            TabItem tabUnit = new()
+            TabItem tabError = new()
             {
                 Header = "Undefined",
                 Content = new VisionCommonUI.UCRecipeErrorTextBlock(errorMessage) { Margin = new Thickness(15) }
             };
 
-            tabUnit.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
-            tabUnit.VerticalContentAlignment = VerticalAlignment.Center;
-            tabUnit.HorizontalContentAlignment = HorizontalAlignment.Center;
-            tabControl.Items.Add(tabUnit);
+            tabError.Style = this.FindResource("styleSubMenuRootTabItem") as Style;
+            tabError.VerticalContentAlignment = VerticalAlignment.Center;
+            tabError.HorizontalContentAlignment = HorizontalAlignment.Center;
+            tabControl.Items.Add(tabError);
         }
         /// <summary>
         /// Tabs are built lazily on the first show, and again only after ClearView has reset the
