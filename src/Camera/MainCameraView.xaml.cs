@@ -292,7 +292,7 @@ namespace VisionUI.Camera
         {
             foreach (var child in gridMainCameraView.Children.OfType<CameraView>())
             {
-                IpViewManager.DisposeCameraView((UserControl)child);
+                IpViewManager.DisposeCameraView(child);
             }
 
             gridMainCameraView.Children.Clear();
