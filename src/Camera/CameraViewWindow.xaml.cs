@@ -17,7 +17,7 @@ namespace VisionUI.Camera
 
         private FovInfo _FovInfo;
         private FovRecipe _FovRecipe;
-        private VisionCommon.eDisplayType _displayType = eDisplayType.Undefined;
+        private eDisplayType _displayType = eDisplayType.Undefined;
 
         /// <summary>
         /// These camera views are borrowed from the main camera view and must be handed back

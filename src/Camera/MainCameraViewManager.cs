@@ -29,10 +29,10 @@ namespace VisionUI.Camera
         /// Not locked: callers are expected to be on the UI thread, since the shared dictionary is
         /// not thread-safe.
         /// </summary>
-        public MainCameraView GetMainCameraView(VisionCommon.eDisplayType displayType)
+        public MainCameraView GetMainCameraView(eDisplayType displayType)
         {
 
-            foreach (KeyValuePair<VisionCommon.eDisplayType, VisionUI.Camera.MainCameraView> item in _MainCameraViews)
+            foreach (KeyValuePair<eDisplayType, MainCameraView> item in _MainCameraViews)
             {
                 if (item.Key == displayType)
                 {
@@ -42,7 +42,7 @@ namespace VisionUI.Camera
 
             // Lazily creates and caches the view, so later calls for the same display type return
             // the same instance.
-            _MainCameraViews[displayType] = new VisionUI.Camera.MainCameraView(displayType);
+            _MainCameraViews[displayType] = new MainCameraView(displayType);
             return _MainCameraViews[displayType];
         }
 
@@ -63,7 +63,7 @@ namespace VisionUI.Camera
             }
         }
 
-        static private Dictionary<VisionCommon.eDisplayType, VisionUI.Camera.MainCameraView> _MainCameraViews = new Dictionary<VisionCommon.eDisplayType, VisionUI.Camera.MainCameraView>();
+        static private Dictionary<eDisplayType, MainCameraView> _MainCameraViews = new Dictionary<eDisplayType, MainCameraView>();
         static private object LockObj = new object();
         static private MainCameraViewManager _instance = null;
     }
