@@ -71,11 +71,11 @@ namespace VisionUI.Aligner
             // subsystem would pick up the others' results.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_ALIGN_RESULT)
                 .Where(x => x.From == _SubSysInfo.GetKey())
-                .Subscribe((alignResult) => UpdateAlignResult(alignResult));
+                .Subscribe((msg) => UpdateAlignResult(msg));
 
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_ALIGN_RESULTS)
                 .Where(x => x.From == _SubSysInfo.GetKey())
-                .Subscribe((alignResultsParam) => UpdateAlignResults(alignResultsParam));
+                .Subscribe((msg) => UpdateAlignResults(msg));
         }
 
         public void UpdateAlignResult(EventMessage msg)

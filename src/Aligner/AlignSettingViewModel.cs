@@ -197,7 +197,7 @@ namespace VisionUI.Aligner
                     case eProcFovType.PN_AN_PATTERN:
                     case eProcFovType.PN_ONLY_PATTERN:
                         {
-                            var alignResult = seq.SearchContext(string.Format(VisionContextKeys.CNTXT_KEY_ALIGN_RESULTS, _CurrentAlignInfo.GetKey())) as Dictionary<int, AlignResult>;
+                            var alignResults = seq.SearchContext(string.Format(VisionContextKeys.CNTXT_KEY_ALIGN_RESULTS, _CurrentAlignInfo.GetKey())) as Dictionary<int, AlignResult>;
                             break;
                         }
                     default:

@@ -64,7 +64,7 @@ namespace VisionUI.Aligner
             // Only messages whose sender matches this subsystem's key are handled.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_PATTERN_DISTANCE_RESULTS)
                 .Where(x => x.From == _SubSysInfo.GetKey())
-                .Subscribe(patternDistanceResult => UpdatePatternDistanceResults(patternDistanceResult));
+                .Subscribe(msg => UpdatePatternDistanceResults(msg));
         }
 
         public void UpdatePatternDistanceResults(Aurora.Api.EventMessage msg)

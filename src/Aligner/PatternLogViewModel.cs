@@ -109,8 +109,8 @@ namespace VisionUI.Aligner
                     return;
                 foreach (var kv in patternResults)
                 {
-                    var alignResult = kv.Value;
-                    var item = PatternResultItemManager.GetPatternResultItem(_SubSysInfo, alignResult);
+                    var patternResult = kv.Value;
+                    var item = PatternResultItemManager.GetPatternResultItem(_SubSysInfo, patternResult);
                     PatternResultItems.Add(item);
                 }
             }));
@@ -118,8 +118,8 @@ namespace VisionUI.Aligner
             List<PatternResultItem> items = new List<PatternResultItem>();
             foreach (var kv in patternResults)
             {
-                var alignResult = kv.Value;
-                items.Add(PatternResultItemManager.GetPatternResultItem(_SubSysInfo, alignResult));
+                var patternResult = kv.Value;
+                items.Add(PatternResultItemManager.GetPatternResultItem(_SubSysInfo, patternResult));
             }
 
             _CsvManager.SaveCsv(_SubSysInfo, items, eSaveDataType.PatternResult);
