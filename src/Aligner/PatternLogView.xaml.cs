@@ -45,8 +45,8 @@ namespace VisionUI.Aligner
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool v = (bool)e.NewValue;
-            if (v == true)
+            bool isVisible = (bool)e.NewValue;
+            if (isVisible == true)
             {
                 UpdateVisionRecipes();
                 // The setter reloads the CSV, so it is only assigned when the date actually

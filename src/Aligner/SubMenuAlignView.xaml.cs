@@ -166,8 +166,8 @@ namespace VisionUI.Aligner
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool v = (bool)e.NewValue;
-            if (v == true)
+            bool isVisible = (bool)e.NewValue;
+            if (isVisible == true)
             {
                 if (_IsViewInitialized == false)
                 {
