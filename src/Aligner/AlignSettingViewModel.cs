@@ -178,8 +178,7 @@ namespace VisionUI.Aligner
         /// </summary>
         private void SeqDiagram_Closed(object sender, EventArgs e)
         {
-            ISequence seq = _DiagramSeq;
-            seq.RunStateChanged -= DiagramRunStateChanged;
+            _DiagramSeq.RunStateChanged -= DiagramRunStateChanged;
             SegDiagramManager.SeqDiagram.Closed -= SeqDiagram_Closed;
         }
         /// <summary>
