@@ -25,11 +25,14 @@ namespace VisionUI.Aligner
         private ObservableCollection<VisionInspector.PatternDistanceResultItem> patternDistanceResultItems;
         private DateTime selectedDate;
         private SubSysInfo _SubSysInfo;
-        private SubSysRecipe _SubSysRecipe;public ObservableCollection<VisionInspector.PatternDistanceResultItem> PatternDistanceResultItems
+        private SubSysRecipe _SubSysRecipe;
+
+        public ObservableCollection<VisionInspector.PatternDistanceResultItem> PatternDistanceResultItems
         {
             get => patternDistanceResultItems;
-            set => SetProperty(ref patternDistanceResultItems, value);}
-                
+            set => SetProperty(ref patternDistanceResultItems, value);
+        }
+
         public DateTime SelectedDate
         {
             get => selectedDate;
