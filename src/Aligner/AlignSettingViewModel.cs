@@ -178,8 +178,7 @@ namespace VisionUI.Aligner
         /// </summary>
         private void SeqDiagram_Closed(object sender, EventArgs e)
         {
-            ISequence seq = _DiagramSeq;
-            seq.RunStateChanged -= DiagramRunStateChanged;
+            _DiagramSeq.RunStateChanged -= DiagramRunStateChanged;
             SegDiagramManager.SeqDiagram.Closed -= SeqDiagram_Closed;
         }
         /// <summary>
@@ -197,7 +196,7 @@ namespace VisionUI.Aligner
                     case eProcFovType.PN_AN_PATTERN:
                     case eProcFovType.PN_ONLY_PATTERN:
                         {
-                            var alignResult = seq.SearchContext(string.Format(VisionContextKeys.CNTXT_KEY_ALIGN_RESULTS, _CurrentAlignInfo.GetKey())) as Dictionary<int, AlignResult>;
+                            var alignResults = seq.SearchContext(string.Format(VisionContextKeys.CNTXT_KEY_ALIGN_RESULTS, _CurrentAlignInfo.GetKey())) as Dictionary<int, AlignResult>;
                             break;
                         }
                     default:

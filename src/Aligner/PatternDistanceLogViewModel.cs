@@ -25,11 +25,14 @@ namespace VisionUI.Aligner
         private ObservableCollection<VisionInspector.PatternDistanceResultItem> patternDistanceResultItems;
         private DateTime selectedDate;
         private SubSysInfo _SubSysInfo;
-        private SubSysRecipe _SubSysRecipe;public ObservableCollection<VisionInspector.PatternDistanceResultItem> PatternDistanceResultItems
+        private SubSysRecipe _SubSysRecipe;
+
+        public ObservableCollection<VisionInspector.PatternDistanceResultItem> PatternDistanceResultItems
         {
             get => patternDistanceResultItems;
-            set => SetProperty(ref patternDistanceResultItems, value);}
-                
+            set => SetProperty(ref patternDistanceResultItems, value);
+        }
+
         public DateTime SelectedDate
         {
             get => selectedDate;
@@ -64,7 +67,7 @@ namespace VisionUI.Aligner
             // Only messages whose sender matches this subsystem's key are handled.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_PATTERN_DISTANCE_RESULTS)
                 .Where(x => x.From == _SubSysInfo.GetKey())
-                .Subscribe(patternDistanceResult => UpdatePatternDistanceResults(patternDistanceResult));
+                .Subscribe(msg => UpdatePatternDistanceResults(msg));
         }
 
         public void UpdatePatternDistanceResults(Aurora.Api.EventMessage msg)
