@@ -101,10 +101,10 @@ namespace VisionUI.Inspector
 
             inspValues.Add($"Status : {attachInspResult.InspStatus}");
 
-            eColor status = IpViewManager.GetGraphicColor(attachInspResult.InspStatus);
+            eColor color = IpViewManager.GetGraphicColor(attachInspResult.InspStatus);
             ImagePoint pos = new ImagePoint(30.0, 20.0);
 
-            display.AddTextList(status, pos, inspValues);
+            display.AddTextList(color, pos, inspValues);
         }
 
         /// <summary>

@@ -60,11 +60,11 @@ namespace VisionUI.Inspector
         public void UpdateRecipeFromUI()
         {
             AttachInspRecipe attachInspRecipe = VisionRecipeManager.GetAttachInspRecipe(_SubSysInfo);
-            AttachInspRecipe attachInspRecipeNM = this.AttachInspRecipe.Clone();
+            AttachInspRecipe attachInspRecipeMM = this.AttachInspRecipe.Clone();
 
             if (VisionSettingManager.VisionSetting.CoordUnit == eCoordUnit.Milli)
             {
-                foreach (AttachInspParam attachInspParam in attachInspRecipeNM.AttachInspParams)
+                foreach (AttachInspParam attachInspParam in attachInspRecipeMM.AttachInspParams)
                 {
                     attachInspParam.SpecW = MathUtil.ConvertUnitMicroToMilli(attachInspParam.SpecW);
                     attachInspParam.ErrRangeW = MathUtil.ConvertUnitMicroToMilli(attachInspParam.ErrRangeW);
@@ -72,7 +72,7 @@ namespace VisionUI.Inspector
                     attachInspParam.ErrRangeH = MathUtil.ConvertUnitMicroToMilli(attachInspParam.ErrRangeH);
                 }
 
-                attachInspRecipeNM.CopyTo(attachInspRecipe);
+                attachInspRecipeMM.CopyTo(attachInspRecipe);
             }
             else
             {
