@@ -133,7 +133,7 @@ namespace VisionUI.Inspector
                     attachInspSeq.EmergencyStop();
                 }
 
-                attachInspSeq.Start(initParam, new Action<SequenceActionResult>(OnAttachInspSeqCompleted), true);
+                attachInspSeq.Start(initParam, OnAttachInspSeqCompleted, true);
             }
             catch (Exception ex)
             {

@@ -106,8 +106,8 @@ namespace VisionUI.Inspector
                     if (VisionRecipeManager.GetSubSysType(info) != eSubSysType.HW)
                         continue;
 
-                    var subsysRecipe = VisionRecipeManager.GetSubSysRecipe(info) as SubSysRecipe;
-                    // A recipe of another type or without an inspection recipe is skipped too; if no
+                    var subsysRecipe = VisionRecipeManager.GetSubSysRecipe(info);
+                    // A missing recipe or one without an inspection recipe is skipped too; if no
                     // tab is left, the error tab below says so.
                     if (subsysRecipe?.InspRecipe?.AttachInspRecipe == null)
                         continue;
