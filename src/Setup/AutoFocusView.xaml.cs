@@ -51,9 +51,9 @@ namespace VisionUI.Setup
             var autoFocusBestPosObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_BEST_POS)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            _EventDisposable = autoFocusBestPosObservable.Subscribe(autoFocusLog =>
+            _EventDisposable = autoFocusBestPosObservable.Subscribe(msg =>
             {
-                UpdateAutoFocusBestPos(autoFocusLog);
+                UpdateAutoFocusBestPos(msg);
             });
         }
 
@@ -148,8 +148,8 @@ namespace VisionUI.Setup
         {
             foreach (var child in gridCameraView.Children)
             {
-                if (child is UserControl UserControl)
-                    IpViewManager.DisposeCameraView(UserControl);
+                if (child is UserControl camView)
+                    IpViewManager.DisposeCameraView(camView);
             }
 
             gridCameraView.Children.Clear();

@@ -88,9 +88,9 @@ namespace VisionUI.Setup
             var autoFocusLogObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_LOG)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            _LogDisposable = autoFocusLogObservable.Subscribe(autoFocusLog =>
+            _LogDisposable = autoFocusLogObservable.Subscribe(msg =>
             {
-                UpdateAutoFocusLog(autoFocusLog);
+                UpdateAutoFocusLog(msg);
             });
         }
 
@@ -226,8 +226,8 @@ namespace VisionUI.Setup
         /// </summary>
         private void OnCompleted(SequenceActionResult seqResult)
         {
-            var calView = seqResult.Param as SetupSeqResultParams_AutoFocus;
-            UpdateAutoFocusParams(calView);
+            var autoFocusResult = seqResult.Param as SetupSeqResultParams_AutoFocus;
+            UpdateAutoFocusParams(autoFocusResult);
         }
 
         public void DoCancel(object display = null)

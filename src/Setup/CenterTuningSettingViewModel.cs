@@ -107,16 +107,16 @@ namespace VisionUI.Setup
 
         public void UpdateRecipeFromFile()
         {
-            CenterTuningRecipe _CenterTuningRecipe = VisionRecipeManager.GetCenterTuningRecipe(_SubSysInfo);
+            CenterTuningRecipe recipe = VisionRecipeManager.GetCenterTuningRecipe(_SubSysInfo);
             // Editing works on a clone, so the shared recipe changes only through
             // UpdateRecipeFromUI.
-            CenterTuningRecipe = (CenterTuningRecipe)_CenterTuningRecipe?.Clone();
+            CenterTuningRecipe = (CenterTuningRecipe)recipe?.Clone();
         }
 
         public void UpdateRecipeFromUI()
         {
-            CenterTuningRecipe _CenterTuningRecipe = VisionRecipeManager.GetCenterTuningRecipe(_SubSysInfo);
-            CenterTuningRecipe?.CopyTo(_CenterTuningRecipe);
+            CenterTuningRecipe recipe = VisionRecipeManager.GetCenterTuningRecipe(_SubSysInfo);
+            CenterTuningRecipe?.CopyTo(recipe);
         }
     }
 

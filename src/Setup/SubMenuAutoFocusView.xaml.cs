@@ -179,13 +179,13 @@ namespace VisionUI.Setup
         /// </summary>
         private AutoFocusView CreateAutoFocusView(FovInfo fovInfo)
         {
-            var AutoFocusView = new AutoFocusView(fovInfo);
-            var AutoFocusViewModel = new AutoFocusViewModel(fovInfo);
+            var autoFocusView = new AutoFocusView(fovInfo);
+            var autoFocusViewModel = new AutoFocusViewModel(fovInfo);
 
-            AutoFocusView.DataContext = AutoFocusViewModel;
-            _AutoFocusViewModels.Add(AutoFocusViewModel);
+            autoFocusView.DataContext = autoFocusViewModel;
+            _AutoFocusViewModels.Add(autoFocusViewModel);
 
-            return AutoFocusView;
+            return autoFocusView;
         }
 
         private void PrintRecipeError(string recipeName, TabControl tabControl)

@@ -164,9 +164,9 @@ namespace VisionUI.Setup
         {
             try
             {
-                var unitSubSysTab = new TabControl();
-                unitSubSysTab.Style = FindResource("styleSubMenuRootTabControl") as Style;
-                unitSubSysTab.Margin = new Thickness(10, 0, 0, 0);
+                var fovTabControl = new TabControl();
+                fovTabControl.Style = FindResource("styleSubMenuRootTabControl") as Style;
+                fovTabControl.Margin = new Thickness(10, 0, 0, 0);
 
                 int fovTabIndex = 0;
                 var fovInfos = VisionRecipeManager.GetFovInfos(subSysInfo);
@@ -180,26 +180,26 @@ namespace VisionUI.Setup
                     if (fovRecipe.FovSetupRecipe.VisionRepeatRecipe == null)
                         continue;
 
-                    TabItem subSysTabItem = new TabItem()
+                    TabItem fovTabItem = new TabItem()
                     {
                         Header = fovRecipe.FovName,
                         TabIndex = fovTabIndex++,
                         Content = CreateVisionRepeatView(fovInfo),
                     };
 
-                    subSysTabItem.Style = FindResource("styleSubMenuRootTabItem") as Style;
-                    unitSubSysTab.Items.Add(subSysTabItem);
+                    fovTabItem.Style = FindResource("styleSubMenuRootTabItem") as Style;
+                    fovTabControl.Items.Add(fovTabItem);
                 }
 
                 // The error tab is added when even one field of view was skipped. For example, 3
                 // fields of view with 1 lacking a recipe give 2 tabs plus "Undefined". The first
                 // condition is already covered by the second unless the list is empty.
-                if (unitSubSysTab.Items.Count == 0 || unitSubSysTab.Items.Count < fovInfos.Count)
+                if (fovTabControl.Items.Count == 0 || fovTabControl.Items.Count < fovInfos.Count)
                 {
-                    PrintRecipeError(typeof(FovSetupRecipe).Name, unitSubSysTab);
+                    PrintRecipeError(typeof(FovSetupRecipe).Name, fovTabControl);
                 }
 
-                return unitSubSysTab;
+                return fovTabControl;
             }
             catch (Exception ex)
             {
@@ -214,13 +214,13 @@ namespace VisionUI.Setup
         /// </summary>
         private VisionRepeatView CreateVisionRepeatView(FovInfo fovInfo)
         {
-            var _VisionRepeatView = new VisionRepeatView(fovInfo);
-            var _VisionViewModel = new VisionRepeatViewModel(fovInfo);
+            var visionRepeatView = new VisionRepeatView(fovInfo);
+            var visionRepeatViewModel = new VisionRepeatViewModel(fovInfo);
 
-            _VisionRepeatView.DataContext = _VisionViewModel;
-            _VisionRepeatViewModels.Add(_VisionViewModel);
+            visionRepeatView.DataContext = visionRepeatViewModel;
+            _VisionRepeatViewModels.Add(visionRepeatViewModel);
 
-            return _VisionRepeatView;
+            return visionRepeatView;
         }
 
         /// <summary>

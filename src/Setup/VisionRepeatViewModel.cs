@@ -473,12 +473,12 @@ namespace VisionUI.Setup
             if (param.StaticPoints.Count == 0)
                 return;
 
-            var imagePoints = param.StaticPoints.Select(item => ((DoublePoint)item).Clone());
+            var staticPoints = param.StaticPoints.Select(item => ((DoublePoint)item).Clone());
             Int32 i = 1;
 
             MeanX_S = MeanY_S = SdX_S = SdY_S = MinX_S = MinY_S = MaxX_S = MaxY_S = RangeX_S = RangeY_S = 0.0;
 
-            foreach (var pt in imagePoints)
+            foreach (var pt in staticPoints)
             {
                 MeanX_S += pt.X;
                 MeanY_S += pt.Y;
@@ -503,19 +503,19 @@ namespace VisionUI.Setup
                 }
                 i++;
             }
-            MeanX_S /= imagePoints.Count();
-            MeanY_S /= imagePoints.Count();
+            MeanX_S /= staticPoints.Count();
+            MeanY_S /= staticPoints.Count();
 
-            foreach (var pt in imagePoints)
+            foreach (var pt in staticPoints)
             {
                 SdX_S += (pt.X - MeanX_S) * (pt.X - MeanX_S);
                 SdY_S += (pt.Y - MeanY_S) * (pt.Y - MeanY_S);
             }
 
-            if (imagePoints.Count() > 1)
+            if (staticPoints.Count() > 1)
             {
-                SdX_S = Math.Sqrt(SdX_S / (imagePoints.Count() - 1));
-                SdY_S = Math.Sqrt(SdY_S / (imagePoints.Count() - 1));
+                SdX_S = Math.Sqrt(SdX_S / (staticPoints.Count() - 1));
+                SdY_S = Math.Sqrt(SdY_S / (staticPoints.Count() - 1));
                 RangeX_S = MaxX_S - MinX_S;
                 RangeY_S = MaxY_S - MinY_S;
             }
