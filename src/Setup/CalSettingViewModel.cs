@@ -143,40 +143,40 @@ namespace VisionUI.Setup
             string VALUE = "";
             // These values carry over between move counts. If a later entry has no "x", "y" or "t"
             // key, it keeps the previous entry's value rather than an empty string.
-            string strTheta = VALUE, tmpStr = VALUE, strx = VALUE, stry = VALUE, strcount = VALUE, sMoveCount = VALUE, sXY = VALUE;
+            string strTheta = VALUE, strIndex = VALUE, strx = VALUE, stry = VALUE, strcount = VALUE, sMoveCount = VALUE, sXY = VALUE;
 
             foreach (var item in plan)
             {
                 sMoveCount = item.Key; //MoveCount
-                foreach (var itemy in (Dictionary<string, object>)item.Value) //sXY
+                foreach (var xyItem in (Dictionary<string, object>)item.Value) //sXY
                 {
-                    sXY = itemy.Key;
-                    foreach (var itemz in (Dictionary<string, object>)itemy.Value) //n
+                    sXY = xyItem.Key;
+                    foreach (var countItem in (Dictionary<string, object>)xyItem.Value) //n
                     {
-                        strcount = itemz.Key;
-                        foreach (var itemt in (Dictionary<string, object>)itemz.Value) //index
+                        strcount = countItem.Key;
+                        foreach (var indexItem in (Dictionary<string, object>)countItem.Value) //index
                         {
-                            tmpStr = itemt.Key;
-                            foreach (var itemmm in (Dictionary<string, object>)itemt.Value) //x,y,t
+                            strIndex = indexItem.Key;
+                            foreach (var valueItem in (Dictionary<string, object>)indexItem.Value) //x,y,t
                             {
-                                if (itemmm.Key == "x")
+                                if (valueItem.Key == "x")
                                 {
-                                    strx = itemmm.Value.ToString();
+                                    strx = valueItem.Value.ToString();
                                 }
-                                else if (itemmm.Key == "y")
+                                else if (valueItem.Key == "y")
                                 {
-                                    stry = itemmm.Value.ToString();
+                                    stry = valueItem.Value.ToString();
                                 }
-                                else if (itemmm.Key == "t")
+                                else if (valueItem.Key == "t")
                                 {
-                                    strTheta = itemmm.Value.ToString();
+                                    strTheta = valueItem.Value.ToString();
                                 }
                                 
                             }
                         }
                     }
                 }
-                var planItem = new PlanItem(sMoveCount, sXY, strcount, tmpStr, strx, stry, strTheta);
+                var planItem = new PlanItem(sMoveCount, sXY, strcount, strIndex, strx, stry, strTheta);
                 _PlanItems.Add(planItem);
                 
             }

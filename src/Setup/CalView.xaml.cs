@@ -66,16 +66,16 @@ namespace VisionUI.Setup
             // A fixed 2x2 grid holds at most four FOVs.
             var gridCameras = new Grid();
 
-            var rowdifinition1 = new RowDefinition();
-            var rowDifinition2 = new RowDefinition();
+            var rowDefinition1 = new RowDefinition();
+            var rowDefinition2 = new RowDefinition();
 
-            var columndifinition1 = new ColumnDefinition();
-            var columnDifinition2 = new ColumnDefinition();
+            var columnDefinition1 = new ColumnDefinition();
+            var columnDefinition2 = new ColumnDefinition();
 
-            gridCameras.RowDefinitions.Add(rowdifinition1);
-            gridCameras.RowDefinitions.Add(rowDifinition2);
-            gridCameras.ColumnDefinitions.Add(columndifinition1);
-            gridCameras.ColumnDefinitions.Add(columnDifinition2);
+            gridCameras.RowDefinitions.Add(rowDefinition1);
+            gridCameras.RowDefinitions.Add(rowDefinition2);
+            gridCameras.ColumnDefinitions.Add(columnDefinition1);
+            gridCameras.ColumnDefinitions.Add(columnDefinition2);
 
 
             var fovInfos = VisionRecipeManager.GetFovInfos(_SubSysInfo);

@@ -30,8 +30,8 @@ namespace VisionUI.Setup
         /// </summary>
         private void uc_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool visiblie = (bool)e.NewValue;
-            if (visiblie) { RefreshVisionRecipes(); UpdateRecipeFromFile(); }
+            bool isVisible = (bool)e.NewValue;
+            if (isVisible) { RefreshVisionRecipes(); UpdateRecipeFromFile(); }
         }
 
         public void RefreshVisionRecipes()

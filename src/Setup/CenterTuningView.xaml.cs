@@ -120,8 +120,8 @@ namespace VisionUI.Setup
         {
             // Showing the control rebuilds everything and reloads today's log; hiding it stops a
             // running sequence and releases the views.
-            bool visiblie = (bool)e.NewValue;
-            if(visiblie)
+            bool isVisible = (bool)e.NewValue;
+            if(isVisible)
             {
                 RefreshVisionRecipes();
                 Init();

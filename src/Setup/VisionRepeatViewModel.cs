@@ -44,8 +44,8 @@ namespace VisionUI.Setup
 
         public Boolean Enabled
         {
-            get => _enalbed;
-            set => SetProperty(ref _enalbed, value);
+            get => _enabled;
+            set => SetProperty(ref _enabled, value);
         }
 
         public Boolean IsShapeModelFinder
@@ -64,7 +64,7 @@ namespace VisionUI.Setup
         private FovRecipe _FovRecipe;
         private VisionRepeatRecipe _VisionRepeatRecipe;
         private Int32 _count;
-        private Boolean _enalbed;
+        private Boolean _enabled;
         private Boolean _isShapeModelFinder;
 
         public ICommand? ButtonCommandStart { get; set; }
