@@ -75,10 +75,10 @@ namespace VisionUI.Setup
                     ((XYDiagram2D)graphAutoFocus.Diagram).AxisY = new AxisY2D();
 
                     var axisXForecastLine = new ConstantLine { Value = autoFocusLog.Step };
-                    ((Axis2D)((XYDiagram2D)graphAutoFocus.Diagram).AxisX).ConstantLinesBehind.Add(axisXForecastLine);
+                    ((XYDiagram2D)graphAutoFocus.Diagram).AxisX.ConstantLinesBehind.Add(axisXForecastLine);
 
                     var axisYForecastLine = new ConstantLine { Value = autoFocusLog.Sharpness };
-                    ((Axis2D)((XYDiagram2D)graphAutoFocus.Diagram).AxisY).ConstantLinesBehind.Add(axisYForecastLine);
+                    ((XYDiagram2D)graphAutoFocus.Diagram).AxisY.ConstantLinesBehind.Add(axisYForecastLine);
                 }
                 catch (Exception err)
                 {

@@ -307,7 +307,7 @@ namespace VisionUI.Setup
         public void UpdateRecipeFromFile()
         {
             var autoFocusRecipe = VisionRecipeManager.GetAutoFocusRecipe(_FovInfo);
-            AutoFocusRecipe = autoFocusRecipe.Clone() as AutoFocusRecipe;
+            AutoFocusRecipe = autoFocusRecipe.Clone();
         }
 
         public void UpdateRecipeFromUI()

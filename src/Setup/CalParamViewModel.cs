@@ -264,8 +264,6 @@ namespace VisionUI.Setup
             _FovRecipe = VisionRecipeManager.GetFovRecipe(_FovInfo);
 
             _Calibrator?.RefreshFovRecipe(_FovRecipe);
-            
-            var currentCamId = _FovRecipe.CamRecipe.CamId;
         }
 
         /// <summary>

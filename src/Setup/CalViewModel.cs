@@ -110,15 +110,14 @@ namespace VisionUI.Setup
             _CalLogViewModel.PlanListItems.Clear();
             ClearCsvLog();
 
-            var temp = e;
             // A fresh parameter object is built with its own copy of the plan list, so later
             // changes to the source list cannot affect the running sequence.
             var param = new CalSeqParams()
             {
-                SubSysInfo = temp.SubSysInfo,
-                DisplayType = temp.DisplayType,
-                PlanItems = temp.PlanItems.ToList(),
-                CalSetupRecipe = temp.CalSetupRecipe
+                SubSysInfo = e.SubSysInfo,
+                DisplayType = e.DisplayType,
+                PlanItems = e.PlanItems.ToList(),
+                CalSetupRecipe = e.CalSetupRecipe
             };
 
             _CalSeq = VisionEnv.AuroraEnv.SequenceEntry[VisionKeys.CalSeqKey];

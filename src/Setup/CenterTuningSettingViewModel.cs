@@ -110,7 +110,7 @@ namespace VisionUI.Setup
             CenterTuningRecipe recipe = VisionRecipeManager.GetCenterTuningRecipe(_SubSysInfo);
             // Editing works on a clone, so the shared recipe changes only through
             // UpdateRecipeFromUI.
-            CenterTuningRecipe = (CenterTuningRecipe)recipe?.Clone();
+            CenterTuningRecipe = recipe?.Clone();
         }
 
         public void UpdateRecipeFromUI()

@@ -155,7 +155,7 @@ namespace VisionUI.Setup
             // Combo item positions line up one for one with _patternIndexes: field-of-view
             // patterns come first, then camera patterns.
             _patternId = _patternIndexes[_CbVisionRepeatPatterns[PATTERN_NUM_1].SelectedIndex].PatternId;
-            _isFovPattern = _patternIndexes[_CbVisionRepeatPatterns[PATTERN_NUM_1].SelectedIndex] is FovPatternIndex ? true : false;
+            _isFovPattern = _patternIndexes[_CbVisionRepeatPatterns[PATTERN_NUM_1].SelectedIndex] is FovPatternIndex;
 
             if (_isFovPattern == true)
             {
@@ -276,7 +276,7 @@ namespace VisionUI.Setup
                         // selection is left as it was.
                         if (_patternIndexes[i].PatternId == VisionRecipeManager.GetVisionRepeatRecipe(_FovInfo).PatternId)
                         {
-                            cbPatterns[1].SelectedIndex = i;
+                            cbPatterns[PATTERN_NUM_1].SelectedIndex = i;
                         }
                     }
                 }
@@ -286,7 +286,7 @@ namespace VisionUI.Setup
                     {
                         if (_patternIndexes[i].PatternId == VisionRecipeManager.GetVisionRepeatRecipe(_FovInfo).PatternId)
                         {
-                            cbPatterns[1].SelectedIndex = i;
+                            cbPatterns[PATTERN_NUM_1].SelectedIndex = i;
                         }
                     }
                 }

@@ -405,7 +405,7 @@ namespace VisionUI.Setup
 
             // This is a deferred query: every Count() and foreach below re-runs the Select and
             // clones the points again.
-            var imagePoints = param.ImagePoints.Select(item => ((DoublePoint)item).Clone());
+            var imagePoints = param.ImagePoints.Select(item => item.Clone());
             Int32 i = 1;
 
             // Reset so nothing from an earlier run enters the sums. Each assignment also raises a
@@ -473,7 +473,7 @@ namespace VisionUI.Setup
             if (param.StaticPoints.Count == 0)
                 return;
 
-            var staticPoints = param.StaticPoints.Select(item => ((DoublePoint)item).Clone());
+            var staticPoints = param.StaticPoints.Select(item => item.Clone());
             Int32 i = 1;
 
             MeanX_S = MeanY_S = SdX_S = SdY_S = MinX_S = MinY_S = MaxX_S = MaxY_S = RangeX_S = RangeY_S = 0.0;
