@@ -255,8 +255,7 @@ namespace VisionUI.Setup
         #region CSV
         public void LoadCsvNow()
         {
-            DateTime dateTime = DateTime.Now;
-            LoadCsv(dateTime);
+            LoadCsv(DateTime.Now);
         }
 
         private void CalendarChanged(DateTime dateTime)

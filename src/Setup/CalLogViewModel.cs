@@ -72,8 +72,7 @@ namespace VisionUI.Setup
         /// </summary>
         public void LoadCsvNow()
         {
-            var datetime = DateTime.Now;
-            LoadCsv(datetime);
+            LoadCsv(DateTime.Now);
         }
 
         private void CalendarChanged(DateTime dateTime)

@@ -115,8 +115,7 @@ namespace VisionUI.Setup
 
         public void LoadCsvNow()
         {
-            DateTime now = DateTime.Now;
-            LoadCsv(now);
+            LoadCsv(DateTime.Now);
         }
         private void CalendarChanged(DateTime dateTime)
         {

@@ -561,8 +561,7 @@ namespace VisionUI.Setup
         /// </summary>
         public void LoadCsvNow()
         {
-            var currentTime = DateTime.Now;
-            LoadCsv(currentTime);
+            LoadCsv(DateTime.Now);
         }
 
 
