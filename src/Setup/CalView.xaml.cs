@@ -12,15 +12,15 @@ using VisionCommonUI.Resources;
 
 namespace VisionUI.Setup
 {
+    /// <summary>
+    /// Builds the four panels each time the view is shown and tears them all down when it is
+    /// hidden. The DataContext must be a CalViewModel before the view is shown, because the
+    /// child view models are registered with it.
+    /// </summary>
     public partial class CalView : UserControl, IUpdateRecipe, IDisposable
     {
         //-----------------------------------------------------------------------
         private SubSysInfo _SubSysInfo = null;
-        /// <summary>
-        /// Builds the four panels each time the view is shown and tears them all down when it is
-        /// hidden. The DataContext must be a CalViewModel before the view is shown, because the
-        /// child view models are registered with it.
-        /// </summary>
         private SubSysRecipe _SubSysRecipe = null;
         //-----------------------------------------------------------------------
         public CalView(SubSysInfo subSysInfo)
