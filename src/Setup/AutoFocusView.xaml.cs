@@ -51,9 +51,9 @@ namespace VisionUI.Setup
             var autoFocusBestPosObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_BEST_POS)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            _EventDisposable = autoFocusBestPosObservable.Subscribe(autoFocusLog =>
+            _EventDisposable = autoFocusBestPosObservable.Subscribe(msg =>
             {
-                UpdateAutoFocusBestPos(autoFocusLog);
+                UpdateAutoFocusBestPos(msg);
             });
         }
 
@@ -75,10 +75,10 @@ namespace VisionUI.Setup
                     ((XYDiagram2D)graphAutoFocus.Diagram).AxisY = new AxisY2D();
 
                     var axisXForecastLine = new ConstantLine { Value = autoFocusLog.Step };
-                    ((Axis2D)((XYDiagram2D)graphAutoFocus.Diagram).AxisX).ConstantLinesBehind.Add(axisXForecastLine);
+                    ((XYDiagram2D)graphAutoFocus.Diagram).AxisX.ConstantLinesBehind.Add(axisXForecastLine);
 
                     var axisYForecastLine = new ConstantLine { Value = autoFocusLog.Sharpness };
-                    ((Axis2D)((XYDiagram2D)graphAutoFocus.Diagram).AxisY).ConstantLinesBehind.Add(axisYForecastLine);
+                    ((XYDiagram2D)graphAutoFocus.Diagram).AxisY.ConstantLinesBehind.Add(axisYForecastLine);
                 }
                 catch (Exception err)
                 {
@@ -148,8 +148,8 @@ namespace VisionUI.Setup
         {
             foreach (var child in gridCameraView.Children)
             {
-                if (child is UserControl UserControl)
-                    IpViewManager.DisposeCameraView(UserControl);
+                if (child is UserControl camView)
+                    IpViewManager.DisposeCameraView(camView);
             }
 
             gridCameraView.Children.Clear();

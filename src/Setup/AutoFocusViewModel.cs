@@ -88,9 +88,9 @@ namespace VisionUI.Setup
             var autoFocusLogObservable = VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.UPDATE_AUTO_FOCUS_LOG)
                 .Where(x => x.From == _FovInfo.GetKey());
 
-            _LogDisposable = autoFocusLogObservable.Subscribe(autoFocusLog =>
+            _LogDisposable = autoFocusLogObservable.Subscribe(msg =>
             {
-                UpdateAutoFocusLog(autoFocusLog);
+                UpdateAutoFocusLog(msg);
             });
         }
 
@@ -226,8 +226,8 @@ namespace VisionUI.Setup
         /// </summary>
         private void OnCompleted(SequenceActionResult seqResult)
         {
-            var calView = seqResult.Param as SetupSeqResultParams_AutoFocus;
-            UpdateAutoFocusParams(calView);
+            var autoFocusResult = seqResult.Param as SetupSeqResultParams_AutoFocus;
+            UpdateAutoFocusParams(autoFocusResult);
         }
 
         public void DoCancel(object display = null)
@@ -255,8 +255,7 @@ namespace VisionUI.Setup
         #region CSV
         public void LoadCsvNow()
         {
-            DateTime dateTime = DateTime.Now;
-            LoadCsv(dateTime);
+            LoadCsv(DateTime.Now);
         }
 
         private void CalendarChanged(DateTime dateTime)
@@ -307,7 +306,7 @@ namespace VisionUI.Setup
         public void UpdateRecipeFromFile()
         {
             var autoFocusRecipe = VisionRecipeManager.GetAutoFocusRecipe(_FovInfo);
-            AutoFocusRecipe = autoFocusRecipe.Clone() as AutoFocusRecipe;
+            AutoFocusRecipe = autoFocusRecipe.Clone();
         }
 
         public void UpdateRecipeFromUI()
