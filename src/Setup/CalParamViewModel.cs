@@ -264,6 +264,8 @@ namespace VisionUI.Setup
             _FovRecipe = VisionRecipeManager.GetFovRecipe(_FovInfo);
 
             _Calibrator?.RefreshFovRecipe(_FovRecipe);
+            
+            var currentCamId = _FovRecipe.CamRecipe.CamId;
         }
 
         /// <summary>
