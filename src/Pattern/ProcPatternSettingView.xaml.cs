@@ -204,8 +204,8 @@ namespace VisionUI.Pattern
                     var infoKey = indexKeyValue.value;
                     var index = indexKeyValue.index;
                     // The items must be filled before selecting, because the selection uses the
-                    // index list that AddComboBoxeItems builds.
-                    AddComboBoxeItems(infoKey);
+                    // index list that AddComboBoxItems builds.
+                    AddComboBoxItems(infoKey);
                     SelectComboBoxItem(infoKey, index);
                 }
             }
@@ -215,7 +215,7 @@ namespace VisionUI.Pattern
             }
         }
 
-        private void AddComboBoxeItems(PatternCbInfoKey infoKey)
+        private void AddComboBoxItems(PatternCbInfoKey infoKey)
         {
             try
             {
@@ -386,7 +386,7 @@ namespace VisionUI.Pattern
                         // rebuilt list to cover that index.
                         if (!_PatternIndexesAll.ContainsKey(infoKey) || !(_PatternIndexesAll[infoKey].Count > index))
                         {
-                            AddComboBoxeItems(infoKey);
+                            AddComboBoxItems(infoKey);
                         }
                         var list = _PatternIndexesAll[infoKey];
                         var patternIndex = list[index];

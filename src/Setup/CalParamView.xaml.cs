@@ -75,7 +75,7 @@ namespace VisionUI.Setup
 
                 ClearComboBoxItems(_CbCalPatterns);
                 _patternIndexes.Clear();
-                AddComboBoxeItems(_CbCalPatterns);
+                AddComboBoxItems(_CbCalPatterns);
 
                 SelectComboBoxItem(_CbCalPatterns);
             }
@@ -97,7 +97,7 @@ namespace VisionUI.Setup
             _CbCalPatterns = new Dictionary<int, ComboBox>(PATTERN_MAX_COUNT);
             _CbCalPatterns.Add(PATTERN_NUM_1, cbCalPattern);
         }
-        private void AddComboBoxeItems(Dictionary<int, ComboBox> cbPatterns)
+        private void AddComboBoxItems(Dictionary<int, ComboBox> cbPatterns)
         {
             try
             {

@@ -207,7 +207,7 @@ namespace VisionUI.Setup
                 // Init ComboBox
                 ClearComboBoxItems(_CbVisionRepeatPatterns);
                 _patternIndexes.Clear();
-                AddComboBoxeItems(_CbVisionRepeatPatterns);
+                AddComboBoxItems(_CbVisionRepeatPatterns);
                 SelectComboBoxItem(_CbVisionRepeatPatterns);
             }
             catch (Exception ex)
@@ -220,7 +220,7 @@ namespace VisionUI.Setup
         /// The order must match SelectComboBoxItem, which takes the first _FovPatternInfos.Count
         /// entries as field-of-view patterns and the rest as camera patterns.
         /// </summary>
-        private void AddComboBoxeItems(Dictionary<int, ComboBox> cbPatterns)
+        private void AddComboBoxItems(Dictionary<int, ComboBox> cbPatterns)
         {
             try
             {
